@@ -1,0 +1,4 @@
+namespace garnevan.sydario.com.Services.Api;
+
+/// <summary>Un commanditaire, avec son logo.</summary>
+public sealed record Commanditaire(string Nom, string Logo);

@@ -1,0 +1,3 @@
+namespace garnevan.sydario.com.Services;
+
+public sealed record ChampionDd(string Id, string Nom, IReadOnlyList<string> Tags);
