@@ -1,0 +1,89 @@
+// Stand-in pour le SDK Windows (Windows.*, WinRT.Interop, la projection CsWinRT de
+// System.Runtime.InteropServices.WindowsRuntime) et pour WebView2 (Microsoft.Web.WebView2.Core) :
+// les types que CacheImages et FenetreWindows appellent. Rien ne les crée sur cette machine.
+namespace Windows.Foundation { internal static class EspaceDeNoms { } }
+
+namespace Windows.Graphics
+{
+	public record struct PointInt32(int X, int Y);
+	public record struct SizeInt32(int Width, int Height);
+	public record struct RectInt32(int X, int Y, int Width, int Height);
+}
+
+namespace Windows.Storage.Streams
+{
+	public interface IBuffer
+	{
+		byte[] Octets { get; }
+	}
+
+	public interface IRandomAccessStream { }
+
+	public sealed class InMemoryRandomAccessStream : IRandomAccessStream
+	{
+		readonly MemoryStream _flux = new();
+
+		public async Task<uint> WriteAsync(IBuffer buffer)
+		{
+			await _flux.WriteAsync(buffer.Octets);
+			return (uint)buffer.Octets.Length;
+		}
+
+		public void Seek(ulong position) => _flux.Position = (long)position;
+	}
+}
+
+namespace System.Runtime.InteropServices.WindowsRuntime
+{
+	public static class WindowsRuntimeBufferExtensions
+	{
+		sealed record Tampon(byte[] Octets) : global::Windows.Storage.Streams.IBuffer;
+		public static global::Windows.Storage.Streams.IBuffer AsBuffer(this byte[] source) => new Tampon(source);
+	}
+}
+
+namespace WinRT.Interop
+{
+	public static class WindowNative
+	{
+		public static nint GetWindowHandle(object target) => nint.Zero;
+	}
+}
+
+namespace Microsoft.Windows.ApplicationModel.Resources { internal static class EspaceDeNoms { } }
+
+namespace Microsoft.Web.WebView2.Core
+{
+	public enum CoreWebView2WebResourceContext { All, Document, Stylesheet, Image }
+
+	public sealed class CoreWebView2WebResourceRequest
+	{
+		public string Method { get; init; } = "GET";
+		public string Uri { get; init; } = "";
+	}
+
+	public sealed class CoreWebView2WebResourceResponse { }
+
+	public sealed class CoreWebView2Environment
+	{
+		public CoreWebView2WebResourceResponse CreateWebResourceResponse(
+			global::Windows.Storage.Streams.IRandomAccessStream content, int statusCode, string reasonPhrase, string headers) => new();
+	}
+
+	public sealed class CoreWebView2WebResourceRequestedEventArgs : EventArgs
+	{
+		public CoreWebView2WebResourceRequest Request { get; init; } = new();
+		public CoreWebView2WebResourceResponse? Response { get; set; }
+		public IDisposable GetDeferral() => new Report();
+		sealed class Report : IDisposable { public void Dispose() { } }
+	}
+
+	public sealed class CoreWebView2
+	{
+		public CoreWebView2Environment Environment { get; } = new();
+		public event EventHandler<CoreWebView2WebResourceRequestedEventArgs>? WebResourceRequested;
+		public void AddWebResourceRequestedFilter(string uri, CoreWebView2WebResourceContext context) { }
+	}
+}
+
+namespace Microsoft.Windows.AppNotifications { internal static class EspaceDeNoms { } }
