@@ -143,19 +143,6 @@
 		else { fps = 0; compte = 0; }
 	}
 
-	// WebGPU : un adaptateur est-il donné ?
-	let webgpu = null;
-	async function lireWebgpu() {
-		if (webgpu) return webgpu;
-		if (!navigator.gpu) return webgpu = 'absent';
-		try {
-			const a = await navigator.gpu.requestAdapter();
-			const info = a && (a.info || (a.requestAdapterInfo && await a.requestAdapterInfo()));
-			webgpu = a ? 'disponible' + (info && info.vendor ? ' (' + info.vendor + ')' : '') : 'sans adaptateur';
-		} catch (e) { webgpu = 'refusé'; }
-		return webgpu;
-	}
-
 	window.grimoireEffets = {
 		regler(reduits) {
 			effets.reglage = !!reduits;
@@ -163,7 +150,7 @@
 			taillesLueurs(document);
 		},
 		// InfoRendu : moteur, raison, carte, vendeur, logiciel, webgpu, fps, qualite, densite, ecran, fenetre.
-		async info() {
+		info() {
 			if (Date.now() - demandeLe >= 5000) { compte = performance.now(); images = 0; requestAnimationFrame(boucle); }
 			demandeLe = Date.now();
 			const g = lireGpu();
@@ -176,7 +163,7 @@
 				carte: g.carte,
 				vendeur: g.vendeur,
 				logiciel: g.logiciel,
-				webgpu: await lireWebgpu(),
+				webgpu: navigator.gpu ? 'disponible' : 'absent',
 				fps: fps,
 				qualite: reduits ? 0 : 100,
 				densite: Math.round(d * 100) / 100,

@@ -162,7 +162,7 @@
 			base: options.baseUrl || options.base || '', angles: false, choisi: null,
 			paquet: new Set(), vue: { x: 0, y: 0, k: 1 }, dispos: {}, minuteurs: {}
 		};
-		let noeuds = new Map(), liens = [], cadres = [], calcul = new Map();
+		let noeuds = new Map(), liens = [], cadres = [];
 		const elsBloc = new WeakMap();
 
 		const racine = svg('svg', { class: lecture ? 'genea-svg genea-svg-mini' : 'genea-svg', width: '100%', height: '100%' });
@@ -179,8 +179,7 @@
 		// La disposition enregistrée d'une clé : {pos:{id:[x,y]}, plis:{lien:[[x,y]]}, blocs:[…]}.
 		function lire(cle) {
 			if (!s.dispos[cle]) {
-				const tout = (graphe.me && graphe.me.layouts) || {};
-				let d = Array.isArray(tout) ? (tout.find(x => x.key === cle) || {}).data : tout[cle];
+				let d = ((graphe.me && graphe.me.layouts) || {})[cle];
 				if (typeof d === 'string') try { d = JSON.parse(d); } catch (e) { d = null; }
 				s.dispos[cle] = d && typeof d === 'object' ? d : {};
 			}
@@ -211,19 +210,20 @@
 			return noeuds.has(m) ? [m] : [];
 		}
 
-		// Calcule le mode courant, puis pose les places enregistrées par-dessus.
-		function disposer() {
+		// Calcule le mode courant, puis pose les places enregistrées par-dessus
+		// (garder : ceux déjà sur la carte restent où ils sont).
+		function disposer(garder) {
 			const ids = [...noeuds.keys()], v = voisins(ids, liens), c = centres();
 			const r = !ids.length ? { pos: new Map() }
 				: s.mode === 'arbre' ? arbre(ids, v, c, s.sens)
 					: s.mode === 'cercle' ? cercle(ids, v, c)
 						: s.mode === 'blocs' ? blocs(ids, graphe, moiId())
 							: toile(ids, v, c, liens);
-			calcul = r.pos; cadres = r.cadres || [];
+			cadres = r.cadres || [];
 			const d = lecture ? { pos: {} } : dispo();
 			for (const [id, n] of noeuds) {
-				const p = d.pos[id];
-				n.x = p ? p[0] : calcul.get(id).x; n.y = p ? p[1] : calcul.get(id).y;
+				const p = d.pos[id] || (garder && n.el ? [n.x, n.y] : [r.pos.get(id).x, r.pos.get(id).y]);
+				n.x = p[0]; n.y = p[1];
 			}
 		}
 
@@ -234,7 +234,7 @@
 			for (const n of graphe.nodes || []) noeuds.set(n.id, Object.assign({ x: 0, y: 0 }, anciens.get(n.id), { n }));
 			liens = (graphe.edges || []).filter(l => noeuds.has(l.a) && noeuds.has(l.b));
 			for (const id of [...s.paquet]) if (!noeuds.has(id)) s.paquet.delete(id);
-			disposer();
+			disposer(true);
 		}
 
 		// ── Le dessin ─────────────────────────────────────────────────────────
