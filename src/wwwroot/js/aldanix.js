@@ -135,12 +135,12 @@
 	}).observe(racine, { childList: true, subtree: true, attributes: true, attributeFilter: ['data-lueur-taille'] });
 
 	// Les images par seconde, comptées tant que le diagnostic les demande.
-	let images = 0, fps = 0, compte = 0, demandeLe = 0;
+	let images = 0, fps = 0, compte = 0, demandeLe = 0, tourne = false;
 	function boucle(t) {
 		images++;
 		if (t - compte >= 1000) { fps = Math.round(images * 1000 / (t - compte)); images = 0; compte = t; }
 		if (Date.now() - demandeLe < 5000) requestAnimationFrame(boucle);
-		else { fps = 0; compte = 0; }
+		else { fps = 0; tourne = false; }
 	}
 
 	window.grimoireEffets = {
@@ -151,8 +151,8 @@
 		},
 		// InfoRendu : moteur, raison, carte, vendeur, logiciel, webgpu, fps, qualite, densite, ecran, fenetre.
 		info() {
-			if (Date.now() - demandeLe >= 5000) { compte = performance.now(); images = 0; requestAnimationFrame(boucle); }
 			demandeLe = Date.now();
+			if (!tourne) { tourne = true; compte = performance.now(); images = 0; requestAnimationFrame(boucle); }
 			const g = lireGpu();
 			appliquerEffets();
 			const reduits = !!effets.raison;

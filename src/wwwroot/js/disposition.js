@@ -9,7 +9,6 @@
 	const racineDoc = document.documentElement;
 	let net = null, dico = null, ecrans = [], edition = false, ecranVu = null;
 	let etat = null, minuteur = null, prevu = false, calque = null, signature = '', cadres = [];
-	const touches = new WeakSet();
 
 	// Les types de modules qu'on peut ajouter (CanevasPerso).
 	const Types = [
@@ -63,20 +62,28 @@
 		return liste;
 	}
 
+	// Pose (ou retire) une propriété de style ; on ne retire que ce qu'on a posé soi-même.
+	const poses = new WeakMap();
+	function mettre(el, prop, val) {
+		const p = poses.get(el) || new Set();
+		poses.set(el, p);
+		if (val) { el.style.setProperty(prop, val); p.add(prop); }
+		else if (p.delete(prop)) el.style.removeProperty(prop);
+	}
+
 	function habiller(el, b) {
-		if (!b && !touches.has(el)) return;
-		touches.add(el);
+		if (!b && !poses.has(el)) return;
 		b = b || {};
-		const cache = b.cache || b.vers;
+		const cache = b.cache || b.vers, bouge = b.x || b.y;
 		el.classList.toggle('disposition-cache', !!cache);
-		el.style.display = cache && !edition ? 'none' : '';
-		el.style.opacity = cache && edition ? '.35' : '';
-		el.style.transform = b.x || b.y ? 'translate(' + (b.x || 0) + 'px,' + (b.y || 0) + 'px)' : '';
-		el.style.position = b.x || b.y ? 'relative' : '';
-		el.style.zIndex = b.x || b.y ? '2' : '';
-		el.style.width = b.w ? b.w + 'px' : '';
-		el.style.height = b.h ? b.h + 'px' : '';
-		el.style.overflow = b.h ? 'auto' : '';
+		mettre(el, 'display', cache && !edition ? 'none' : '');
+		mettre(el, 'opacity', cache && edition ? '.35' : '');
+		mettre(el, 'transform', bouge ? 'translate(' + (b.x || 0) + 'px,' + (b.y || 0) + 'px)' : '');
+		mettre(el, 'position', bouge ? 'relative' : '');
+		mettre(el, 'z-index', bouge ? '2' : '');
+		mettre(el, 'width', b.w ? b.w + 'px' : '');
+		mettre(el, 'height', b.h ? b.h + 'px' : '');
+		mettre(el, 'overflow', b.h ? 'auto' : '');
 	}
 
 	function appliquer() {
@@ -93,7 +100,7 @@
 		// Un extrait ne montre que son bloc.
 		for (const x of document.querySelectorAll('[data-extrait-source]')) {
 			const bloc = x.getAttribute('data-extrait-bloc');
-			for (const { el, cle } of elements(x)) el.style.display = cle === bloc ? '' : 'none';
+			for (const { el, cle } of elements(x)) mettre(el, 'display', cle === bloc ? '' : 'none');
 		}
 		if (edition) outils();
 	}
