@@ -11,7 +11,7 @@
 		try { DotNet.invokeMethodAsync('Aldanix', nom, ...args).catch(() => { }); } catch (e) { }
 	}
 
-	// ── Le relevé des clics (JournalClics) ────────────────────────────────────
+	// ── Le relevé des clics (JournalClics)
 	// Ce qui a été cliqué, décrit sans jamais lire une saisie.
 	const Cliquables = 'a,button,[role=button],[role=tab],[role=menuitem],[role=radio],[role=checkbox],label,summary,input,select,textarea,[data-clic]';
 
@@ -37,7 +37,7 @@
 		versNet('ClicApp', decrire(el), location.pathname || '/', lien ? lien.href : null);
 	}, true);
 
-	// ── L'activité (Activite.Recente) : au plus un signal toutes les 10 s ──────
+	// ── L'activité (Activite.Recente) : au plus un signal toutes les 10 s
 	let derniere = 0;
 	function activite() {
 		const maintenant = Date.now();
@@ -48,7 +48,7 @@
 	for (const type of ['pointerdown', 'keydown', 'wheel', 'touchstart'])
 		document.addEventListener(type, activite, { capture: true, passive: true });
 
-	// ── Le déplacement de la fenêtre sans bordure ─────────────────────────────
+	// ── Le déplacement de la fenêtre sans bordure
 	// Un appui sur un bandeau data-glisse (hors de ses boutons et champs) déplace la fenêtre.
 	document.addEventListener('mousedown', e => {
 		if (e.button !== 0 || !(e.target instanceof Element)) return;
@@ -58,7 +58,7 @@
 		versNet('DeplacerFenetre');
 	});
 
-	// ── Petits services ────────────────────────────────────────────────────────
+	// ── Petits services
 	// Défile une zone (messages) tout en bas.
 	window.briberixDefilerEnBas = function (el) {
 		if (el) el.scrollTop = el.scrollHeight;
@@ -71,7 +71,7 @@
 		await navigator.clipboard.write([new ClipboardItem({ [blob.type || 'image/png']: blob })]);
 	};
 
-	// ── L'habillage : des classes sur <html> que le CSS suit ──────────────────
+	// ── L'habillage : des classes sur <html> que le CSS suit
 	const racine = document.documentElement;
 
 	// Retire les classes « prefixe… » puis pose prefixe + valeur.
@@ -87,7 +87,7 @@
 		sansBordure(oui) { racine.classList.toggle('sans-bordure', !!oui); }
 	};
 
-	// ── Les effets (lueurs des chandelles et fioles, fumées) ──────────────────
+	// ── Les effets (lueurs des chandelles et fioles, fumées)
 	// Ils sont animés par le CSS ; ici : la taille des lueurs (data-lueur-taille → --lueur-taille)
 	// et la classe effets-reduits quand on les coupe (réglage, système ou rendu logiciel).
 	const effets = { reglage: false, raison: null };

@@ -112,7 +112,7 @@
 	}).observe(document.body || racineDoc, { childList: true, subtree: true });
 	addEventListener('popstate', prevoir);
 
-	// ── Le mode édition : un calque fixe par-dessus la page ───────────────────
+	// ── Le mode édition : un calque fixe par-dessus la page
 	function bouton(texte, titre, parent, action) {
 		const b = document.createElement('button');
 		b.type = 'button'; b.textContent = texte; b.title = titre;

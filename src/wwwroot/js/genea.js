@@ -19,7 +19,7 @@
 	}
 	const dedans = (p, b) => p.x >= b.x && p.x <= b.x + b.w && p.y >= b.y && p.y <= b.y + b.h;
 
-	// ── Les dispositions calculées ─────────────────────────────────────────────
+	// ── Les dispositions calculées
 	// Toutes rendent une Map id → {x, y} (et, pour les blocs, les cadres des groupes).
 
 	function voisins(ids, liens) {
@@ -153,7 +153,7 @@
 		return { pos, cadres };
 	}
 
-	// ── La carte ───────────────────────────────────────────────────────────────
+	// ── La carte
 	function Carte(hote, net, graphe, options, lecture) {
 		options = options || {};
 		const no = ++numero;
@@ -237,7 +237,7 @@
 			disposer(true);
 		}
 
-		// ── Le dessin ─────────────────────────────────────────────────────────
+		// ── Le dessin
 		const cleLien = l => l.a + '|' + l.b + '|' + (l.kind || '');
 		const chemin = new Set(options.chemin || []);
 		const cibles = new Set([].concat(options.cibles || [], options.racines || []));
@@ -358,7 +358,7 @@
 		const trouverBloc = id => dispo().blocs.find(b => b.id === id);
 		const paquet = () => appeler(net, 'Paquet', [...s.paquet]);
 
-		// ── Les gestes ────────────────────────────────────────────────────────
+		// ── Les gestes
 		let geste = null;
 		const monde = e => {
 			const r = racine.getBoundingClientRect();
@@ -495,7 +495,7 @@
 
 		if (lecture) return null;
 
-		// ── Ce que Genea (C#) appelle ─────────────────────────────────────────
+		// ── Ce que Genea (C#) appelle
 		return {
 			donnees(g) { charger(g); dessiner(); },
 			couleurs(id) { const t = teintes()[id] || {}; return { col: t.col || '', ncol: t.ncol || '' }; },
