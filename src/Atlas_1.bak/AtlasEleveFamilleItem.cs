@@ -1,11 +1,5 @@
 using System.Collections.Generic;
 
-using garnevan.Core.Atlas;
-
-using static Aldanix.Maui.Components.lcu.calendrier;
-
-using Services;
-
 namespace garnevan.sydario.com.Services.Api;
 
 public sealed record CalculCoaching(

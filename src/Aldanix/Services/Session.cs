@@ -298,7 +298,7 @@ public sealed class SessionBriberix : IDisposable
             // mais rien n'est gardé. On le dit, au lieu d'annoncer un lien soi-disant créé.
             try
             {
-                await _api.LierCompteAsync(reponse.Jeton, "secondaire");
+                await _api.LierCompteAsync(reponse.Jeton, "secondaire", null);
                 MessageAjout = (true, T.F("{0} est ton smurf : {1} est le compte principal.", nouveau.Nom, depart.Nom));
             }
             catch (ApiErreur e) when(e.Code != "bientot") { MessageAjout = (false, e.Message); }

@@ -4,7 +4,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Web;
-using garnevan.sydario.com.Models;
 
 namespace garnevan.sydario.com.Services.Api;
 

@@ -394,7 +394,7 @@ public class AdminAidants : PageGrimoire
         var q = _equipe.Trim();
         await Agir(async () =>
         {
-            var res = await Api.EquipesAsync(q);
+            var res = await Api.EquipesAsync(q, null);
             var e = res.Elements.FirstOrDefault(x =>
                     string.Equals(x.Nom, q, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(x.Tag, q, StringComparison.OrdinalIgnoreCase))

@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using static garnevan.sydario.com.Components.Grimoire.TexteCups;
-using static garnevan.sydario.com.Services.Api.ApiBriberix;
+using static garnevan.sydario.com.Services.Api.ApiBriberixHttp;
 
 namespace garnevan.sydario.com.Components.Pages;
 

@@ -1,4 +1,3 @@
-using garnevan.sydario.com.Localisation;
 using garnevan.sydario.com.Services.Api;
 
 namespace garnevan.sydario.com.Services;
@@ -39,7 +38,7 @@ public sealed class AssistanceAide
         ICanalAide canal;
         try
         {
-            canal = await _api.RejoindreSessionAideAsync(session.Code);
+            canal = await _api.RejoindreSessionAideAsync(session.Code, false);
         }
         catch
         {

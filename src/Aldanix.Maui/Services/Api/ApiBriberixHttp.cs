@@ -41,7 +41,7 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
         catch (ApiErreur) { /* hors ligne / serveur : on garde ce qu'on affiche */ }
     }
 
-    private async Task<byte[]?> Charger(HttpMethod methode, string route, object? corps, HttpContent? contenu, long? compte, CacheLocal.Copie? copie)
+    private async Task<byte[]?> Charger(HttpMethod methode, string route, object? corps = null, HttpContent? contenu = null, long? compte = null, CacheLocal.Copie? copie = null)
     {
         var methodeCourante = methode;
         var routeCourante = route;

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Text.Json;
-using garnevan.sydario.com.Services.Dialogue;
 
 namespace garnevan.sydario.com.Services.Api;
 

@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using garnevan.sydario.com.Models;
 
 namespace garnevan.sydario.com.Services.Api;
 
@@ -11,13 +10,13 @@ public sealed partial class ApiBriberixHttp
     // Gestion d'équipe : on annule l'invitation en cours, ou on répond à
     // une demande reçue, et on passe la main : la gestion a changé.
     public async Task<EquipeDetail> AnnulerInvitationAsync(long equipeId, long invitationId) =>
-        Gestion(await Envoyer<EquipeDetail>(HttpMethod.Delete, $"equipes/{equipeId}/invitations/{invitationId}"));
+        G(await Envoyer<EquipeDetail>(HttpMethod.Delete, $"equipes/{equipeId}/invitations/{invitationId}"));
 
     public Task DemanderARejoindreAsync(long equipeId, string? message) =>
         Envoyer(HttpMethod.Post, $"equipes/{equipeId}/demandes", new { message });
 
     public async Task<EquipeDetail> RepondreDemandeAsync(long equipeId, long demandeId, bool accepter) =>
-        Gestion(await Envoyer<EquipeDetail>(HttpMethod.Post,
+        G(await Envoyer<EquipeDetail>(HttpMethod.Post,
             $"equipes/{equipeId}/demandes/{demandeId}/{(accepter ? "accepter" : "refuser")}"));
 
     public Task<IReadOnlyList<HistoriqueEquipe>> HistoriqueEquipeAsync(long id) =>
@@ -37,14 +36,14 @@ public sealed partial class ApiBriberixHttp
     }
 
     public async Task<OrganisationDetail> OrganisationAsync(string slug) =>
-        Normaliser(Organisation(await Envoyer<JsonObject>(HttpMethod.Get, "organisations/" + E(slug))));
+        N(Organisation(await Envoyer<JsonObject>(HttpMethod.Get, "organisations/" + E(slug))));
 
     // Les organisations de mes équipes.
     public Task<IReadOnlyList<MonOrganisation>> MesOrganisationsAsync() =>
         Envoyer<IReadOnlyList<MonOrganisation>>(HttpMethod.Get, "moi/organisations");
 
     public async Task<OrganisationDetail> GestionOrganisationAsync(long id) =>
-        Normaliser(Organisation(await Envoyer<JsonObject>(HttpMethod.Get, $"organisations/{id}/gestion")));
+        N(Organisation(await Envoyer<JsonObject>(HttpMethod.Get, $"organisations/{id}/gestion")));
 
     // Remet la réponse du serveur en forme avant de la lire : demandes et
     // invitations enrobées, date et titre des annonces repris.
@@ -151,9 +150,9 @@ public sealed partial class ApiBriberixHttp
             ? Envoyer(HttpMethod.Post, $"tournois-org/{tournoiId}/inscription")
             : Envoyer(HttpMethod.Delete, $"tournois-org/{tournoiId}/inscription");
 
-    public Task<Page<Models.Notification>> NotificationsAsync(
+    public Task<Page<Notification>> NotificationsAsync(
         bool nonLuesSeulement = false, string? curseur = null) =>
-        Envoyer<Page<Models.Notification>>(HttpMethod.Get,
+        Envoyer<Page<Notification>>(HttpMethod.Get,
             "moi/notifications" + Q(("nonLues", nonLuesSeulement ? true : null), ("curseur", curseur)));
 
     public Task MarquerLuesAsync(IReadOnlyList<long>? ids) =>

@@ -1,4 +1,3 @@
-using garnevan.sydario.com.Models.Live;
 
 namespace garnevan.sydario.com.Services.Api;
 public sealed record MatchMien(

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using sydario.Api;
 
 namespace garnevan.sydario.com.Services.Api;
 

@@ -28,7 +28,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
 
     public Task EnvoyerRetourAsync(
         string texte,
-        IReadOnlyList<(string Type, byte[] Contenu)> images,
+        IReadOnlyList<(string Nom, byte[] Octets)> images,
         string sorte = null,
         string page = null) => Faire(() =>
     {

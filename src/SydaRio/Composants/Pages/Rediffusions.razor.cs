@@ -337,7 +337,7 @@ public class Rediffusions : PageGrimoire
 
     protected override async Task ChargerAsync()
     {
-        Page<Rediffusion> page = await Api.RediffusionsAsync(_cup.Length > 0 ? _cup : null);
+        Page<Rediffusion> page = await Api.RediffusionsAsync(_cup.Length > 0 ? _cup : null, null);
         _videos = [.. page.Elements];
         _suivant = page.CurseurSuivant;
 

@@ -151,7 +151,7 @@ public partial class Administration : PageGrimoire
 
     private async Task AjouterAcces()
     {
-        if (await Agir(async () => _acces = await Api.ChangerAccesAppAsync(comptes: _compteAcces.Trim()), T.X("Compte ajouté.")))
+        if (await Agir(async () => _acces = await Api.ChangerAccesAppAsync(ajouter: _compteAcces.Trim()), T.X("Compte ajouté.")))
             _compteAcces = "";
     }
 

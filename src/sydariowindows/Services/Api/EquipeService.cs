@@ -4,10 +4,6 @@ using System.Text.Json.Serialization;
 
 namespace garnevan.sydario.com.Services.Api;
 
-public record JoueurEnAttente(string puuid, string pseudo, string role, string rank, string lol_ingame_name, string lol_ingame_role, string? image, string added, string? added_by_pseudo, string? message, bool? refused, string? one_tricks = null, string? points_forts = null, string? points_faible = null);
-
-public record Banni(string puuid, string pseudo, string reason, string banned_by, string banned_at, string role = "");
-
 public sealed record EquipeDetail(
     EquipeResume Equipe,
     string Description,

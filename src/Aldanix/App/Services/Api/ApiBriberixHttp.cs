@@ -262,6 +262,101 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
 
     private static HttpClient Client => ReseauBriberix.Client;
 
+    /// <summary>
+    /// L'adresse de l'API : celle du site, sauf si la variable d'environnement
+    /// <c>ALDANIX_API</c> en nomme une autre (un serveur de test sur ce poste).
+    /// </summary>
+    public static readonly Uri Base = new(Environment.GetEnvironmentVariable("ALDANIX_API") is { Length: > 0 } autre
+        ? autre.TrimEnd('/') + "/"
+        : $"https://{NavigationSite.Hote}/api/app/v1/");
+
+    /// <summary>Le format des échanges avec le serveur.</summary>
+    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+
+    /// <summary>Les routes lues par la page en cours (voir <c>PageGrimoire</c>).</summary>
+    public static readonly AsyncLocal<HashSet<string>?> Lectures = new();
+
+    private static readonly AsyncLocal<bool> _forcer = new();
+    private static DateTimeOffset _derniereEcriture;
+    private static readonly ConcurrentDictionary<long, string> EnCours = new();
+    private readonly ConcurrentDictionary<(long, string), DateTimeOffset> _revalide = new();
+
+    /// <summary>Les routes où de l'argent change de main : jamais envoyées deux fois.</summary>
+    private static readonly System.Text.RegularExpressions.Regex RoutesArgent =
+        new(@"(acheter|payer|paiements?|redevance|billets|dons?|rembourser|commandes?|stripe)(/|$)");
+
+    /// <summary>Une requête toute neuve à chaque tentative, avec le jeton et la copie en cache.</summary>
+    private HttpRequestMessage Construire(HttpMethod methode, string route, object? corps, HttpContent? contenu, CacheLocal.Copie? copie)
+    {
+        var requete = new HttpRequestMessage(methode, new Uri(Base, route))
+        {
+            Content = contenu ?? (corps is null ? null : System.Net.Http.Json.JsonContent.Create(corps, corps.GetType(), options: Json)),
+        };
+        if (_jeton is not null) requete.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _jeton);
+        AjouterEnTetes(requete);
+        if (copie?.Etag is { } etag) requete.Headers.TryAddWithoutValidation("If-None-Match", etag);
+        return requete;
+    }
+
+    public void Dispose()
+    {
+        _flux?.Cancel();
+        _flux?.Dispose();
+        _flux = null;
+    }
+
+    /// <summary>Retire la requête des requêtes en cours quand elle se termine.</summary>
+    private sealed class Suivi(long id) : IDisposable
+    {
+        public void Dispose() => EnCours.TryRemove(id, out _);
+    }
+
+    /// <summary>Remet un réglage comme il était.</summary>
+    private sealed class Retour(Action retour) : IDisposable
+    {
+        public void Dispose() => retour();
+    }
+
+    /// <summary>Le corps d'une réponse d'erreur du serveur.</summary>
+    private sealed record Enveloppe(Enveloppe.Detail? Erreur)
+    {
+        public sealed record Detail(string? Code, string? Message, string? Field);
+    }
+
+    // ---- Try-outs, objectifs gardés et notes d'équipe ----
+
+    public Task<ListeTryouts> TryoutsAsync() => Envoyer<ListeTryouts>(HttpMethod.Get, "try-outs");
+    public Task<JoueursATester> JoueursATesterAsync() => Envoyer<JoueursATester>(HttpMethod.Get, "try-outs/joueurs");
+    public Task<DetailTryout> CreerTryoutAsync(NouveauTryout tryout) => Envoyer<DetailTryout>(HttpMethod.Post, "try-outs", tryout);
+    public Task<DetailTryout> TryoutAsync(long id) => Envoyer<DetailTryout>(HttpMethod.Get, $"try-outs/{id}");
+    public Task<DetailTryout> AvisTryoutAsync(long id, string verdict, string commentaire, IReadOnlyList<int> objectifs) =>
+        Envoyer<DetailTryout>(HttpMethod.Post, $"try-outs/{id}/avis", new { verdict, commentaire, objectifs });
+    public Task<DetailTryout> RelierPartieTryoutAsync(long id, string partie) =>
+        Envoyer<DetailTryout>(HttpMethod.Post, $"try-outs/{id}/parties", new { partie });
+    public Task<DetailTryout> DelierPartieTryoutAsync(long id, string partie) =>
+        Envoyer<DetailTryout>(HttpMethod.Delete, $"try-outs/{id}/parties/{E(partie)}");
+    public Task<DetailTryout> DeciderTryoutAsync(long id, string decision) =>
+        Envoyer<DetailTryout>(HttpMethod.Post, $"try-outs/{id}/decision", new { decision });
+    public Task<IReadOnlyList<ObjectifsGardes>> GarderObjectifsAsync(long equipe, string nom, IReadOnlyList<string> lignes) =>
+        Envoyer<IReadOnlyList<ObjectifsGardes>>(HttpMethod.Post, $"equipes/{equipe}/objectifs", new { nom, lignes });
+    public Task SupprimerObjectifsGardesAsync(long id) => Envoyer(HttpMethod.Delete, $"objectifs/{id}");
+    public Task<NotesEquipe> NotesEquipeAsync(long equipe, long joueur) => Envoyer<NotesEquipe>(HttpMethod.Get, $"equipes/{equipe}/notes/{joueur}");
+    public Task<NotesEquipe> AjouterNoteEquipeAsync(long equipe, long joueur, string texte) =>
+        Envoyer<NotesEquipe>(HttpMethod.Post, $"equipes/{equipe}/notes/{joueur}", new { texte });
+    public Task SupprimerNoteEquipeAsync(long id) => Envoyer(HttpMethod.Delete, $"notes/{id}");
+
+    // ---- Commandes, organisations et pont vers le site ----
+
+    public async Task<string> ConfirmerAdresseCommandeAsync(long id, string adresse) =>
+        (string?)(await Envoyer<JsonObject>(HttpMethod.Put, $"moi/commandes/{id}/adresse", new { adresse }))?["adresse"] ?? adresse;
+    public async Task<IReadOnlyList<PaiementRecuOrg>> HistoriquePaiementsOrgAsync(long organisationId) =>
+        await Envoyer<IReadOnlyList<PaiementRecuOrg>>(HttpMethod.Get, $"organisations/{organisationId}/paiements/historique") ?? [];
+    public Task ChangerReglementsOrgAsync(long organisationId, string? conditions, string? reglement) =>
+        Envoyer(HttpMethod.Put, $"organisations/{organisationId}/reglements", new { conditions, reglement });
+    public Task<ResultatAchat> InscriptionTournoiOrgAsync(long tournoiId, bool accepteConditions) =>
+        Envoyer<ResultatAchat>(HttpMethod.Post, $"tournois-org/{tournoiId}/inscription", new { accepteConditions });
+    public Task<PontSite> PontAsync(string vers) => Envoyer<PontSite>(HttpMethod.Post, "auth/pont", new { vers });
+
     private static void AjouterEnTetes(HttpRequestMessage requete)
     {
         requete.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(T.Langue));

@@ -100,15 +100,15 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         var liste = new List<Invitation>();
         foreach (var e in _m.Equipes.Values)
             if (e.Invitations.TryGetValue(_m.MoiId, out var quand))
-                liste.Add(new Invitation($"equipe:{e.Id}", "equipe", new Blason(e.Id, e.Slug, e.Nom, e.Tag, e.Logo),
+                liste.Add(new Invitation($"equipe:{e.Id}", "equipe", new OrganisationResume(e.Id, e.Slug, e.Nom, e.Tag, e.Logo),
                     e.Nom + " t'invite à rejoindre son effectif.", quand));
         foreach (var o in _m.Organisations.Values)
         {
             if (o.InvitationsJoueurs.Contains(_m.MoiId))
-                liste.Add(new Invitation($"organisation_joueur:{o.Id}", "organisation_joueur", new Blason(o.Id, o.Slug, o.Nom, o.Tag, null),
+                liste.Add(new Invitation($"organisation_joueur:{o.Id}", "organisation_joueur", new OrganisationResume(o.Id, o.Slug, o.Nom, o.Tag, null),
                     o.Nom + " t'invite à titre personnel. Tu gardes ton équipe.", DateTimeOffset.UtcNow.AddHours(-3)));
             if (_m.EquipeDuMoi is { } eq && o.InvitationsEquipes.Contains(eq.Id))
-                liste.Add(new Invitation($"organisation_equipe:{o.Id}", "organisation_equipe", new Blason(o.Id, o.Slug, o.Nom, o.Tag, null),
+                liste.Add(new Invitation($"organisation_equipe:{o.Id}", "organisation_equipe", new OrganisationResume(o.Id, o.Slug, o.Nom, o.Tag, null),
                     o.Nom + " invite ton équipe " + eq.Nom + ".", DateTimeOffset.UtcNow.AddHours(-1)));
         }
         liste.AddRange(_invitationsJoutes);

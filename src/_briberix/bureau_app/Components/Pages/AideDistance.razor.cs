@@ -289,7 +289,7 @@ public class AideDistance : PageGrimoire, IAsyncDisposable
             return;
         }
         ICanalAide canal = null;
-        if (!await Agir(async () => canal = await Api.RejoindreSessionAideAsync(code)))
+        if (!await Agir(async () => canal = await Api.RejoindreSessionAideAsync(code, true)))
         {
             return;
         }

@@ -1,4 +1,3 @@
-using garnevan.sydario.com.Models.Admin;
 using Microsoft.AspNetCore.Components.Forms;
 
 namespace garnevan.sydario.com.Services.Api.Simulation;

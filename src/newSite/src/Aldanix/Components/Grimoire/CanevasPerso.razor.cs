@@ -539,7 +539,7 @@ public class CanevasPerso : ComponentBase, IDisposable
                         _stats = await Api.StatistiquesJoueurAsync(moi.NomUtilisateur);
                         break;
                     case "missives":
-                        _missives = (await Api.NotificationsAsync(lu: true)).Elements;
+                        _missives = (await Api.NotificationsAsync(nonLuesSeulement: true)).Elements;
                         break;
                     case "amisqc":
                         _amisQc = (await Api.AmisBriberixAsync()).Where(a => a.Qc).ToList();

@@ -299,7 +299,7 @@ public class Bourse : PageGrimoire
     {
         var nombre = NombreReserve(cup);
         ResultatAchat? r = null;
-        if (await Agir(async () => r = await Api.ReserverBilletsAsync(cup, nombre)))
+        if (await Agir(async () => r = await Api.ReserverBilletsAsync(cup, nombre, false)))
         {
             await Regler(r!, T.F("{0} billet(s) en réserve.", nombre), "/tableau?tab=billets");
         }
