@@ -17,8 +17,8 @@ public sealed record EquipeResume(
 	bool RecruteOuvert = false,
 	OrganisationResume? Organisation = null);
 
-/// <summary>Un membre d'équipe : son rôle (« main » ou remplaçant), son poste, s'il est invité.</summary>
-public sealed record Membre(JoueurResume Joueur, string Role, bool Invite, string Poste);
+/// <summary>Un membre d'équipe : son rôle (« main » ou remplaçant), s'il est capitaine ou invité, son poste.</summary>
+public sealed record Membre(JoueurResume Joueur, string Role, bool Capitaine, bool Invite, string Poste);
 
 /// <summary>Une chaîne en direct d'un joueur.</summary>
 public sealed record Diffusion(

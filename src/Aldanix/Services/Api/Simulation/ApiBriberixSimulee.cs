@@ -10,7 +10,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             ?? throw Refus("introuvable", "Équipe introuvable : écris son nom ou son tag.", 404, "equipe");
         if (cible.OrgId == org.Id) throw Refus("deja_dans_org", "Cette équipe fait déjà partie de l'organisation.", 409, "equipe");
         org.InvitationsEquipes.Add(cible.Id);
-        return DetailOrg(org, vu: true);
+        return DetailOrg(org, gestion: true);
     });
 
     public Task<OrganisationDetail> RetirerEquipeAsync(long organisationId, long equipeId) => Faire(() =>
@@ -23,7 +23,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 throw Refus("equipe_du_chef", "L'équipe du chef reste dans l'organisation.", 422);
             eq.OrgId = null;
         }
-        return DetailOrg(org, vu: true);
+        return DetailOrg(org, gestion: true);
     });
 
     public Task<OrganisationDetail> InviterJoueurOrganisationAsync(long organisationId, string joueur) => Faire(() =>
@@ -33,7 +33,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             ?? throw Refus("joueur_introuvable", "Joueur introuvable. Écris son nom d'utilisateur ou son Riot ID (Nom#TAG).", 404, "joueur");
         if (org.Joueurs.Contains(cible.Id)) throw Refus("deja_membre", "Ce joueur fait déjà partie de l'organisation.", 409, "joueur");
         org.InvitationsJoueurs.Add(cible.Id); // une invitation personnelle ne change pas l'équipe d'origine
-        return DetailOrg(org, vu: true);
+        return DetailOrg(org, gestion: true);
     });
 
     public Task<OrganisationDetail> RetirerJoueurOrganisationAsync(long organisationId, long joueurId) => Faire(() =>
@@ -41,7 +41,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         var org = joueurId == _m.MoiId ? OrgOu404(organisationId) : CommeChef(organisationId);
         org.Joueurs.Remove(joueurId);
         org.InvitationsJoueurs.Remove(joueurId);
-        return DetailOrg(org, vu: org.ChefId == _m.MoiId);
+        return DetailOrg(org, gestion: org.ChefId == _m.MoiId);
     });
 
     public Task QuitterOrganisationAsync(long organisationId) => Faire(() =>
@@ -271,24 +271,6 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
 
     public Task<IReadOnlyList<Recherche>> RecherchesAsync() =>
         Faire<IReadOnlyList<Recherche>>(() => _m.Recherches.Where(r => r.FermeLe > DateTimeOffset.UtcNow).OrderBy(r => r.Heure).ToList());
-
-    public Task<Recherche> PublierRechercheAsync(NouvelleRecherche n) => Faire(() =>
-    {
-        var r = new Recherche(_m.Nouvel(), "ouverte", DateTimeOffset.UtcNow, _m.Nouvel(),
-            _m.ResumeJoueur(_m.MoiId), n.Equipe.Trim(), n.Poste, n.Heure, n.Note.Trim(), null, DateTimeOffset.UtcNow.AddDays(7));
-        _m.Recherches.Add(r);
-        return r;
-    });
-
-    public Task<Recherche> RepondreRechercheAsync(long id, string poste) => Faire(() =>
-    {
-        var r = RechercheOu404(id);
-        if (r.Auteur.Id == _m.MoiId) throw Refus("soi", "C'est ta propre recherche.", 422);
-        if (r.Reponses.Any(x => x.Joueur.Id == _m.MoiId)) throw Refus("deja_repondu", "Tu as déjà répondu.", 409);
-        r = r with { Reponses = [.. r.Reponses, new ReponseRecherche(_m.ResumeJoueur(_m.MoiId), poste)] };
-        RemplacerRecherche(r);
-        return r;
-    });
 
     public Task FermerRechercheAsync(long id) => Faire(() =>
     {

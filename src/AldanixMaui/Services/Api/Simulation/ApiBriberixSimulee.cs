@@ -12,7 +12,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public bool DomaineBientot(string domaine) => false;
     public ApiBriberixSimulee Simulee => this;
 
-    public ApiBriberixSimulee(SurveillantLol surveillant) => iny = surveillant;
+    public ApiBriberixSimulee(SurveillantLol surveillant) => _lol = surveillant;
 
     // ---------------------------------------------------------------------------
     public void Synchroniser(Moi moi)
@@ -267,7 +267,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         if (string.IsNullOrWhiteSpace(d.RiotId) || !d.RiotId.Contains('#')) throw Refus("riot_id_invalide", "Ce Riot ID est incomplet (il faut Nom#TAG).", 400);
         if (string.Equals(d.RiotId, _m.Moi.RiotId, StringComparison.OrdinalIgnoreCase) || _m.Secondaires.Any(s => string.Equals(s.RiotId, d.RiotId, StringComparison.OrdinalIgnoreCase))) throw Refus("deja_lie", "Ce compte Riot est déjà lié à ton profil.", 409);
         if (_m.Secondaires.Count >= 5) throw Refus("trop_de_comptes", "Tu as déjà 5 comptes secondaires.", 422);
-        var actuelle = iny.Etat.Compte?.IconeId ?? -1;
+        var actuelle = _lol.Etat.Compte?.IconeId ?? -1;
         // Jamais la même icône que le compte en cours de connexion : c'est tout l'objet de la preuve.
         var icone = Enumerable.Range(0, 29).Where(i => i != actuelle).ElementAt(Random.Shared.Next(28));
         return _m.LiaisonEnAttente = new LiaisonEnAttente(0, d.RiotId, icone, d.Serveur, DateTimeOffset.UtcNow);

@@ -29,7 +29,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                  ?? throw Refus("introuvable", "Cette demande de liaison n'existe plus.", 404);
             if (atte.Id != id)
                 throw Refus("introuvable", "Cette demande de liaison n'existe plus.", 404);
-            var compte = iny.Etat.Compte;
+            var compte = _lol.Etat.Compte;
             var compteNom = compte is null ? null
                 : string.IsNullOrEmpty(compte.Tag) ? compte.NomDeJeu : compte.NomDeJeu + "#" + compte.Tag;
             if (compte is null
@@ -37,7 +37,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 || compte.IconeId != atte.IconeDemandee)
                 throw Refus("icone_pas_encore_changee", "L'icône demandée n'est pas encore visible sur ton compte.", 409);
 
-            var rangs = iny.Etat.Rangs.Select(r => new Rang(r.File, r.Palier, r.Division,
+            var rangs = _lol.Etat.Rangs.Select(r => new Rang(r.File, r.Palier, r.Division,
                 r.Points, r.Victoires, r.Defaites)).ToList();
             var entree = new CompteRiotLie(_m.Nouvel(), null, atte.RiotId, atte.Serveur ?? "na1",
                 compte.Niveau, compte.IconeId, rangs, true, DateTimeOffset.UtcNow);
@@ -158,38 +158,6 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             .OrderBy(j => j.Affiche)
             .Select(j => _m.ResumeJoueur(j.Id)).ToList(), null));
     }
-    #region Profil
-
-    public Task<ProfilJoueur> ProfilAsync(string nomUtilisateur) => Faire(() =>
-    {
-        var j = _m.Joueur(nomUtilisateur);
-        return new ProfilJoueur(
-            _m.Resume(j),
-            j.Presentation,
-            j.Poste,
-            j.PosteAlt,
-            j.Recherche,
-            [.. j.Favoris
-                .Where(n => _m.Champions.ContainsKey(n))
-                .Select(n => _m.Champ(n))],
-            _m.Trophees(j).ToList(),
-            [.. _m.EquipesDe(j.Id)
-                .Where(e => e.Modo != "invisible" || j.Id == _m.MoiId)
-                .Select(_m.ResumePourProfil)],
-            _palette.TryGetValue(j.Id, out var p) ? p : null,
-            JsonDocument.Parse("{\"banniereIllustation\":null,\"theme\":null}")
-                .RootElement,
-            [.. j.KnownRattus],
-            JsonDocument.Parse("{\"fond\":null,\"bordure\":null,\"emoji\":null}")
-                .RootElement,
-            JsonDocument.Parse("{\"texte\":null,\"picto\":null}")
-                .RootElement,
-            default,
-            JsonDocument.Parse("[]").RootElement
-        );
-    });
-    #endregion
-
     #region Équipes : stade GET.2
 
     private EquipeS EquipeOu404(long id)

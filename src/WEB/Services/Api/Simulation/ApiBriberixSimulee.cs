@@ -31,7 +31,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             var e = _m.Equipes.Values.FirstOrDefault(x => string.Equals(x.Code, code.Trim(), StringComparison.OrdinalIgnoreCase))
                     ?? throw Refus("code_invalide", "Ce code d'invitation ne correspond à aucune équipe.", 404, "code");
             Ajouter(e, _m.MoiId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     private void Ajouter(EquipeS e, long joueur)
@@ -105,7 +105,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 throw Refus("equipe_pleine", "L'équipe a déjà 5 joueurs principaux. Passe d'abord un principal en remplaçant.", 422);
             m.Role = role;
             Historique(e, joueurId, "role", _m.MoiId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<EquipeDetail> CederCapitanatAsync(long equipeId, long joueurId)
@@ -116,7 +116,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             foreach (var x in e.Membres) x.Capitaine = false;
             m.Capitaine = true;
             Historique(e, joueurId, "capitaine", _m.MoiId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<EquipeDetail> RetirerMembreAsync(long equipeId, long joueurId)
@@ -129,7 +129,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 throw Refus("alignement_fige", "Ta Cup est en cours : un joueur principal ne peut pas être retiré.", 422);
             e.Membres.Remove(m);
             Historique(e, joueurId, "retrait", _m.MoiId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<EquipeDetail> BannirAsync(long equipeId, long joueurId)
@@ -142,7 +142,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             e.Membres.RemoveAll(m => m.JoueurId == joueurId);
             e.Bannis.Add((joueurId, _m.MoiId, DateTimeOffset.UtcNow));
             Historique(e, joueurId, "banni", _m.MoiId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<EquipeDetail> LeverBannissementAsync(long equipeId, long joueurId)
@@ -151,7 +151,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             var e = CommeCapitaine(equipeId);
             e.Bannis.RemoveAll(b => b.JoueurId == joueurId);
             Historique(e, joueurId, "debanni", _m.MoiId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<EquipeDetail> InviterJoueurAsync(long equipeId, string joueur)
@@ -163,7 +163,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             if (e.Membres.Any(m => m.JoueurId == cible.Id && !m.Invite)) throw Refus("deja_membre", cible.Affiche + " fait déjà partie de l'équipe.", 409, "joueur");
             if (e.Invitations.ContainsKey(cible.Id)) throw Refus("deja_invite", cible.Affiche + " est déjà invité.", 409, "joueur");
             e.Invitations[cible.Id] = DateTimeOffset.UtcNow;
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<EquipeDetail> AnnulerInvitationAsync(long equipeId, long joueurId)
@@ -171,7 +171,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         {
             var e = CommeCapitaine(equipeId);
             e.Invitations.Remove(joueurId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task DemanderARejoindreAsync(long equipeId, string message)
@@ -190,7 +190,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             var e = CommeCapitaine(equipeId);
             if (!e.Demandes.Remove(joueurId)) throw Refus("introuvable", "Cette demande n'existe plus.", 404);
             if (accepter) Ajouter(e, joueurId);
-            return Detail(e, vueGestion: true);
+            return Detail(e, gestion: true);
         });
 
     public Task<IReadOnlyList<HistoriqueEquipe>> HistoriqueEquipeAsync(long id)

@@ -26,7 +26,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     MondeSimule _m = MondeSimule.Neuf();
     // Discord : connexions initiées, défis reçus, amis
     readonly Dictionary<string, string> _connexionsEnCours = new();
-    readonly Dictionary<string, (long Joueur, string Courte)> _defis = new();
+    readonly Dictionary<string, (long Joueur, string Courriel)> _defis = new();
     readonly List<AmiBriberix> _amisBriberix = [];
     bool _demandeFamille;
     bool _nePasMInviter;
@@ -36,7 +36,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     readonly List<Invitation> _invitationsJoutes = new();
     // Images par version et canal
     readonly Dictionary<(string Version, string Canal), Dictionary<string, string>> _images = new();
-    readonly Dictionary<(string Place, int X, int Y), string> _mesPlaces = new();
+    readonly Dictionary<(string Cup, int Tour, int Idx), string> _mesPlaces = new();
     // Rediffusions des cups
     readonly List<Rediffusion> _videos = [];
     long _prochaineVideo;
@@ -446,18 +446,6 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         }, true);
     }
 
-    public Task<ResumeRecherches> ResumeRecherchesAsync(string? poste = null, string? cup = null, string? disponibilite = null)
-    {
-        return Faire(() =>
-        {
-            List<DisponibleCalendrier>? candidats = DisponiblesDu(SortesCalendrier.Recherches, DateOnly.FromDateTime(DateTime.Today))
-                .Where(x => (poste is null || x.Postes.Contains(poste) || (x.Besoins is { } b && b.Any(v => v.EndsWith(poste))))
-                    && (cup is null || x.Equipe?.Cup == cup)
-                    && (disponibilite is null || Disponibles.UnCreneau(disponibilite).Count == 0 || Disponibles.SePresentent(disponibilite, Disponibles.Actives(x.Creneaux)))).ToList();
-            return new ResumeRecherches(candidats.Count(x => x.Joueur is not null), candidats.Count(x => x.Equipe is not null));
-        }, true);
-    }
-
     // La session d'aide à distance : un code à six chiffres, valable trente minutes
     public Task<SessionAide> OuvrirSessionAideAsync()
     {
@@ -504,10 +492,10 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         return Faire(() =>
         {
             _chaines = new ChainesParService(
-                ChaineModifiee(c.Twitch, _chaines.Twitch, "twitch", "https://www.twitch.tv/"),
-                ChaineModifiee(c.Kick, _chaines.Kick, "kick", "https://kick.com/"),
-                ChaineModifiee(c.Youtube, _chaines.Youtube, "youtube", ""),
-                ChaineModifiee(c.Facebook, _chaines.Facebook, "facebook", "https://www.facebook.com/"));
+                LireChaine(c.Twitch, _chaines.Twitch, "twitch", "https://www.twitch.tv/"),
+                LireChaine(c.Kick, _chaines.Kick, "kick", "https://kick.com/"),
+                LireChaine(c.Youtube, _chaines.Youtube, "youtube", ""),
+                LireChaine(c.Facebook, _chaines.Facebook, "facebook", "https://www.facebook.com/"));
             return new MesChaines(_chaines, AideChaines);
         }, true);
     }

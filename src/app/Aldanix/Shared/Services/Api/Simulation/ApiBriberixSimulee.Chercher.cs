@@ -2,9 +2,8 @@ namespace garnevan.sydario.com.Services.Api.Simulation;
 
 public sealed partial class ApiBriberixSimulee
 {
-    public Task<ResumeRecherches> ObtenirResumeRecherchesAsync(string? cup, string? poste, string? disponibilite)
+    public Task<ResumeRecherches> ResumeRecherchesAsync(string? poste = null, string? cup = null, string? disponibilite = null) => Faire(() =>
         {
-            Auth();
 
             bool Contient(params string[] p) => poste is null || p.Contains(poste);
 
@@ -41,30 +40,16 @@ public sealed partial class ApiBriberixSimulee
                 .Select(AvecDroits)
                 .ToList();
 
-            return _t.Async(new ResumeRecherches(
+            return new ResumeRecherches(
                 new GroupeRecherche<JoueurQuiCherche>(solo.Count, solo),
                 new GroupeRecherche<JoueurQuiCherche>(dispo.Count, dispo),
                 new GroupeRecherche<EquipeQuiCherche>(equipes.Count, equipes),
                 new GroupeRecherche<Recherche>(mqr.Count, mqr),
-                new GroupeRecherche<Scrim>(scrims.Count, scrims)));
-        }
+                new GroupeRecherche<Scrim>(scrims.Count, scrims));
+        });
 
-        public Task<Scrim> AnnulerScrimAsync(long id)
+        public Task<Recherche> PublierRechercheAsync(NouvelleRecherche n) => Faire(() =>
         {
-            Auth();
-            Scrim s = AvecDroits(ScrimOu404(id));
-            if (!s.Peut.Annuler) throw Refus("annulation_impossible", "Tu ne peux pas annuler ce scrim.", 403);
-
-            s = s with { Etat = "annule" };
-            // Remplaçant désisté → le scrim sur pied redevient ouvert.
-            if (s.Hote.Id != _m.EquipeDuMoi.Id) s = s with { Etat = "ouvert", Invite = null };
-            RemplacerScrim(s);
-            return _t.Async(AvecDroits(s));
-        }
-
-        public Task<Recherche> PublierRechercheAsync(NouvelleRecherche n)
-        {
-            Auth();
             if (!_m.Moi.Verifie) throw Refus("riot_requis", "Lie d'abord ton compte Riot pour publier une recherche.", 403);
             if (n.Postes.Count == 0) throw Refus("postes", "Coche au moins un poste recherché.", 400, "postes");
             int max = n.Mode == "solo" ? 1 : 4;
@@ -84,18 +69,17 @@ public sealed partial class ApiBriberixSimulee
                 n.Quand, quand, n.EloMin, n.EloMax, n.Note.Trim(), [],
                 quand.AddHours(2));
             _m.Recherches.Add(r);
-            return _t.Async(r);
-        }
+            return r;
+        });
 
-        public Task<Recherche> ReagirRechercheAsync(long id, string poste)
+        public Task<Recherche> RepondreRechercheAsync(long id, string poste) => Faire(() =>
         {
-            Auth();
             Recherche r = RechercheOu404(id);
             if (r.Auteur.Id == _m.MoiId) throw Refus("sa_recherche", "C'est ta propre recherche.", 409);
             if (r.Reponses.Any(x => x.Joueur.Id == _m.MoiId)) throw Refus("deja_repondu", "Tu as déjà répondu à cette recherche.", 409);
 
             r = r with { Reponses = [.. r.Reponses, new ReponseRecherche(_m.ResumeJoueur(_m.MoiId), poste, false)] };
             _m.Recherches[_m.Recherches.IndexOf(RechercheOu404(id))] = r;
-            return _t.Async(r);
-        }
+            return r;
+        });
 }

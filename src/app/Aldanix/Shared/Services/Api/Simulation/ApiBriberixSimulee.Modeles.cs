@@ -44,9 +44,9 @@ sealed class EquipeS
     public int Tier;
     public string? Logo;
     public Dictionary<long, DateTimeOffset> Invitations = [], Demandes = [];
-    public List<(long coupable, long visee, DateTimeOffset le)> Bannis = [];
+    public List<(long JoueurId, long ParId, DateTimeOffset Le)> Bannis = [];
     public List<Annonce> Annonces = [];
-    public List<(long casier, string action, long? par, DateTimeOffset le)> Historique = [];
+    public List<(long Joueur, string Evenement, long? Acteur, DateTimeOffset Quand)> Historique = [];
 }
 
 /// <summary>Organisation en mémoire.</summary>
@@ -60,7 +60,7 @@ sealed class OrgS
     public List<Annonce> Annonces = [];
     public string Webhook = "";
     public string Charte = "", PagePresentation = "";
-    public List<(long id, string nom, string date, DateTimeOffset le, string resultat, HashSet<long> equipes)> Tournois = [];
+    public List<(long Id, string Nom, string? Image, DateTimeOffset Le, string Statut, HashSet<long> EquipesInscrites)> Tournois = [];
 }
 
 /// <summary>Notification en mémoire.</summary>

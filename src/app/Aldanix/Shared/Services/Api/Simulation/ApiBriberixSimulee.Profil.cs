@@ -2,9 +2,8 @@ namespace garnevan.sydario.com.Services.Api.Simulation;
 
 public sealed partial class ApiBriberixSimulee
 {
-    public Task<ProfilJoueur> ObtenirProfilJoueurAsync(string nomUtilisateur)
+    public Task<ProfilJoueur> ProfilAsync(string nomUtilisateur) => Faire(() =>
         {
-            Auth();
             JoueurS j = _m.Joueurs.Values.FirstOrDefault(x => x.Nom == nomUtilisateur)
                         ?? throw Refus("introuvable", "Ce joueur est introuvable.", 404);
             // Un profil masqué rend la même erreur que l'inexistant.
@@ -27,7 +26,8 @@ public sealed partial class ApiBriberixSimulee
                     ? [new(eq[0].Cup, "2026-W41", 2, _m.ResumeEquipe(eq[0].Id))]
                     : [],
                 Liens: j.Id % 4 == 0 ? [new("twitch", "Ma chaîne", $"https://twitch.tv/{j.Nom}")] : [],
-                Discord: j.DiscordVisible || j.Id == _m.MoiId ? j.Discord : null);
-            return _t.Async(profil);
-        }
+                Discord: j.DiscordVisible || j.Id == _m.MoiId ? j.Discord : null,
+                EnDirect: null);
+            return profil;
+        });
 }
