@@ -57,3 +57,16 @@ public sealed record PartieEnCours(string File, string Carte, TimeSpan? Duree,
 
 public sealed record MembreLobby(string Nom, string Puuid, long SummonerId, int IconeId,
         bool EstChef, bool EstMoi, string Poste1, string Poste2, string? RiotId = null);
+
+/// <summary>Ce que voit l'application du client : fermé, ouvert sans compte, ou connecté.</summary>
+public enum EtatClient { Ferme, SansCompte, Connecte }
+
+/// <summary>Le compte connecté au client (lol-summoner/v1/current-summoner).</summary>
+/// <param name="Tag">Vide pour un compte masqué.</param>
+/// <param name="AdresseIcone">L'image de l'icône de profil, sur Data Dragon.</param>
+public sealed record CompteRiot(string Puuid, long SummonerId, string NomDeJeu, string Tag,
+        int Niveau, int IconeId, string AdresseIcone)
+{
+    /// <summary>« Nom#Tag ».</summary>
+    public string RiotId => Tag.Length > 0 ? $"{NomDeJeu}#{Tag}" : NomDeJeu;
+}

@@ -2,7 +2,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.IO.Pipes;
 using System.Collections.Concurrent;
-using Seed;
 
 namespace garnevan.sydario.com.Services.Lcu;
 

@@ -5,7 +5,7 @@ using garnevan.sydario.com.Components.Ornements;
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.Services.Api;
 using garnevan.sydario.com.Services.Api.Simulation;
-using garnevan.sydario.com.Services.DataDragon;
+using static garnevan.sydario.com.Services.DataDragon;
 using garnevan.sydario.com.Services.Lcu;
 
 namespace garnevan.sydario.com.Components.Pages;

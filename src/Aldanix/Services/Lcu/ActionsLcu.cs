@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Text.Json.Nodes;
-using garnevan.sydario.com.Models;
 
 namespace garnevan.sydario.com.Services.Lcu;
 

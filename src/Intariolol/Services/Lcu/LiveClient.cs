@@ -6,9 +6,9 @@ namespace garnevan.sydario.com.Services.Lcu;
 /// Client de la Live Client Data API : le serveur local du jeu (port 2999, certificat
 /// auto-signé comme le LCU). Sert à récupérer les joueurs d'une partie EN COURS.
 /// </summary>
-public sealed class LiveClient : IDisposable
+public sealed class LiveClient(Uri adresse) : IDisposable
 {
-    private readonly HttpClient _http = LcuClient.CreerHttp(new Uri("https://127.0.0.1:2999/"));
+    private readonly HttpClient _http = LcuClient.CreerHttp(adresse);
 
     /// <summary>
     /// Le joueur actif + les participants + le temps écoulé. Null quand rien ne tourne

@@ -139,6 +139,12 @@ public class Parametres
 
     public bool NotifierDebutFinPartie { get; set; } = true;
 
+    /// <summary>Le dossier de League of Legends, où le client écrit son lockfile.</summary>
+    public string DossierLol { get; set; } = @"C:\Riot Games\League of Legends";
+
+    /// <summary>L'adresse de l'API de la partie en cours (Live Client Data).</summary>
+    public string AdresseJeu { get; set; } = "https://127.0.0.1:2999/";
+
     public bool EffetsReduits { get; set; }
 
     [JsonIgnore]
