@@ -21,7 +21,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         return new MesBillets(cups, SemaineCourante(), true, false, 99, 9,
             _billets.Select(b => new BilletCup(b.Key, b.Value, cups.FirstOrDefault(c => c.Cle == b.Key)?.Nom, "Billet de la semaine")).ToList(),
             null, new[] { new PrixJoueur(_m.ResumeJoueur(_m.MoiId), true, null, prix) }, null,
-            new ReserveBillets(_reserve), false, _soldeJetons);
+            new ReserveBillets(_reserve, new Dictionary<string, int>()), false, _soldeJetons);
     }, true);
 
     /// <summary>Devis du tirage simulé (pas de coéquipiers en démo).</summary>

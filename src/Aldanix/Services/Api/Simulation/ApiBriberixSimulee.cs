@@ -101,15 +101,15 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         foreach (var e in _m.Equipes.Values)
             if (e.Invitations.TryGetValue(_m.MoiId, out var quand))
                 liste.Add(new Invitation($"equipe:{e.Id}", "equipe", new OrganisationResume(e.Id, e.Slug, e.Nom, e.Tag, e.Logo),
-                    e.Nom + " t'invite à rejoindre son effectif.", quand));
+                    e.Nom + " t'invite à rejoindre son effectif.", quand, null));
         foreach (var o in _m.Organisations.Values)
         {
             if (o.InvitationsJoueurs.Contains(_m.MoiId))
                 liste.Add(new Invitation($"organisation_joueur:{o.Id}", "organisation_joueur", new OrganisationResume(o.Id, o.Slug, o.Nom, o.Tag, null),
-                    o.Nom + " t'invite à titre personnel. Tu gardes ton équipe.", DateTimeOffset.UtcNow.AddHours(-3)));
+                    o.Nom + " t'invite à titre personnel. Tu gardes ton équipe.", DateTimeOffset.UtcNow.AddHours(-3), null));
             if (_m.EquipeDuMoi is { } eq && o.InvitationsEquipes.Contains(eq.Id))
                 liste.Add(new Invitation($"organisation_equipe:{o.Id}", "organisation_equipe", new OrganisationResume(o.Id, o.Slug, o.Nom, o.Tag, null),
-                    o.Nom + " invite ton équipe " + eq.Nom + ".", DateTimeOffset.UtcNow.AddHours(-1)));
+                    o.Nom + " invite ton équipe " + eq.Nom + ".", DateTimeOffset.UtcNow.AddHours(-1), null));
         }
         liste.AddRange(_invitationsJoutes);
         return liste;
@@ -117,7 +117,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
 
     public Task<Page<Notification>> NotificationsAsync(bool nonLuesSeulement = false, string? curseur = null) => Faire(() =>
         new Page<Notification>(_m.Notifications.Where(n => !nonLuesSeulement || n.Lue == null)
-            .OrderByDescending(n => n.Le).Select(n => new Notification(n.Id, n.Titre, n.Corps, n.Lien, n.Le, n.Lue)).ToList()));
+            .OrderByDescending(n => n.Le).Select(n => new Notification(n.Id, n.Titre, n.Corps, n.Lien, n.Le, n.Lue)).ToList(), null));
 
     public Task MarquerLuesAsync(IReadOnlyList<long>? ids) => Faire(() =>
     {
@@ -262,7 +262,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
 
     public Task<IReadOnlyList<LigneClassementScrim>> ClassementScrimsAsync() => Faire<IReadOnlyList<LigneClassementScrim>>(() =>
         _m.Equipes.Values.Take(6).Select((e, i) => new LigneClassementScrim(_m.ResumeEquipe(e.Id),
-            Points: 3 * (6 - i) + i, Gagnes: 6 - i, Perdus: i)).OrderByDescending(l => l.Points).ToList());
+            Points: 3 * (6 - i) + i, Victoires: 6 - i, Defaites: i)).OrderByDescending(l => l.Points).ToList());
 
     // ---------- Recherches ----------
 
@@ -298,7 +298,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         foreach (var sorte in n.Sortes)
         {
             derniere = new OffreBassin(_m.Nouvel(), _m.ResumeJoueur(_m.MoiId), sorte, n.Postes,
-                n.Note.Trim(), MondeSimule.SemaineCle(DateTimeOffset.UtcNow));
+                n.Note.Trim(), MondeSimule.SemaineCle(DateTimeOffset.UtcNow), null);
             _m.Bassin.Add(derniere);
         }
         return derniere!;

@@ -64,7 +64,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     }
 
     private List<DocumentASigner> DocumentsASigner()
-        => Documents.Where(d => !_m.DocumentsSignes.Contains(d.Id)).Select(d => new DocumentASigner(d.Id, d.Nom, d.Version)).ToList();
+        => Documents.Where(d => !_m.DocumentsSignes.Contains(d.Id)).Select(d => new DocumentASigner(d.Id, d.Version, d.Nom)).ToList();
 
     // ---------------------------------------------------------------- connexion
     public Task<ReponseConnexion> ConnexionAsync(DemandeConnexion d) => Faire(() =>
@@ -76,7 +76,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         {
             var defi = Guid.NewGuid().ToString("N");
             _defis[defi] = (1, d.Courriel); // compte : admin de démonstration
-            return new ReponseConnexion(null, null, null, Verification2fa: true, Defi: defi);
+            return new ReponseConnexion(null, null, null, DeuxFacteurs: true, Defi: defi);
         }
         return Ouvrir(d.Courriel, d.Rester);
     }, connecte: false);
@@ -134,27 +134,27 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         var eq = _m.EquipeDuMoi;
         var etapes = new List<Etape>
         {
-            new("roles", "Dis-nous qui tu es", _m.RolesChoisis),
-            new("riot", "Lier ton compte Riot", j.Verifie),
-            new("discord", "Lier ton compte Discord", j.Discord is not null),
-            new("fiche", "Remplir ta fiche de joueur", !string.IsNullOrEmpty(j.Poste)),
-            new("equipe", "Créer ou rejoindre une équipe", eq is not null),
-            new("cup", "Inscrire ton équipe à une Cup", _reservation is not null),
-            new("2fa", "Activer la double authentification", _m.DeuxFacteurs, Facultatif: true),
+            new("roles", "Dis-nous qui tu es", _m.RolesChoisis, false),
+            new("riot", "Lier ton compte Riot", j.Verifie, false),
+            new("discord", "Lier ton compte Discord", j.Discord is not null, false),
+            new("fiche", "Remplir ta fiche de joueur", !string.IsNullOrEmpty(j.Poste), false),
+            new("equipe", "Créer ou rejoindre une équipe", eq is not null, false),
+            new("cup", "Inscrire ton équipe à une Cup", _reservation is not null, false),
+            new("2fa", "Activer la double authentification", _m.DeuxFacteurs, Optionnelle: true),
         };
         return new Moi(
-            Id: j.Id, Nom: j.Nom, Affiche: j.Affiche, Initiales: MondeSimule.Avatar(j.Icone),
-            Courriel: _m.Courriel, Langue: "fr", NoCompte: "1499-0042-0007",
+            Id: j.Id, NomUtilisateur: j.Nom, NomAffiche: j.Affiche, Avatar: MondeSimule.Avatar(j.Icone),
+            Courriel: _m.Courriel, Langue: "fr", Matricule: "1499-0042-0007",
             Roles: _m.Roles, RolesChoisis: _m.RolesChoisis, DocumentsASigner: DocumentsASigner(),
             Riot: new MoiRiot(j.RiotId is not null, j.Verifie, j.RiotId, j.Puuid, j.Serveur),
             Discord: new MoiDiscord(j.Discord is not null, j.Discord, j.DiscordVisible),
-            DeuxFacteurs: _m.DeuxFacteurs, Forfait: new Forfait("gratuit"),
+            DeuxFacteurs: _m.DeuxFacteurs, Forfait: new Forfait("gratuit", null),
             Jetons: 1250,
             Compteurs: new Compteurs(_m.Notifications.Count(n => n.Lue is null), InvitationsDuMoi().Count),
-            Equipe: eq is null ? null : _m.ResumeEquipe(eq.Id),
-            Etapes: etapes, TournoiEnCours: "aucun",
-            EvenementActif: _evenementEtat > 0,
-            "QC", "quebec");
+            EquipeActive: eq is null ? null : _m.ResumeEquipe(eq.Id),
+            Etapes: etapes, Admin: "aucun",
+            EvenementEnDirect: _evenementEtat > 0,
+            RegionFiscale: "QC", Habite: "quebec");
     }
 
     public Task<Moi> MoiAsync() => Faire(ConstruireMoi);

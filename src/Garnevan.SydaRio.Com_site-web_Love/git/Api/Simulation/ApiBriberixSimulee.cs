@@ -243,7 +243,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
              ?? throw Refus("introuvable", "Cette équipe n'existe pas.", 404), gestion: false));
 
     public Task<IReadOnlyList<MonEquipe>> MesEquipesAsync()
-        => Faire(() => _m.EquipesDe(_m.MoiId).Select(e =>
+        => Faire<IReadOnlyList<MonEquipe>>(() => _m.EquipesDe(_m.MoiId).Select(e =>
         {
             var m = MoiDans(e)!;
             return new MonEquipe(_m.ResumeEquipe(e.Id), m.Role, m.Capitaine, e.Id == _m.EquipeActive);

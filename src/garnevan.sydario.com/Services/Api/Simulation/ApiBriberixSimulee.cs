@@ -314,8 +314,8 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         => Task.FromException(PasEnDemo());
 
     public Task<MesFactures> FacturesAsync() => Faire(() => new MesFactures(
-        PeutEncaisser: true,
-        EnDirectSeul: true,
+        Activees: true,
+        DoubleAuthentification: _m.DeuxFacteurs,
         Factures: _factures.OrderByDescending(f => f.Le)
             .Select(f => new FactureResume(f.Id, $"DEMO-{f.Id}", f.Le, null))
             .ToList()));

@@ -12,8 +12,8 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     Disponibilites? _maDispo;
     readonly Dictionary<long, Disponibilites> _maDispoEquipe = new();
     string? _codeAide;
-    ChainesParService _chaines = new(new ChaineJoueur("joueurexemple", true),
-        new ChaineJoueur("joueurexemple", false), new ChaineJoueur("joueurexemple", false));
+    ChainesParService _chaines = new(new ChaineService("https://www.twitch.tv/joueurexemple", true),
+        new ChaineService("https://kick.com/joueurexemple", false), null, null);
     // Billets d'entrée dans les cups
     readonly Dictionary<string, int> _billets = new();
     int _reserve;
@@ -346,12 +346,12 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
 
             if (date.Day == 15)
             {
-                evenements.Add(new EvenementCalendrier("tournoi-org", "Tournoi du Cercle des Hiboux", a.Value.AddHours(19), null, null));
+                evenements.Add(new EvenementCalendrier("tournoi-org", "Tournoi du Cercle des Hiboux", a.Value.AddHours(19), null, null, null, "calendriers"));
             }
 
             if (date.Day == 1)
             {
-                evenements.Add(new EvenementCalendrier("special", "Soirée ARAM de la communauté", a.Value.AddHours(20), null, null));
+                evenements.Add(new EvenementCalendrier("special", "Soirée ARAM de la communauté", a.Value.AddHours(20), null, null, null, "calendriers"));
             }
         }
         else
@@ -484,7 +484,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     // Les chaînes de diffusion du joueur : twitch, kick, youtube et facebook
     public Task<MesChaines> MesChainesAsync()
     {
-        return Faire(() => new MesChaines(_chaines, AideChaines), true);
+        return Faire(() => new MesChaines(_chaines, AideChaines, null), true);
     }
 
     public Task<MesChaines> ModifierMesChainesAsync(ModificationChaines c)
@@ -496,7 +496,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 LireChaine(c.Kick, _chaines.Kick, "kick", "https://kick.com/"),
                 LireChaine(c.Youtube, _chaines.Youtube, "youtube", ""),
                 LireChaine(c.Facebook, _chaines.Facebook, "facebook", "https://www.facebook.com/"));
-            return new MesChaines(_chaines, AideChaines);
+            return new MesChaines(_chaines, AideChaines, null);
         }, true);
     }
 
