@@ -11,3 +11,12 @@ public partial class App
 		_contentLoaded = true;
 	}
 }
+
+#if !DISABLE_XAML_GENERATED_MAIN
+/// <summary>Le point d'entrée de la tête Windows : l'application WinUI démarre App.</summary>
+public static class Program
+{
+	[global::System.STAThread]
+	static void Main(string[] args) => global::Microsoft.UI.Xaml.Application.Start(_ => new App());
+}
+#endif

@@ -27,12 +27,31 @@ namespace Microsoft.UI.Xaml
 
 	public sealed class WindowActivatedEventArgs : EventArgs { }
 
+	public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+	public class RoutedEventArgs : EventArgs { }
+
 	public class Window
 	{
+		public object? Content { get; set; }
 		public Windowing.AppWindow AppWindow { get; } = new();
 		public Dispatching.DispatcherQueue DispatcherQueue { get; } = new();
 		public event Action<object, WindowActivatedEventArgs>? Activated;
 		public void Activate() { }
+	}
+}
+
+namespace Microsoft.UI.Xaml.Controls
+{
+	public class Button
+	{
+		public object? Content { get; set; }
+		public event RoutedEventHandler? Click;
+	}
+
+	/// <summary>Le contrôle WebView2 de WinUI, que la BlazorWebView de MAUI tient sous Windows.</summary>
+	public class WebView2
+	{
+		public Microsoft.Web.WebView2.Core.CoreWebView2 CoreWebView2 { get; } = new();
 	}
 }
 
@@ -100,7 +119,9 @@ namespace Microsoft.UI.Windowing
 		public void SetPresenter(AppWindowPresenterKind kind) { }
 		public void Move(PointInt32 position) => Position = position;
 		public void MoveAndResize(RectInt32 rect) { Position = new(rect.X, rect.Y); Size = new(rect.Width, rect.Height); }
+		public bool IsShownInSwitchers { get; set; } = true;
 		public void Show() { }
+		public void Show(bool activateWindow) { }
 		public void Hide() { }
 	}
 

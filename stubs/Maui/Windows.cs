@@ -1,6 +1,7 @@
 // Stand-in pour le SDK Windows (Windows.*, WinRT.Interop, la projection CsWinRT de
-// System.Runtime.InteropServices.WindowsRuntime) et pour WebView2 (Microsoft.Web.WebView2.Core) :
-// les types que CacheImages et FenetreWindows appellent. Rien ne les crée sur cette machine.
+// System.Runtime.InteropServices.WindowsRuntime), pour WebView2 (Microsoft.Web.WebView2.Core) et pour
+// les notifications du Windows App SDK : les types que CacheImages, FenetreWindows et NotificateurWindows
+// appellent. Rien ne les crée sur cette machine, sauf les notifications, écrites sur la sortie standard.
 namespace Windows.Foundation { internal static class EspaceDeNoms { } }
 
 namespace Windows.Graphics
@@ -86,4 +87,43 @@ namespace Microsoft.Web.WebView2.Core
 	}
 }
 
-namespace Microsoft.Windows.AppNotifications { internal static class EspaceDeNoms { } }
+namespace Microsoft.Windows.AppNotifications
+{
+	public sealed class AppNotification(string payload)
+	{
+		public string Payload { get; } = payload;
+	}
+
+	public sealed class AppNotificationActivatedEventArgs
+	{
+		public IDictionary<string, string> Arguments { get; } = new Dictionary<string, string>();
+	}
+
+	public sealed class AppNotificationManager
+	{
+		public static AppNotificationManager Default { get; } = new();
+		public event Action<AppNotificationManager, AppNotificationActivatedEventArgs>? NotificationInvoked;
+		public void Register() { }
+
+		/// <summary>Sans centre de notifications ici, chaque notification est écrite sur la sortie standard.</summary>
+		public void Show(AppNotification notification) => Console.WriteLine($"Notification : {notification.Payload}");
+	}
+}
+
+namespace Microsoft.Windows.AppNotifications.Builder
+{
+	public sealed class AppNotificationButton(string content)
+	{
+		internal string Content { get; } = content;
+		public AppNotificationButton AddArgument(string key, string value) => this;
+	}
+
+	public sealed class AppNotificationBuilder
+	{
+		readonly List<string> _textes = [];
+		public AppNotificationBuilder AddText(string text) { _textes.Add(text); return this; }
+		public AppNotificationBuilder AddArgument(string key, string value) => this;
+		public AppNotificationBuilder AddButton(AppNotificationButton button) { _textes.Add($"[{button.Content}]"); return this; }
+		public AppNotification BuildNotification() => new(string.Join(" — ", _textes));
+	}
+}
