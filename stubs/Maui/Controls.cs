@@ -1,5 +1,6 @@
-// Stand-in pour Microsoft.Maui.Controls (MAUI n'est pas servi ici) : l'application, ses fenêtres
-// et ses pages, sans dessin natif. Seule la BlazorWebView d'une page est servie (BlazorWebView.cs).
+// Stand-in pour Microsoft.Maui.Controls (MAUI n'est pas servi ici) : l'application, ses fenêtres,
+// ses pages et les vues qu'elles tiennent, sans dessin natif. Seule la BlazorWebView d'une page est
+// servie (BlazorWebView.cs) ; la WebView garde seulement son adresse.
 using System.Xml.Linq;
 
 namespace Microsoft.Maui.Controls
@@ -11,6 +12,68 @@ namespace Microsoft.Maui.Controls
 	}
 
 	public abstract class View : VisualElement { }
+
+	public abstract class Layout : View
+	{
+		public List<View> Children { get; } = [];
+		public Thickness Padding { get; set; }
+	}
+
+	public class HorizontalStackLayout : Layout
+	{
+		public double Spacing { get; set; }
+	}
+
+	public readonly record struct Thickness(double Horizontal, double Vertical);
+
+	public readonly record struct GridLength(double Value)
+	{
+		public static GridLength Auto { get; } = new(-1);
+		public static GridLength Star { get; } = new(1);
+	}
+
+	public class RowDefinition(GridLength height)
+	{
+		public GridLength Height { get; set; } = height;
+	}
+
+	public class Grid : Layout
+	{
+		public List<RowDefinition> RowDefinitions { get; } = [];
+		public static void SetRow(View vue, int rangee) { }
+	}
+
+	public class Button : View
+	{
+		public string? Text { get; set; }
+		public event EventHandler? Clicked;
+	}
+
+	public abstract class WebViewSource { }
+
+	public class UrlWebViewSource : WebViewSource
+	{
+		public string? Url { get; set; }
+	}
+
+	public class WebNavigatingEventArgs(string url) : EventArgs
+	{
+		public string Url { get; } = url;
+		public bool Cancel { get; set; }
+	}
+
+	public class WebNavigatedEventArgs(string url) : EventArgs
+	{
+		public string Url { get; } = url;
+	}
+
+	/// <summary>Sans moteur web natif ici, la WebView garde son adresse et ne navigue pas.</summary>
+	public class WebView : View
+	{
+		public WebViewSource? Source { get; set; }
+		public event EventHandler<WebNavigatingEventArgs>? Navigating;
+		public event EventHandler<WebNavigatedEventArgs>? Navigated;
+	}
 
 	public class Page : VisualElement
 	{

@@ -1,7 +1,12 @@
 // Stand-in pour Microsoft.Maui.Hosting, Microsoft.Maui.Controls.Hosting et Microsoft.Maui.LifecycleEvents
 // (MAUI n'est pas servi ici) : un MauiAppBuilder dont Services est une vraie IServiceCollection
-// et dont Build() donne le vrai IServiceProvider.
+// et dont Build() donne le vrai IServiceProvider. Ce sont ceux de l'hôte web qui sert la BlazorWebView
+// (BlazorWebView.cs) : un [Inject] reçoit le singleton même que l'application a démarré.
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 namespace Microsoft.Maui
 {
@@ -30,15 +35,39 @@ namespace Microsoft.Maui.Hosting
 {
 	public sealed class MauiApp
 	{
-		internal MauiApp(IServiceProvider services) => Services = services;
-		public IServiceProvider Services { get; }
+		readonly WebApplication _web;
+		internal MauiApp(WebApplication web) => _web = web;
+		public IServiceProvider Services => _web.Services;
 		public static MauiAppBuilder CreateBuilder() => new();
+
+		/// <summary>
+		/// Propre au stand-in, pour stubs/Hote : ce que font les gestionnaires natifs quand la fenêtre
+		/// s'ouvre, ici servir la BlazorWebView de sa page jusqu'à l'arrêt du processus.
+		/// </summary>
+		public Task HebergerAsync(Controls.Window fenetre) =>
+			(Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebView.Trouver(fenetre.Page)
+				?? throw new InvalidOperationException("La page de la fenêtre ne tient aucune BlazorWebView.")).ServirAsync(_web);
 	}
 
 	public sealed class MauiAppBuilder
 	{
-		public IServiceCollection Services { get; } = new ServiceCollection();
-		public MauiApp Build() => new(Services.BuildServiceProvider());
+		readonly WebApplicationBuilder _web = WebApplication.CreateBuilder(new WebApplicationOptions
+		{
+			Args = Environment.GetCommandLineArgs()[1..],
+			ContentRootPath = AppContext.BaseDirectory,
+		});
+
+		internal MauiAppBuilder()
+		{
+			_web.Logging.SetMinimumLevel(LogLevel.Warning);
+			// Les fichiers du cadre (_framework/blazor.web.js) là où la construction les a laissés.
+			_web.WebHost.UseStaticWebAssets();
+			// Comme MAUI : les services ne sont pas validés à la construction.
+			_web.Host.UseDefaultServiceProvider(o => o.ValidateScopes = o.ValidateOnBuild = false);
+		}
+
+		public IServiceCollection Services => _web.Services;
+		public MauiApp Build() => new(_web.Build());
 	}
 
 	public interface IFontCollection
