@@ -15,9 +15,13 @@ public static class ProfilApp
     /// <summary>Vrai quand un profil est nommé.</summary>
     public static bool Actif => Nom is not null;
 
+    /// <summary>Le profil des arguments du démarrage (--profil NOM), s'il est permis.</summary>
     private static string? Lire()
     {
-        return null;
+        var arguments = Environment.GetCommandLineArgs();
+        var i = Array.IndexOf(arguments, "--profil");
+        var nom = i >= 0 && i + 1 < arguments.Length ? arguments[i + 1] : null;
+        return Permis.Contains(nom) ? nom : null;
     }
 
     /// <summary>Le dossier de données propre au profil, ou la racine telle quelle.</summary>
