@@ -10,10 +10,23 @@ static class Environnement
 {
 	public static readonly string Donnees = Path.Combine(Path.GetTempPath(), "aldanix-tests-" + Environment.ProcessId);
 
+	/// <summary>Le serveur d'API des tests, sur ce poste : l'application n'appelle jamais le vrai.</summary>
+	public static readonly int PortApi = PortLibre();
+
+	static int PortLibre()
+	{
+		var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		l.Start();
+		var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
 	[ModuleInitializer]
 	internal static void Initialiser()
 	{
 		Directory.CreateDirectory(Donnees);
 		Environment.SetEnvironmentVariable("XDG_DATA_HOME", Donnees);
+		Environment.SetEnvironmentVariable("ALDANIX_API", $"http://127.0.0.1:{PortApi}/api/app/v1/");
 	}
 }

@@ -148,5 +148,10 @@ public class Parametres
     public bool EffetsReduits { get; set; }
 
     [JsonIgnore]
-    public bool ModeDemoActif => false;
+    public bool ModeDemoActif =>
+#if DEBUG
+        ModeDemo;
+#else
+        false;
+#endif
 }

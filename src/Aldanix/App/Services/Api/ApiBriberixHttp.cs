@@ -338,12 +338,12 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
     public Task<DetailTryout> DeciderTryoutAsync(long id, string decision) =>
         Envoyer<DetailTryout>(HttpMethod.Post, $"try-outs/{id}/decision", new { decision });
     public Task<IReadOnlyList<ObjectifsGardes>> GarderObjectifsAsync(long equipe, string nom, IReadOnlyList<string> lignes) =>
-        Envoyer<IReadOnlyList<ObjectifsGardes>>(HttpMethod.Post, $"equipes/{equipe}/objectifs", new { nom, lignes });
-    public Task SupprimerObjectifsGardesAsync(long id) => Envoyer(HttpMethod.Delete, $"objectifs/{id}");
+        Envoyer<IReadOnlyList<ObjectifsGardes>>(HttpMethod.Post, $"equipes/{equipe}/objectifs-gardes", new { nom, lignes });
+    public Task SupprimerObjectifsGardesAsync(long id) => Envoyer(HttpMethod.Delete, $"objectifs-gardes/{id}");
     public Task<NotesEquipe> NotesEquipeAsync(long equipe, long joueur) => Envoyer<NotesEquipe>(HttpMethod.Get, $"equipes/{equipe}/notes/{joueur}");
     public Task<NotesEquipe> AjouterNoteEquipeAsync(long equipe, long joueur, string texte) =>
         Envoyer<NotesEquipe>(HttpMethod.Post, $"equipes/{equipe}/notes/{joueur}", new { texte });
-    public Task SupprimerNoteEquipeAsync(long id) => Envoyer(HttpMethod.Delete, $"notes/{id}");
+    public Task SupprimerNoteEquipeAsync(long id) => Envoyer(HttpMethod.Delete, $"notes-equipe/{id}");
 
     // ---- Commandes, organisations et pont vers le site ----
 
