@@ -17,8 +17,8 @@ public sealed record EquipeResume(
 	bool RecruteOuvert = false,
 	OrganisationResume? Organisation = null);
 
-/// <summary>Un membre d'équipe : son rôle (« main » ou remplaçant), s'il est capitaine ou invité, son poste.</summary>
-public sealed record Membre(JoueurResume Joueur, string Role, bool Capitaine, bool Invite, string Poste);
+/// <summary>Un membre d'équipe : son rôle (« main » ou remplaçant), s'il est capitaine ou invité, son poste, son arrivée.</summary>
+public sealed record Membre(JoueurResume Joueur, string Role, bool Capitaine, bool Invite, string Poste, DateTimeOffset ArriveLe);
 
 /// <summary>Une chaîne en direct d'un joueur.</summary>
 public sealed record Diffusion(
@@ -64,8 +64,8 @@ public sealed record PrixCoaching(int? Cents, string Devise)
 	public override string ToString() => Cents is { } c ? (c / 100m).ToString("C", T.Culture) : "—";
 }
 
-/// <summary>Le nom qu'un membre montre au public.</summary>
-public sealed record NomPublic(string Texte);
+/// <summary>Un membre vu du public : son nom d'utilisateur et le nom qu'il montre.</summary>
+public sealed record NomPublic(string Nom, string Texte);
 
 /// <summary>Où mène un lien : un écran de l'application, une fiche (slug, id), ou le site.</summary>
 public sealed record LienApp(string? Ecran, string? Slug = null, string? Web = null, long? Id = null);

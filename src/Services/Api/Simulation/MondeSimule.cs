@@ -198,7 +198,7 @@ sealed class MondeSimule
 	}
 
 	public Membre MembreDe(MembreS m) =>
-		new(ResumeJoueur(m.JoueurId), m.Role, m.Capitaine, m.Invite, Joueurs[m.JoueurId].Poste);
+		new(ResumeJoueur(m.JoueurId), m.Role, m.Capitaine, m.Invite, Joueurs[m.JoueurId].Poste, m.Arrive);
 
 	/// <summary>Un joueur par son nom d'utilisateur ou son Riot ID.</summary>
 	public JoueurS? Trouver(string qui)
