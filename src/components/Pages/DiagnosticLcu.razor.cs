@@ -938,9 +938,9 @@ public class DiagnosticLcu : ComponentBase, IDisposable
 
     private async Task EnregistrerFichier()
     {
-        string fichier = Path.Combine(Parametres.DossierDonnees,
+        string fichier = Path.Combine(Services.Parametres.DossierDonnees,
             $"diagnostic-lcu-{DateTime.Now:yyyyMMdd-HHmmss}.md");
-        Directory.CreateDirectory(Parametres.DossierDonnees);
+        Directory.CreateDirectory(Services.Parametres.DossierDonnees);
         await File.WriteAllTextAsync(fichier, JournalLcu.Rapport(Entete()));
         _message = T.F("Rapport enregistré : {0}", fichier);
     }

@@ -5,7 +5,7 @@ using garnevan.sydario.com.Components.Ornements;
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.Services.Api;
 using garnevan.sydario.com.Services.Api.Simulation;
-using garnevan.sydario.com.Services.DataDragon;
+using static garnevan.sydario.com.Services.DataDragon;
 using garnevan.sydario.com.Services.Lcu;
 
 namespace garnevan.sydario.com.Components.Pages;
@@ -19,7 +19,7 @@ public partial class Bestiaire : PageGrimoire
     [Inject] private NavigationSite Site { get; set; } = null!;
     [Inject] private ActionsLcu Lcu { get; set; } = null!;
     [Inject] private SurveillantLol Surveillant { get; set; } = null!;
-    [Inject] private Parametres Reglages { get; set; } = null!;
+    [Inject] private Services.Parametres Reglages { get; set; } = null!;
 
     private IReadOnlyList<ConnexionService> _connexions = [];
     private readonly Dictionary<long, Disponibilites> _dispoEquipes = [];

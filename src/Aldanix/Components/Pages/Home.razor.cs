@@ -21,7 +21,7 @@ public class Home : ComponentBase, IDisposable
 
     [Inject] NavigationManager Nav { get; set; } = null!;
     [Inject] SessionBriberix Session { get; set; } = null!;
-    [Inject] Parametres Reglages { get; set; } = null!;
+    [Inject] Services.Parametres Reglages { get; set; } = null!;
     [Inject] PartiesClient Client { get; set; } = null!;
     [Inject] IApiBriberix Api { get; set; } = null!;
     [Inject] SurveillantLol Surveillant { get; set; } = null!;

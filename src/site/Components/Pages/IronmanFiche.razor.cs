@@ -38,7 +38,7 @@ public class IronmanFiche : PageGrimoire
     private string _billetA = "";
     private string _billetAMot = "";
 
-    [Inject] private Parametres Reglages { get; set; } = null!;
+    [Inject] private Services.Parametres Reglages { get; set; } = null!;
     [Inject] private NavigationSite Site { get; set; } = null!;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
