@@ -130,7 +130,7 @@ public partial class Genea : PageGrimoire, IAsyncDisposable
             && _toile!.Edges.Any(e => e.Star && (e.A == id || e.B == id) && (e.A == me.Id || e.B == me.Id));
     }
 
-    sealed record BlocCarte(string Id, string Title, string Color, int Inside);
+    record struct BlocCarte(string Id, string Title, string Color, int Inside);
     sealed record ZoomEtat(string Titre, string Sorte, JsonElement Donnees);
 
     static string PremierePartie(long premiere, int? connu)
