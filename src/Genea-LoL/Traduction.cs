@@ -98,3 +98,9 @@ public static class T
         }
     }
 }
+
+/// <summary><see cref="T.X"/> écrit à la suite du texte : <c>"…".X()</c>.</summary>
+public static class TexteTraduit
+{
+    public static string X(this string francais) => T.X(francais);
+}

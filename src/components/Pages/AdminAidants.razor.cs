@@ -56,7 +56,7 @@ public class AdminAidants : PageGrimoire
         {
             t.OpenElement(11, "a");
             t.AddAttribute(12, "class", "bouton-plume");
-            t.AddAttribute(13, "href", "administration");
+            t.AddAttribute(13, "href", "admin");
             t.AddContent(14, T.X("L'administration"));
             t.CloseElement();
             t.AddMarkupContent(15, "\n        ");

@@ -1,7 +1,6 @@
 using garnevan.sydario.com.Components.Grimoire;
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.Services.Api;
-using garnevan.sydario.com.Services.Compte;
 using Microsoft.AspNetCore.Components;
 
 namespace garnevan.sydario.com.Components.Pages;

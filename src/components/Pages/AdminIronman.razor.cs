@@ -3,11 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.Services.Api;
-using garnevan.sydario.com.Services.Jetons;
-using garnevan.sydario.com.Services.Serveur;
-using garnevan.sydario.com.Services.Sessions;
 using garnevan.sydario.com.Components.Grimoire;
-using garnevan.sydario.com.Services.Modeles;
 
 namespace garnevan.sydario.com.Components.Pages;
 

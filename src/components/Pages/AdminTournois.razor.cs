@@ -389,7 +389,7 @@ public class AdminTournois : Grimoire.PageGrimoire
                 : T.F("{0} paie de nouveau ses tournois.", joueur));
 
     private Task Organisation(long id, bool gratuit) => Changer(
-        new ChangementTournoisGratuits(Organisation: id, Gratuit: gratuit),
+        new ChangementTournoisGratuits(OrganisationId: id, Gratuit: gratuit),
         gratuit ? T.X("Cette organisation crée maintenant ses tournois gratuitement.")
                 : T.X("Cette organisation paie de nouveau ses tournois."));
 }

@@ -12,7 +12,7 @@ public partial class Comptes : PageGrimoire
         // Un ajout de compte laisse un message : on l'affiche une fois.
         if (Session.MessageAjout is { } a)
         {
-            if (a.Ok) Info = a.Texte; else Erreur = a.Texte;
+            if (a.Ok) Info = a.Message; else Erreur = a.Message;
             Session.MessageAjout = null;
         }
         // Les aperçus des comptes sont relus ; une erreur d'API est ignorée.

@@ -103,7 +103,7 @@ public class TournoiNouveau : PageGrimoire
     {
         "fixe" or "rang" when _droitArgent is > 0 =>
             new BaremeArgent(_bareme, Cents(_droitArgent.Value)),
-        "paliers" => new BaremeArgent("paliers", Montants: _paliers
+        "paliers" => new BaremeArgent("paliers", Paliers: _paliers
             .Select(p => new PalierPrix(p.De, p.A, Cents(p.Montant ?? 0))).ToList()),
         _ => null,
     };

@@ -52,7 +52,7 @@ public class Sceaux : PageGrimoire
     bool _ongletLu;
 
     static string NomRelation(string r) =>
-        FenetrePartage.Relations.FirstOrDefault(x => x.valeur == r).nom ?? r;
+        FenetrePartage.Relations.FirstOrDefault(x => x.cle == r).texte ?? r;
 
     string NomRole(string r) => R?.RolesCompte.GetValueOrDefault(r) ?? r;
 

@@ -203,7 +203,7 @@ public class InfolettrePage : PageGrimoire
             await Agir(async () =>
             {
                 _reglages = await Api.ModifierReglagesNotificationsAsync(reglages with { Infolettre = oui });
-            }, message: oui
+            }, succes: oui
                 ? T.X("Tu recevras l'infolettre par courriel.")
                 : T.X("Tu ne recevras plus l'infolettre par courriel."));
     }
