@@ -78,7 +78,7 @@ public partial class Genea : PageGrimoire, IAsyncDisposable
         StateHasChanged();
     }
 
-    private async Task ChargerAsync()
+    private new async Task ChargerAsync()
     {
         _net ??= DotNetObjectReference.Create(this);
 
