@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -38,7 +39,7 @@ public class IronmanFiche : PageGrimoire
     private string _billetA = "";
     private string _billetAMot = "";
 
-    [Inject] private Parametres Reglages { get; set; } = null!;
+    [Inject] private Services.Parametres Reglages { get; set; } = null!;
     [Inject] private NavigationSite Site { get; set; } = null!;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
