@@ -23,7 +23,7 @@ public static class DemarrageWindows
     {
         get
         {
-            using RegistryKey? cle = Registry.CurrentUser.OpenSubKey(Cle);
+            using RegistryKey? cle = Registry.CurrentUser?.OpenSubKey(Cle);
             string? valeur = cle?.GetValue(Nom) as string;
             return valeur is { Length: > 0 };
         }
@@ -35,7 +35,7 @@ public static class DemarrageWindows
     {
         get
         {
-            using RegistryKey? cle = Registry.CurrentUser.OpenSubKey(Cle);
+            using RegistryKey? cle = Registry.CurrentUser?.OpenSubKey(Cle);
             string? valeur = cle?.GetValue(Nom) as string;
             return valeur is { Length: > 0 }
                 && !string.Equals(valeur, Commande, StringComparison.OrdinalIgnoreCase);
