@@ -1,0 +1,78 @@
+using Bunit;
+using Confrerie = garnevan.sydario.com.Components.Pages.Confrerie;
+using Ordre = garnevan.sydario.com.Components.Pages.Ordre;
+using garnevan.sydario.com.Services;
+using garnevan.sydario.com.Services.Api;
+using garnevan.sydario.com.Services.Api.Simulation;
+using garnevan.sydario.com.Services.Lcu;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace garnevan.sydario.com.Tests;
+
+/// <summary>Les pages partagent les caches statiques de l'API : elles passent seules, après les autres.</summary>
+[CollectionDefinition(nameof(PagesTests), DisableParallelization = true)]
+public class Seules { }
+
+/// <summary>Les pages rendues par bUnit avec les services de l'application, en mode démo, tout simulé, le compte démo connecté.</summary>
+[Collection(nameof(PagesTests))]
+public class PagesTests : BunitContext, IAsyncLifetime
+{
+	sealed class Muet : INotificateur
+	{
+		public void Afficher(string titre, string message, Uri? ouvrir = null) { }
+	}
+
+	public async Task InitializeAsync()
+	{
+		var p = new Parametres { ModeDemo = true };
+		foreach (var d in DomainesApi.Tous) p.SourcesApi[d.Cle] = DomainesApi.Simulation;
+		Services.AddSingleton(p);
+		Services.AddSingleton<INotificateur, Muet>();
+		Services.AddSingleton<NavigationSite>();
+		Services.AddSingleton<DataDragon>();
+		Services.AddSingleton<SurveillantLol>();
+		Services.AddSingleton<ApiBriberixHttp>();
+		Services.AddSingleton<ApiBriberixSimulee>();
+		Services.AddSingleton<IApiBriberix, ApiBriberixMixte>();
+		Services.AddSingleton<CoffreJetons>();
+		Services.AddSingleton<SessionBriberix>();
+		JSInterop.Mode = JSRuntimeMode.Loose;
+		var api = Services.GetRequiredService<IApiBriberix>();
+		Services.GetRequiredService<SessionBriberix>().Ouvrir(
+			await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test"))));
+	}
+
+	Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;
+
+	static readonly TimeSpan Delai = TimeSpan.FromSeconds(20);
+
+	[Fact]
+	public void Une_page_lit_sa_liste()
+	{
+		var cut = Render<Confrerie>();
+		cut.WaitForAssertion(() => Assert.Contains("hibou gris", cut.Find("table").TextContent), Delai);
+	}
+
+	[Fact]
+	public void Une_page_agit_et_le_dit()
+	{
+		var cut = Render<Ordre>();
+		cut.WaitForAssertion(() => cut.Find("input[maxlength='40']"), Delai);
+		cut.Find("input[maxlength='40']").Change("Les Veilleurs");
+		cut.Find("input[maxlength='5']").Change("vei");
+		cut.FindAll("form")[0].Submit();
+		cut.WaitForAssertion(() => Assert.Contains("Les Veilleurs [VEI]", cut.Find("button.onglet.actif").TextContent), Delai);
+		Assert.Equal("L'ordre est fondé.", cut.Find(".bandeau.info").TextContent);
+	}
+
+	[Fact]
+	public void Un_refus_se_lit_dans_la_page()
+	{
+		var cut = Render<Ordre>();
+		cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("form").Count), Delai);
+		cut.FindAll("form")[1].QuerySelector("input")!.Change("ORDRE-XYZ");
+		cut.FindAll("form")[1].Submit();
+		cut.WaitForAssertion(() => Assert.Equal("Ce code ne correspond à aucune organisation.", cut.Find(".bandeau.erreur").TextContent), Delai);
+		Assert.Equal("champ fautif", cut.FindAll("form")[1].QuerySelector("label")!.ClassName);
+	}
+}
