@@ -9,6 +9,101 @@ namespace garnevan.sydario.com.Components.Pages
 {
     public partial class Genea : PageGrimoire, IAsyncDisposable
     {
+#if false // Hors construction : Fiche n'appelle que des membres qui n'existent nulle part (PourSociete, Plus, Moins, PseudoReel, NoeudArbre).
+        private RenderFragment Fiche(Services.NoeudArbre n) => builder =>
+        {
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "genea-societe");
+            foreach (var c in PourSociete(n))
+            {
+                builder.OpenElement(2, "details");
+                builder.AddAttribute(3, "open", c.Vide);
+                builder.AddAttribute(4, "class", "genea-chapitre");
+                builder.OpenElement(5, "summary");
+                builder.AddContent(6, Services.T.X(c.Titre));
+                builder.AddContent(7, " ");
+                builder.OpenElement(8, "small");
+                builder.AddAttribute(9, "class", "sous-texte");
+                builder.AddContent(10, c.Vide ? Services.T.X("en attente") : Services.T.F("{0} noms", c.Noms.Count()));
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.OpenElement(11, "div");
+                builder.AddAttribute(12, "class", "champ-liste");
+                foreach (var p in c.Noms)
+                {
+                    var lien = c.Lien;
+                    builder.OpenElement(13, "span");
+                    builder.AddAttribute(14, "class", "puce-barre");
+                    builder.OpenElement(15, "small");
+                    builder.AddContent(16, p.Valeur);
+                    builder.CloseElement();
+                    builder.OpenElement(17, "button");
+                    builder.AddAttribute(18, "type", "button");
+                    builder.AddAttribute(19, "title", Services.T.X("Ce nom n'est pas le mien"));
+                    builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Moins(lien, p)));
+                    builder.AddContent(21, "×");
+                    builder.CloseElement();
+                    builder.CloseElement();
+                }
+                builder.OpenElement(22, "div");
+                builder.AddAttribute(23, "class", "champ-ajout");
+                builder.OpenElement(24, "input");
+                builder.AddAttribute(25, "placeholder", Services.T.X("Nom à ajouter"));
+                builder.AddAttribute(26, "value", BindConverter.FormatValue(c.Brouillon));
+                builder.AddAttribute(27, "onchange", EventCallback.Factory.CreateBinder(this, (string valeur) => c.Brouillon = valeur, c.Brouillon));
+                builder.SetUpdatesAttributeName("value");
+                builder.AddAttribute(28, "onkeypress", EventCallback.Factory.Create<KeyboardEventArgs>(this, k => Plus(c.Lien, k)));
+                builder.CloseElement();
+                builder.OpenElement(29, "button");
+                builder.AddAttribute(30, "type", "button");
+                builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Plus(c.Lien)));
+                builder.AddContent(32, "+");
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.OpenElement(33, "p");
+                builder.AddAttribute(34, "class", "sous-texte");
+                builder.AddContent(35, Services.T.X("Le premier = nom principal. Les suivants = autres noms ; n'est plus appelé."));
+                builder.CloseElement();
+                builder.CloseElement();
+            }
+            if (n.Pseudo is Services.MonArbre.Pseudo pseudo)
+            {
+                builder.OpenElement(36, "details");
+                builder.AddAttribute(37, "open", n.Games == 0);
+                builder.AddAttribute(38, "class", "genea-chapitre");
+                builder.OpenElement(39, "summary");
+                builder.AddContent(40, Services.T.X("Parties jouées ensemble (pseudo)"));
+                builder.AddContent(41, " ");
+                builder.OpenElement(42, "small");
+                builder.AddAttribute(43, "class", "sous-texte");
+                builder.AddContent(44, n.Games == 0 ? Services.T.X("pas encore") : Services.T.F("{0} partie(s)", n.Games));
+                builder.CloseElement();
+                builder.CloseElement();
+                if (n.Games == 0)
+                {
+                    builder.OpenElement(45, "p");
+                    builder.AddAttribute(46, "class", "sous-texte");
+                    builder.AddContent(47, Services.T.X("Aucune partie spontanée avec lui : ta fiche ne porte aucune pourcentage de kill dont tu ne serais pas l'auteur. Rien à faire — tu joues avec lui, c'est ce pseudo qu'il utilise."));
+                    builder.CloseElement();
+                }
+                else
+                {
+                    builder.OpenElement(48, "label");
+                    builder.AddAttribute(49, "class", "champ");
+                    builder.AddContent(50, Services.T.X("Son vrai pseudo, si ça peut lui servir"));
+                    builder.OpenElement(51, "input");
+                    builder.AddAttribute(52, "value", pseudo.Real);
+                    builder.AddAttribute(53, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => PseudoReel(e)));
+                    builder.CloseElement();
+                    builder.CloseElement();
+                }
+                builder.CloseElement();
+            }
+            builder.CloseElement();
+        };
+#endif
+
         private RenderFragment Teintes(string quoi, string libelle, string actuelle) => builder =>
         {
             builder.OpenElement(0, "div");

@@ -11,7 +11,7 @@ sealed class MondeSimule
 	public static readonly DateTimeOffset Maintenant0 = DateTimeOffset.UtcNow;
 
 	/// <summary>L'identifiant du i-ème joueur semé : loin des comptes du serveur.</summary>
-	public static long P(int i) => 1_000_000_000 + i;
+	public static long P(int i) => 10_000 + i;
 
 	/// <summary>L'icône de profil d'un joueur, sur Data Dragon.</summary>
 	public static string Avatar(int icone) => $"https://ddragon.leagueoflegends.com/cdn/15.20.1/img/profileicon/{icone}.png";
@@ -28,7 +28,7 @@ sealed class MondeSimule
 		return System.Text.RegularExpressions.Regex.Replace(sansAccents, "[^a-z0-9]+", "-").Trim('-');
 	}
 
-	long _prochain = 5000;
+	long _prochain = 20_000;
 
 	public long MoiId;
 	public string Courriel = "";

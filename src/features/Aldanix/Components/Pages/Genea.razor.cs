@@ -80,6 +80,127 @@ public partial class Genea : PageGrimoire, IAsyncDisposable
         __builder.CloseElement();
     };
 
+#if false // Hors construction : ListeParties n'appelle que des membres qui n'existent nulle part (Mine.Lobbies, _coches…).
+    /// <summary>
+    /// Onglet « Parties » : par partie, ses joueurs (statut, nombre d'entrées, lien),
+    /// à cocher, classer, fermer ou détacher.
+    /// </summary>
+    private RenderFragment ListeParties(MonArbre m) => __builder =>
+    {
+        if ((m.Mine.Lobbies ?? []).Count <= 0)
+        {
+            __builder.OpenElement(0, "p");
+            __builder.AddAttribute(1, "class", "vide");
+            __builder.AddContent(2, T.X("Aucune partie dans le mur."));
+            __builder.CloseElement();
+            return;
+        }
+        __builder.OpenElement(3, "div");
+        __builder.AddAttribute(4, "class", "genea-filtres");
+        __builder.OpenElement(5, "span");
+        __builder.AddContent(6, T.F("{0} coché(s)", _coches.Count));
+        __builder.CloseElement();
+        __builder.OpenElement(7, "button");
+        __builder.AddAttribute(8, "class", "lien-plume");
+        __builder.AddAttribute(9, "type", "button");
+        __builder.AddAttribute(10, "disabled", _coches.Count == 0 || Occupe);
+        __builder.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, FermerParties));
+        __builder.AddContent(12, T.X("Fermer la box des parties"));
+        __builder.CloseElement();
+        __builder.OpenElement(13, "button");
+        __builder.AddAttribute(14, "class", "lien-plume");
+        __builder.AddAttribute(15, "type", "button");
+        __builder.AddAttribute(16, "disabled", _coches.Count == 0 || Occupe);
+        __builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Classer));
+        __builder.AddContent(18, T.X("Classer"));
+        __builder.CloseElement();
+        __builder.CloseElement();
+        foreach (var partie in m.Mine.Lobbies ?? [])
+        {
+            var id = partie.Id;
+            __builder.OpenElement(19, "section");
+            __builder.AddAttribute(20, "class", "carte");
+            __builder.OpenElement(21, "h3");
+            __builder.AddAttribute(22, "class", "titre");
+            __builder.AddContent(23, T.FIntl("{0, date, MMM dd @ HH:mm:ss}", partie.Date));
+            __builder.CloseElement();
+            __builder.OpenElement(24, "ul");
+            __builder.AddAttribute(25, "class", "liste genea-rangees");
+            foreach (var j in partie.Players ?? [])
+            {
+                var qui = j.Name;
+                __builder.OpenElement(26, "li");
+                __builder.OpenElement(27, "input");
+                __builder.AddAttribute(28, "type", "checkbox");
+                __builder.AddAttribute(29, "checked", _coches.Contains(id));
+                __builder.AddAttribute(30, "disabled", Occupe);
+                __builder.AddAttribute(31, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
+                    (ChangeEventArgs e) => Cocher(id, e)));
+                __builder.AddAttribute(32, "aria-label", T.X("Cocher"));
+                __builder.CloseElement();
+                __builder.OpenElement(33, "span");
+                __builder.AddAttribute(34, "class", "liste-corps");
+                __builder.OpenElement(35, "strong");
+                __builder.AddContent(36, qui);
+                __builder.CloseElement();
+                if (!string.IsNullOrEmpty(j.Status))
+                {
+                    __builder.OpenElement(37, "small");
+                    __builder.AddAttribute(38, "class", "sous-texte");
+                    __builder.AddContent(39, Statut(j.Status));
+                    __builder.CloseElement();
+                }
+                __builder.OpenElement(40, "small");
+                __builder.AddAttribute(41, "class", "sous-texte");
+                __builder.AddAttribute(42, "style", "color:gold");
+                __builder.AddContent(43, $"{CompteEntrees(j):n0}");
+                __builder.CloseElement();
+                if (j.Link != null && j.Link.Value.TryGetProperty("replay", out var r) && r.ValueKind == JsonValueKind.String)
+                {
+                    var lien = r.GetString();
+                    __builder.OpenElement(44, "a");
+                    __builder.AddAttribute(45, "class", "lien-plume");
+                    __builder.AddAttribute(46, "href", lien);
+                    __builder.AddAttribute(47, "target", "_blank");
+                    __builder.AddAttribute(48, "rel", "noopener noreferrer");
+                    __builder.AddContent(49, T.X("Lien"));
+                    __builder.CloseElement();
+                }
+                __builder.OpenElement(50, "button");
+                __builder.AddAttribute(51, "class", "lien-plume");
+                __builder.AddAttribute(52, "type", "button");
+                __builder.AddAttribute(53, "disabled", Occupe);
+                __builder.AddAttribute(54, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
+                    (MouseEventArgs e) => Detach(qui)));
+                __builder.AddContent(55, T.X("Détacher"));
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+            __builder.CloseElement();
+        }
+        if (_toutVu && !_seauPlein)
+        {
+            __builder.OpenElement(56, "p");
+            __builder.AddAttribute(57, "class", "vide");
+            __builder.AddContent(58, T.X("Tout le mur est là."));
+            __builder.CloseElement();
+        }
+        else
+        {
+            __builder.OpenElement(59, "p");
+            __builder.AddAttribute(60, "class", "vide");
+            __builder.AddContent(61, T.X("Fini de descendre : la mise à jour continue pour charger le mur suivant."));
+            __builder.CloseElement();
+        }
+    };
+
+    /// <summary>
+    /// Onglet « ⛓️ Liste noire » : les visées, l'inscrit nommé ou non, le retrait.
+    /// </summary>
+#endif
+
     /// <summary>
     /// Onglet « ⛓️ Liste noire » : les visées, l'inscrit nommé ou non, le retrait.
     /// </summary>

@@ -20,7 +20,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     int _soldeJetons = 200;
     readonly List<MouvementJetons> _mouvements = new();
     readonly List<Facture> _factures = new();
-    string? _forfait;
+    string _forfait = "";
     Lcu.SurveillantLol _lol;
     readonly object _verrou = new();
     MondeSimule _m = MondeSimule.Neuf();
