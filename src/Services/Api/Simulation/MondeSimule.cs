@@ -87,6 +87,7 @@ sealed class MondeSimule
 		hiboux.Membres[0].Capitaine = false;
 		hiboux.Membres.Insert(0, new MembreS { JoueurId = id, Capitaine = true, Role = "main", Arrive = Maintenant0.AddDays(-60) });
 		m.EquipeActive = hiboux.Id;
+		foreach (var o in m.Organisations.Values) o.Joueurs.Add(id);
 		m.Missive("Bienvenue dans le bac à sable", "Tout ce que tu fais ici reste sur cet appareil.", new LienApp("accueil"));
 		m.Missive("Scrim réservé", "Les Loups de Québec affrontent ton équipe samedi.", new LienApp("scrims"));
 		return m;
