@@ -143,6 +143,18 @@
 		else { fps = 0; tourne = false; }
 	}
 
+	// WebGPU : navigator.gpu existe sans dire s'il y a un adaptateur ; on le demande une fois,
+	// au premier relevé du diagnostic.
+	let webgpu = null;
+	function lireWebgpu() {
+		if (webgpu) return webgpu;
+		if (!navigator.gpu) return webgpu = 'absent';
+		webgpu = 'vérification…';
+		navigator.gpu.requestAdapter()
+			.then(a => { webgpu = a ? 'disponible' : 'sans adaptateur'; }, () => { webgpu = 'sans adaptateur'; });
+		return webgpu;
+	}
+
 	window.grimoireEffets = {
 		regler(reduits) {
 			effets.reglage = !!reduits;
@@ -163,7 +175,7 @@
 				carte: g.carte,
 				vendeur: g.vendeur,
 				logiciel: g.logiciel,
-				webgpu: navigator.gpu ? 'disponible' : 'absent',
+				webgpu: lireWebgpu(),
 				fps: fps,
 				qualite: reduits ? 0 : 100,
 				densite: Math.round(d * 100) / 100,

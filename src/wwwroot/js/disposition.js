@@ -296,6 +296,9 @@
 		// Au démarrage (et à chaque changement de compte) : la disposition enregistrée, les écrans du menu
 		// [{id, titre, integre}], le dictionnaire anglais (null en français).
 		demarrer(pont, json, listeEcrans, dictionnaire) {
+			// Un enregistrement encore en attente est celui du compte d'avant : il ne part pas
+			// sous le compte qui arrive.
+			clearTimeout(minuteur);
 			net = pont; dico = dictionnaire || null; ecrans = listeEcrans || [];
 			etat = null;
 			try { const e = json && JSON.parse(json); if (e && Array.isArray(e.modeles) && e.modeles.length) etat = e; } catch (e) { }
