@@ -1,5 +1,10 @@
+using Bunit;
+using garnevan.sydario.com.Components.Grimoire;
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.Services.Api;
+using garnevan.sydario.com.Services.Api.Simulation;
+using garnevan.sydario.com.Services.Lcu;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace garnevan.sydario.com.Tests;
 
@@ -45,4 +50,37 @@ public class ReglagesTests
 		Assert.True(p.EstVu(7, "accueil"));
 		Assert.False(p.EstVu(8, "accueil"));
 	}
+
+	// L'éditeur de disposition enregistre ce que le script lui envoie sous le compte connecté,
+	// et redonne au script, à chaque changement de compte, la disposition de ce compte-là.
+	[Fact]
+	public async Task La_disposition_se_garde_par_compte()
+	{
+		var p = new Parametres();
+		var api = new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon()));
+		var moi = (await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test")))).Utilisateur;
+		var autre = moi with { Id = moi.Id + 1 };
+		var session = new SessionBriberix(api, new CoffreJetons(), p, new SansNotification());
+		session.Mettre(moi);
+		using var ctx = new BunitContext();
+		ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+		ctx.Services.AddSingleton(session).AddSingleton(p).AddSingleton(new CanevasEtat());
+		var editeur = ctx.Render<EditeurDisposition>();
+
+		editeur.Instance.Enregistrer("{\"actif\":\"a\"}");
+		await editeur.InvokeAsync(() => session.Mettre(autre));
+		editeur.Instance.Enregistrer("{\"actif\":\"b\"}");
+		await editeur.InvokeAsync(() => session.Mettre(moi));
+
+		Assert.Equal("{\"actif\":\"a\"}", Parametres.Charger().Dispositions[moi.Id.ToString()]);
+		Assert.Equal("{\"actif\":\"b\"}", p.Dispositions[autre.Id.ToString()]);
+		var departs = ctx.JSInterop.Invocations["briberixDisposition.demarrer"].Select(i => i.Arguments[1]);
+		Assert.Equal(new object?[] { null, null, "{\"actif\":\"a\"}" }, departs);
+	}
+}
+
+/// <summary>Les notifications, qu'un test n'affiche pas.</summary>
+sealed class SansNotification : INotificateur
+{
+	public void Afficher(string titre, string message, Uri? ouvrir = null) { }
 }
