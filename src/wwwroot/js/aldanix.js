@@ -59,9 +59,12 @@
 	});
 
 	// ── Petits services
-	// Défile une zone (messages) tout en bas.
+	// Défile une zone (messages) tout en bas ; si la zone ne défile pas elle-même (hauteur non
+	// bornée), c'est la page qui descend jusqu'à son dernier élément.
 	window.briberixDefilerEnBas = function (el) {
-		if (el) el.scrollTop = el.scrollHeight;
+		if (!el) return;
+		el.scrollTop = el.scrollHeight;
+		if (el.scrollHeight <= el.clientHeight && el.lastElementChild) el.lastElementChild.scrollIntoView({ block: 'nearest' });
 	};
 
 	// Copie une image (URL data:, PNG) dans le presse-papiers ; lève une erreur si c'est refusé.
