@@ -59,9 +59,12 @@
 	});
 
 	// ── Petits services
-	// Défile une zone (messages) tout en bas.
+	// Défile une zone (messages) tout en bas ; si la zone ne défile pas elle-même (hauteur non
+	// bornée), c'est la page qui descend jusqu'à son dernier élément.
 	window.briberixDefilerEnBas = function (el) {
-		if (el) el.scrollTop = el.scrollHeight;
+		if (!el) return;
+		el.scrollTop = el.scrollHeight;
+		if (el.scrollHeight <= el.clientHeight && el.lastElementChild) el.lastElementChild.scrollIntoView({ block: 'nearest' });
 	};
 
 	// Copie une image (URL data:, PNG) dans le presse-papiers ; lève une erreur si c'est refusé.
@@ -143,6 +146,18 @@
 		else { fps = 0; tourne = false; }
 	}
 
+	// WebGPU : navigator.gpu existe sans dire s'il y a un adaptateur ; on le demande une fois,
+	// au premier relevé du diagnostic.
+	let webgpu = null;
+	function lireWebgpu() {
+		if (webgpu) return webgpu;
+		if (!navigator.gpu) return webgpu = 'absent';
+		webgpu = 'vérification…';
+		navigator.gpu.requestAdapter()
+			.then(a => { webgpu = a ? 'disponible' : 'sans adaptateur'; }, () => { webgpu = 'sans adaptateur'; });
+		return webgpu;
+	}
+
 	window.grimoireEffets = {
 		regler(reduits) {
 			effets.reglage = !!reduits;
@@ -163,7 +178,7 @@
 				carte: g.carte,
 				vendeur: g.vendeur,
 				logiciel: g.logiciel,
-				webgpu: navigator.gpu ? 'disponible' : 'absent',
+				webgpu: lireWebgpu(),
 				fps: fps,
 				qualite: reduits ? 0 : 100,
 				densite: Math.round(d * 100) / 100,
