@@ -93,8 +93,7 @@ public class ApiTests(ServeurApi serveur) : IClassFixture<ServeurApi>
 	[Fact]
 	public async Task Le_mixte_envoie_chaque_domaine_a_sa_source()
 	{
-		var demo = new Parametres { ModeDemo = true };
-		foreach (var d in DomainesApi.Tous) demo.SourcesApi[d.Cle] = DomainesApi.Simulation;
+		var demo = Environnement.ToutSimule();
 		demo.SourcesApi[DomainesApi.Documents] = DomainesApi.Serveur;
 		var api = Mixte(demo);
 		await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test")));

@@ -11,8 +11,7 @@ public class DemarrageTests
 	public async Task La_tete_sert_la_page_hote_et_y_rend_l_accueil()
 	{
 		// Le profil « essai » en démonstration, tout simulé, comme le README le lance.
-		var reglages = new Parametres { ModeDemo = true };
-		foreach (var d in DomainesApi.Tous) reglages.SourcesApi[d.Cle] = DomainesApi.Simulation;
+		var reglages = Environnement.ToutSimule();
 		var dossier = Path.Combine(Parametres.DossierDonnees, "profils", "essai");
 		Directory.CreateDirectory(dossier);
 		File.WriteAllText(Path.Combine(dossier, "parametres.json"), JsonSerializer.Serialize(reglages));

@@ -22,6 +22,14 @@ static class Environnement
 		return port;
 	}
 
+	/// <summary>Les réglages du mode démo, chaque domaine sur la simulation (« Tout simuler »).</summary>
+	public static Services.Parametres ToutSimule()
+	{
+		var p = new Services.Parametres { ModeDemo = true };
+		foreach (var d in Services.Api.DomainesApi.Tous) p.SourcesApi[d.Cle] = Services.Api.DomainesApi.Simulation;
+		return p;
+	}
+
 	[ModuleInitializer]
 	internal static void Initialiser()
 	{

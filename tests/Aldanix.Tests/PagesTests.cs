@@ -24,8 +24,7 @@ public class PagesTests : BunitContext, IAsyncLifetime
 
 	public async Task InitializeAsync()
 	{
-		var p = new Parametres { ModeDemo = true };
-		foreach (var d in DomainesApi.Tous) p.SourcesApi[d.Cle] = DomainesApi.Simulation;
+		var p = Environnement.ToutSimule();
 		Services.AddSingleton(p);
 		Services.AddSingleton<INotificateur, Muet>();
 		Services.AddSingleton<NavigationSite>();

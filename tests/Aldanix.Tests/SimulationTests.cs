@@ -12,8 +12,7 @@ public class SimulationTests
 
 	static async Task<IApiBriberix> Connecte()
 	{
-		var p = new Parametres { ModeDemo = true };
-		foreach (var d in DomainesApi.Tous) p.SourcesApi[d.Cle] = DomainesApi.Simulation;
+		var p = Environnement.ToutSimule();
 		IApiBriberix api = new ApiBriberixMixte(new ApiBriberixHttp(), new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon())), p);
 		await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", Poste));
 		return api;
