@@ -249,7 +249,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     // ------------------------------------------------------------ système
 
     //  La Simulée rend tout le référentiel.
-    public Task<Referentiel> ReferentielAsync() => Faire(() => LeReferentiel);
+    public Task<Referentiel> ReferentielAsync() => Faire(() => LeReferentiel, connecte: false);
 
     // Une opération d'administration n'existe que sur le vrai serveur.
     private static ApiErreur AdminRequis() => Refus("admin_requis",
