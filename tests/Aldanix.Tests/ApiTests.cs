@@ -52,6 +52,7 @@ public sealed class ServeurApi : IAsyncLifetime
 	}
 }
 
+[Collection(nameof(ServeurLance))]
 public class ApiTests(ServeurApi serveur) : IClassFixture<ServeurApi>
 {
 	static ApiBriberixMixte Mixte(Parametres p) =>

@@ -30,6 +30,18 @@ static class Environnement
 		return p;
 	}
 
+	/// <summary>
+	/// Le mode mixte du README face au stand-in du serveur : la connexion, le compte et les domaines que la
+	/// simulation refuse au serveur ; le reste simulé, qui suit le compte du serveur.
+	/// </summary>
+	public static Services.Parametres Mixte()
+	{
+		var p = ToutSimule();
+		foreach (var d in (string[])["connexion", "compte", "cups", "classements", "evenement", "tournois-org", "genea", "amis"])
+			p.SourcesApi[d] = Services.Api.DomainesApi.Serveur;
+		return p;
+	}
+
 	[ModuleInitializer]
 	internal static void Initialiser()
 	{
