@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Routing;
 namespace ServeurBriberix;
 
 /// <summary>Un compte membre, tel que le serveur le garde.</summary>
-public sealed class Compte
+public sealed partial class Compte
 {
 	public long Id;
 	public string NomUtilisateur = "", NomAffiche = "", Courriel = "", MotDePasse = "", Prenom = "", Nom = "";
@@ -31,7 +31,7 @@ public sealed class Compte
 }
 
 /// <summary>Une équipe : son nom, son capitaine, ses membres (id → rôle).</summary>
-public sealed class Equipe
+public sealed partial class Equipe
 {
 	public long Id;
 	public string Slug = "", Nom = "", Tag = "", Description = "", Cup = "";
@@ -42,7 +42,7 @@ public sealed class Equipe
 }
 
 /// <summary>Une organisation (un ordre) : ses équipes et ses administrateurs.</summary>
-public sealed class Organisation
+public sealed partial class Organisation
 {
 	public long Id;
 	public string Slug = "", Nom = "", Tag = "", Description = "";
