@@ -433,8 +433,8 @@ public class Lices : PageGrimoire
         b.CloseElement();
         b.OpenElement(308, "input");
         b.AddAttribute(309, "type", "datetime-local");
-        b.AddAttribute(310, "value", BindConverter.FormatValue(_debut, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
-        b.AddAttribute(311, "onchange", EventCallback.Factory.CreateBinder(this, v => { _debut = v; }, _debut, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
+        b.AddAttribute(310, "value", BindConverter.FormatValue(_debut, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
+        b.AddAttribute(311, "onchange", EventCallback.Factory.CreateBinder(this, v => { _debut = v; }, _debut, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
         b.SetUpdatesAttributeName("value");
         b.CloseElement();
         b.CloseElement();

@@ -320,8 +320,8 @@ public class TournoiNouveau : PageGrimoire
         {
             b.OpenElement(0, "input");
             b.AddAttribute(1, "type", "datetime-local");
-            b.AddAttribute(2, "value", BindConverter.FormatValue(_debut, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
-            b.AddAttribute(3, "onchange", EventCallback.Factory.CreateBinder(this, v => _debut = v, _debut, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
+            b.AddAttribute(2, "value", BindConverter.FormatValue(_debut, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
+            b.AddAttribute(3, "onchange", EventCallback.Factory.CreateBinder(this, v => _debut = v, _debut, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
             b.SetUpdatesAttributeName("value");
             b.CloseElement();
         });
