@@ -89,7 +89,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         { _defis[defi] = attente; throw Refus("code_invalide", "Code incorrect. Vérifie ton application ou utilise un code de secours.", 400); }
         var r = Ouvrir(attente.Courriel, "7j");
         _m.DeuxFacteurs = true;
-        return r;
+        return r with { Utilisateur = ConstruireMoi() }; // le compte ouvert porte déjà la 2FA
     }, connecte: false);
 
     private ReponseConnexion Ouvrir(string courriel, string rester)
