@@ -801,8 +801,8 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         "Ceci est une infolettre inventée pour le mode démo : la vraie arrive du serveur.",
         new[]
         {
-            new SectionInfolettre("Les Cups du samedi", "Chaque samedi, quatre Cups selon ton rang. Inscris ton équipe avant vendredi soir.", "cups", "Voir les Cups"),
-            new SectionInfolettre("Le palmarès", "Les classements du trimestre et de l'année sont maintenant dans l'application.", "palmares", "Ouvrir le palmarès"),
+            new SectionInfolettre("Les Cups du samedi", "Chaque samedi, quatre Cups selon ton rang. Inscris ton équipe avant vendredi soir.", "/cups", "Voir les Cups"),
+            new SectionInfolettre("Le palmarès", "Les classements du trimestre et de l'année sont maintenant dans l'application.", "/palmares", "Ouvrir le palmarès"),
         },
         new System.DateTimeOffset(2026, 10, 1, 12, 0, 0, System.TimeSpan.Zero));
 }
