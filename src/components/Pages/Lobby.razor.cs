@@ -2739,7 +2739,7 @@ switch (_lol.Client)
 
     string Postes(MembreLobby m) => m.Poste1 is null
         ? T.X("Postes pas encore choisis")
-        : R?.Poste(m.Poste1) + (m.Poste2 is null ? "" : " · " + R?.Poste(m.Poste2));
+        : TexteParties.Poste(m.Poste1) + (m.Poste2 is null ? "" : " · " + TexteParties.Poste(m.Poste2));
 
     JoueurResume? Coequipier(string riotId) => _equipe?.Membres.FirstOrDefault(m => string.Equals(m.Joueur.Riot?.RiotId, riotId, StringComparison.OrdinalIgnoreCase))?.Joueur;
 
