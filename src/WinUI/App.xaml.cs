@@ -102,7 +102,7 @@ public partial class App : Microsoft.Maui.MauiWinUIApplication
         }
 
         // Un lien déposé sur le disque est repris.
-        LiensApp.Reprendre();
+        if (LiensApp.Reprendre() is { } enAttente) LiensApp.Recevoir(enAttente);
 
         if (lienProfil is not null) LiensApp.Recevoir(lienProfil);
 
