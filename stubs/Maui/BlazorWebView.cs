@@ -32,7 +32,7 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
 		public string? HostPage { get; set; }
 		public List<RootComponent> RootComponents { get; } = [];
 
-		/// <summary>Levé sur Windows quand le WebView2 est prêt : il n'y en a pas ici.</summary>
+		/// <summary>Levé quand le WebView2 est prêt : ici au début du service, avec le stand-in du WebView2.</summary>
 		public event EventHandler<BlazorWebViewInitializedEventArgs>? BlazorWebViewInitialized;
 
 		/// <summary>La vue servie et sa page hôte, que rend <see cref="PageHote"/>.</summary>
@@ -52,7 +52,7 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
 		/// Sert la page hôte (relative au dossier de l'application, comme sous MAUI) et ses fichiers,
 		/// à l'adresse de --urls (http://127.0.0.1:5080 sans elle), jusqu'à l'arrêt du processus.
 		/// </summary>
-		internal async Task ServirAsync(WebApplication web)
+		internal async Task ServirAsync(WebApplication web, (int Largeur, int Hauteur) taille)
 		{
 			var chemin = Path.Combine(AppContext.BaseDirectory, HostPage ?? "wwwroot/index.html");
 			// Le script de MAUI, que démarre la WebView2, devient celui du rendu serveur.
@@ -65,6 +65,11 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
 			web.MapStaticAssets();
 			web.MapRazorComponents<PageHote>().AddInteractiveServerRenderMode()
 				.AddAdditionalAssemblies([.. RootComponents.Select(r => r.ComponentType!.Assembly).Distinct()]);
+			// Comme dans la WebView, toute adresse va au routeur de l'application (sa page « introuvable »).
+			web.MapFallback(() => new Microsoft.AspNetCore.Http.HttpResults.RazorComponentResult<PageHote>());
+			var initialisee = new BlazorWebViewInitializedEventArgs();
+			initialisee.WebView.CoreWebView2.Taille = taille;
+			BlazorWebViewInitialized?.Invoke(this, initialisee);
 			web.Lifetime.ApplicationStarted.Register(() =>
 			{
 				foreach (var adresse in web.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses)
@@ -88,7 +93,7 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
 				var debut = page.IndexOf('>', element) + 1;
 				b.AddMarkupContent(0, page[curseur..debut]);
 				b.OpenComponent(1, racine.ComponentType!);
-				b.AddComponentRenderMode(RenderMode.InteractiveServer);
+				b.AddComponentRenderMode(new InteractiveServerRenderMode(prerender: false)); // la WebView ne prérend pas
 				b.CloseComponent();
 				curseur = page.IndexOf("</", debut, StringComparison.Ordinal);
 			}

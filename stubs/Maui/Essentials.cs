@@ -11,6 +11,7 @@ namespace Microsoft.Maui.ApplicationModel
 	{
 		/// <summary>Sans fil d'interface ici, l'action s'exécute tout de suite.</summary>
 		public static void BeginInvokeOnMainThread(Action action) => action();
+		public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
 	}
 
 	public interface ILauncher

@@ -46,7 +46,7 @@ namespace Microsoft.Maui.Hosting
 		/// </summary>
 		public Task HebergerAsync(Controls.Window fenetre) =>
 			(Microsoft.AspNetCore.Components.WebView.Maui.BlazorWebView.Trouver(fenetre.Page)
-				?? throw new InvalidOperationException("La page de la fenêtre ne tient aucune BlazorWebView.")).ServirAsync(_web);
+				?? throw new InvalidOperationException("La page de la fenêtre ne tient aucune BlazorWebView.")).ServirAsync(_web, ((int)fenetre.Width, (int)fenetre.Height));
 	}
 
 	public sealed class MauiAppBuilder

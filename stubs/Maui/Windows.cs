@@ -1,7 +1,8 @@
 // Stand-in pour le SDK Windows (Windows.*, WinRT.Interop, la projection CsWinRT de
-// System.Runtime.InteropServices.WindowsRuntime), pour WebView2 (Microsoft.Web.WebView2.Core) et pour
-// les notifications du Windows App SDK : les types que CacheImages, FenetreWindows et NotificateurWindows
-// appellent. Rien ne les crée sur cette machine, sauf les notifications, écrites sur la sortie standard.
+// System.Runtime.InteropServices.WindowsRuntime et System.IO), pour WebView2 (Microsoft.Web.WebView2.Core)
+// et pour les notifications du Windows App SDK : les types que CacheImages, MainPage, FenetreWindows et
+// NotificateurWindows appellent. Rien ne les crée sur cette machine, sauf les notifications, écrites sur
+// la sortie standard, et le WebView2 que la BlazorWebView stand-in donne en s'initialisant.
 namespace Windows.Foundation { internal static class EspaceDeNoms { } }
 
 namespace Windows.Graphics
@@ -84,6 +85,56 @@ namespace Microsoft.Web.WebView2.Core
 		public CoreWebView2Environment Environment { get; } = new();
 		public event EventHandler<CoreWebView2WebResourceRequestedEventArgs>? WebResourceRequested;
 		public void AddWebResourceRequestedFilter(string uri, CoreWebView2WebResourceContext context) { }
+
+		/// <summary>La taille de la vue, que donne la BlazorWebView stand-in (celle de la fenêtre).</summary>
+		internal (int Largeur, int Hauteur) Taille { get; set; } = (1, 1);
+
+		/// <summary>
+		/// Rien ne dessine la vue ici : la capture est une image PNG blanche de sa taille, quel que soit
+		/// le format demandé (pas d'encodeur JPEG ici ; un navigateur lit l'une comme l'autre).
+		/// </summary>
+		public async Task CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat imageFormat, global::Windows.Storage.Streams.IRandomAccessStream imageStream)
+		{
+			var (l, h) = Taille;
+			var ligne = new byte[1 + l];
+			Array.Fill(ligne, (byte)255, 1, l);
+			using var pixels = new MemoryStream();
+			using (var z = new System.IO.Compression.ZLibStream(pixels, System.IO.Compression.CompressionLevel.Fastest, true))
+				for (var y = 0; y < h; y++) z.Write(ligne);
+			var entete = new byte[13];
+			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(entete, l);
+			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(entete.AsSpan(4), h);
+			entete[8] = 8; // 8 bits, gris (type 0)
+			var png = new MemoryStream();
+			png.Write([137, 80, 78, 71, 13, 10, 26, 10]);
+			foreach (var (type, donnees) in new[] { ("IHDR", entete), ("IDAT", pixels.ToArray()), ("IEND", Array.Empty<byte>()) })
+			{
+				var m = new byte[12 + donnees.Length];
+				System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(m, donnees.Length);
+				System.Text.Encoding.ASCII.GetBytes(type, m.AsSpan(4));
+				donnees.CopyTo(m, 8);
+				var crc = ~0u;
+				foreach (var o in m.AsSpan(4, 4 + donnees.Length))
+				{
+					crc ^= o;
+					for (var k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (0u - (crc & 1)));
+				}
+				System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(m.AsSpan(8 + donnees.Length), ~crc);
+				png.Write(m);
+			}
+			await ((System.IO.WindowsRuntimeStreamExtensions.Flux)imageStream).Octets.WriteAsync(png.ToArray());
+		}
+	}
+
+	public enum CoreWebView2CapturePreviewImageFormat { Png, Jpeg }
+}
+
+namespace System.IO
+{
+	public static class WindowsRuntimeStreamExtensions
+	{
+		internal sealed record Flux(Stream Octets) : global::Windows.Storage.Streams.IRandomAccessStream;
+		public static global::Windows.Storage.Streams.IRandomAccessStream AsRandomAccessStream(this Stream stream) => new Flux(stream);
 	}
 }
 
