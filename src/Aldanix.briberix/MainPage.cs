@@ -1,6 +1,7 @@
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.WinUI;
 using Microsoft.AspNetCore.Components.WebView.Maui;
+using Microsoft.Web.WebView2.Core;
 
 namespace garnevan.sydario.com;
 
@@ -22,8 +23,12 @@ public class MainPage : ContentPage
     {
         _navigation = navigation;
         _app.RootComponents.Add(new RootComponent { Selector = "#app", ComponentType = typeof(Components.Routes) });
-        // Les images du jeu et des envois passent par le cache du disque.
-        _app.BlazorWebViewInitialized += (_, e) => CacheImages.Brancher(e.WebView.CoreWebView2);
+        // Les images du jeu et des envois passent par le cache du disque ; l'aide à distance montre la vue.
+        _app.BlazorWebViewInitialized += (_, e) =>
+        {
+            CacheImages.Brancher(e.WebView.CoreWebView2);
+            AssistanceAide.Capturer = () => Capturer(e.WebView.CoreWebView2);
+        };
 
         var retour = new Button { Text = T.X("Revenir à l'application"), Style = (Style)Application.Current!.Resources["BoutonBarre"] };
         retour.Clicked += (_, _) => _navigation.RevenirAccueil();
@@ -74,6 +79,15 @@ public class MainPage : ContentPage
         _app.IsVisible = false;
         _site.IsVisible = _barre.IsVisible = true;
         return true;
+    }
+
+    /// <summary>L'image de l'application pour l'aide à distance, prise par la WebView2 sur le fil d'interface.</summary>
+    private static async Task<CaptureAide> Capturer(CoreWebView2 coeur)
+    {
+        using var image = new MemoryStream();
+        await MainThread.InvokeOnMainThreadAsync(async () =>
+            await coeur.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Jpeg, image.AsRandomAccessStream()));
+        return new CaptureAide(image.ToArray(), null);
     }
 
     /// <summary>Cache la vue du site et remontre l'application, qui l'apprend.</summary>
