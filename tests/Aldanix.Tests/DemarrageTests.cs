@@ -43,7 +43,8 @@ public class DemarrageTests
 			Assert.Contains("js/aldanix.js", page);
 			Assert.Contains("_framework/blazor.web.js", page);
 			Assert.Contains("<!--Blazor:", page);
-			Assert.Matches("class=\"(app|seuil)\"", page);
+			Assert.DoesNotContain("prerenderId", page); // comme la WebView : rendu dans la vue, sans prérendu
+			Assert.Contains("<div id=\"app\">", await client.GetStringAsync("/nulle-part", delai.Token)); // le routeur dira « introuvable »
 			Assert.Contains("body", await client.GetStringAsync("css/app.css", delai.Token));
 		}
 		finally
