@@ -64,7 +64,7 @@ public sealed partial class Monde
 			{
 				"codemode" when Champ("mode") is "manuel" or "fictif" or "riot" => Faire(() => c.ModeCodes = Champ("mode"), "Mode des codes enregistré."),
 				"camera" when CamerasCup.ContainsKey(Champ("camera")) => Faire(() => c.Camera = Champ("camera"), "Caméra enregistrée."),
-				"format" when FormatsCup.ContainsKey(Champ("format")) && c.Depart is null => Faire(() => c.Format = Champ("format"), "Format enregistré."),
+				"format" when FormatsCup.ContainsKey(Champ("format")) && c.Round == 0 => Faire(() => c.Format = Champ("format"), "Format enregistré."),
 				"retenues" => Faire(() => (RetenueTaxes, RetenueVirement) = (Pourcent(Champ("tax"), "tax"), Pourcent(Champ("transfer"), "transfer")), "Retenues enregistrées."),
 				"factices" when c.Depart is null => Faire(() =>
 				{
@@ -169,7 +169,7 @@ public sealed partial class Monde
 		var joueurs = presence.SelectMany(p => p.Players).ToList();
 		var paires = joueurs.SelectMany((a, i) => joueurs.Skip(i + 1).Where(b => Membre(a.Id).Empreintes.Overlaps(Membre(b.Id).Empreintes))
 			.Select(b => new PaireReseau(a, b, "appareil", false, c.Questions.Contains((a.Id, b.Id)) || c.Questions.Contains((b.Id, a.Id))))).ToList();
-		var appel = etat.Mode == 1 ? reelles.Select(e => new AppelListe(e.Id, Ms(DateTimeOffset.UtcNow) - c.Depart!.StartedAt > 300_000 ? "site" : "attente", e.Tag, e.Nom,
+		var appel = etat.Mode == 1 ? reelles.Where(e => e.Capitaine is not null).Select(e => new AppelListe(e.Id, Ms(DateTimeOffset.UtcNow) - c.Depart!.StartedAt > 300_000 ? "site" : "attente", e.Tag, e.Nom,
 			Membre(e.Capitaine!.Value).NomAffiche, Membre(e.Capitaine!.Value).NomUtilisateur, c.Depart!.StartedAt)).ToList() : [];
 		var debut = DebutDeSaison().ToDateTime(TimeOnly.MinValue);
 		var semaines = (int)((DateTime.UtcNow - debut).TotalDays / 7);
