@@ -123,6 +123,12 @@ public sealed partial class Monde
 			if (n.Lien is { Length: > 0 } lien && !lien.StartsWith('/') && !lien.StartsWith("https://"))
 				throw new Refus("lien_invalide", "Le lien commence par / (une page du site) ou par https://.", 400, "lien");
 			if (o.AnnoncesAccueil.Count >= MaxAnnoncesAccueil) throw new Refus("max_atteint", $"{MaxAnnoncesAccueil} annonces au plus : supprimes-en une.", 409);
+			// Une autre annonce est déjà à l'accueil : la personne choisit laquelle y garder.
+			if (o.ALAccueil is { } actuelle && n.Garder is null)
+				throw new Refus("choix_requis", "Une autre annonce est déjà sur l'accueil : choisis laquelle garder.", 409, details: new
+				{
+					options = new[] { new OptionGarder("nouvelle", n.Titre!.Trim()), new OptionGarder("actuelle", o.AnnoncesAccueil.First(x => x.Id == actuelle).Titre, true) },
+				});
 			var a = new AnnonceAccueil(NouvelId(), n.Titre!.Trim(), n.Message?.Trim()!, n.Lien?.Trim()!, DateTimeOffset.UtcNow);
 			o.AnnoncesAccueil.Insert(0, a);
 			// La première va à l'accueil ; ensuite, celle déjà à l'accueil reste, sauf si on garde la nouvelle.

@@ -12,9 +12,10 @@ using Microsoft.Extensions.Logging;
 
 namespace ServeurBriberix;
 
-/// <summary>Une erreur métier : le statut, le code, le message et le champ fautif.</summary>
-public sealed class Refus(string code, string message, int statut = 422, string? champ = null) : Exception(message)
+/// <summary>Une erreur métier : le statut, le code, le message, le champ fautif et ce qui aide à choisir (details).</summary>
+public sealed class Refus(string code, string message, int statut = 422, string? champ = null, object? details = null) : Exception(message)
 {
+	public object? Details { get; } = details;
 	public string Code { get; } = code;
 	public int Statut { get; } = statut;
 	public string? Champ { get; } = champ;
@@ -46,7 +47,7 @@ public sealed class Serveur : IAsyncDisposable
 		{
 			await verrou.WaitAsync();
 			try { await suite(c); }
-			catch (Refus r) { await Erreur(c, r.Statut, r.Code, r.Message, r.Champ); }
+			catch (Refus r) { await Erreur(c, r.Statut, r.Code, r.Message, r.Champ, r.Details); }
 			catch (BadHttpRequestException e) { await Erreur(c, 400, "requete_invalide", e.Message, null); }
 			finally { verrou.Release(); }
 			if (c.Response is { StatusCode: 404, HasStarted: false })
@@ -57,10 +58,10 @@ public sealed class Serveur : IAsyncDisposable
 		return new Serveur(app, monde, app.Urls.First().TrimEnd('/') + Prefixe + "/");
 	}
 
-	static Task Erreur(HttpContext c, int statut, string code, string message, string? champ)
+	static Task Erreur(HttpContext c, int statut, string code, string message, string? champ, object? details = null)
 	{
 		c.Response.StatusCode = statut;
-		return c.Response.WriteAsJsonAsync(new { erreur = new { code, message, field = champ } });
+		return c.Response.WriteAsJsonAsync(new { erreur = new { code, message, field = champ, details } });
 	}
 
 	public Task Fini => _app.WaitForShutdownAsync();

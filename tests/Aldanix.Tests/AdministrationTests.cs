@@ -158,8 +158,10 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 	{
 		var admin = await Admin();
 		var clan = (await admin.MesOrganisationsAnnoncesAsync()).Single(o => o.Slug == "le-clan-modele");
-		var a = await admin.PublierAnnonceAccueilAsync(clan.Id, new("Scrims du jeudi", "Ouverts à tous.", "/lices", null!));
-		// Celle déjà à l'accueil y reste ; la nouvelle y passe quand on la choisit.
+		// Une autre est déjà à l'accueil : le serveur demande laquelle garder, et l'erreur porte les choix.
+		var choix = await Assert.ThrowsAsync<ApiErreur>(() => admin.PublierAnnonceAccueilAsync(clan.Id, new("Scrims du jeudi", "Ouverts à tous.", "/lices", null!)));
+		Assert.Equal(("choix_requis", "actuelle"), (choix.Code, (string?)choix.Details?["options"]?[1]?["valeur"]));
+		var a = await admin.PublierAnnonceAccueilAsync(clan.Id, new("Scrims du jeudi", "Ouverts à tous.", "/lices", "actuelle"));
 		Assert.Equal(clan.ALAccueil, a.ALAccueil);
 		Assert.Equal(a.Id, await admin.AfficherAnnonceAccueilAsync(clan.Id, a.Id));
 		Assert.Equal("Scrims du jeudi", (await admin.AnnoncesAccueilAsync()).Single(x => x.Organisation!.Slug == "le-clan-modele").Titre);

@@ -113,7 +113,7 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
         {
             var env = await JsonSerializer.DeserializeAsync<Enveloppe>(await reponse.Content.ReadAsStreamAsync(), Json);
             if (env?.Erreur is not null)
-                return new ApiErreur((int)reponse.StatusCode, env.Erreur.Code ?? "erreur", env.Erreur.Message ?? $"Erreur {(int)reponse.StatusCode}", env.Erreur.Field);
+                return new ApiErreur((int)reponse.StatusCode, env.Erreur.Code ?? "erreur", env.Erreur.Message ?? $"Erreur {(int)reponse.StatusCode}", env.Erreur.Field, env.Erreur.Details);
         }
         catch (Exception e)
         {

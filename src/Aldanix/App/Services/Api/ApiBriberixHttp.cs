@@ -320,7 +320,7 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
     /// <summary>Le corps d'une réponse d'erreur du serveur.</summary>
     private sealed record Enveloppe(Enveloppe.Detail? Erreur)
     {
-        public sealed record Detail(string? Code, string? Message, string? Field);
+        public sealed record Detail(string? Code, string? Message, string? Field, JsonNode? Details = null);
     }
 
     // ---- Try-outs, objectifs gardés et notes d'équipe ----
