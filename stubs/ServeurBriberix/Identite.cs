@@ -243,7 +243,7 @@ public sealed partial class Monde
 				new("equipe", "Créer ou rejoindre une équipe", equipe is not null, false),
 				new("2fa", "Activer la double authentification", c.DeuxFacteurs, Optionnelle: true),
 			],
-			c.Admin, false, c.RegionFiscale, c.Habite, AccesApp: !AccesRestreint || AccesPermis.Contains(c.Id), Titre: c.Titre, Aidant: c.Aidant);
+			c.Admin, EvenementEnDirect(), c.RegionFiscale, c.Habite, AccesApp: !AccesRestreint || AccesPermis.Contains(c.Id), Titre: c.Titre, Aidant: c.Aidant);
 	}
 
 	// ---- Second facteur : TOTP (RFC 6238, 30 s, 6 chiffres) et codes de secours ----
