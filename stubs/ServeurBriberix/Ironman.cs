@@ -83,10 +83,11 @@ public sealed partial class Monde
 
 	bool GereIronman(Compte moi, IronmanMonde i) => i.Organisateur == moi.Id || moi.Admin == "complet";
 
-	string NomEntree(EntreeIronman e) => e.NomEquipe ?? Membre(e.Joueurs[0]).NomAffiche;
+	/// <summary>Le nom d'une inscription : son équipe, ou le nom d'utilisateur du joueur (que le tableau compare au joueur connecté).</summary>
+	string NomEntree(EntreeIronman e) => e.NomEquipe ?? Membre(e.Joueurs[0]).NomUtilisateur;
 
 	CampIronman? Camp(IronmanMonde i, long? entree) => i.Entrees.FirstOrDefault(e => e.Id == entree) is { } e
-		? new CampIronman(e.Id, NomEntree(e), [.. e.Joueurs.Select(j => new InscritIronman(Membre(j).NomAffiche, Membre(j).RiotId ?? ""))]) : null;
+		? new CampIronman(e.Id, NomEntree(e), [.. e.Joueurs.Select(j => new InscritIronman(Membre(j).NomUtilisateur, Membre(j).RiotId ?? ""))]) : null;
 
 	IReadOnlyList<MatchIronman> TableauIronman(IronmanMonde i) => [.. i.Tours.SelectMany(t => t).Select(m => new MatchIronman(m.Tour, m.Idx, Camp(i, m.A)!, Camp(i, m.B)!, m.Gagnant,
 		i.Regles.Series == "bo3" ? 3 : 1, m.Code!, m.Gagnant is null ? [] : [new PartieIronman(new PointsMatch(m.Gagnant == m.A ? 1 : 0, m.Gagnant == m.B ? 1 : 0), m.Gagnant, false, [])],
@@ -126,7 +127,7 @@ public sealed partial class Monde
 		return new IronmanDetail(i.Id, i.Nom, i.Format, i.Carte, i.Debut, i.Places, i.Entrees.Count, new PrixIronman(i.PrixCents, "CAD"),
 			new OrganisateurIronman(Membre(i.Organisateur).NomAffiche, i.Maison), i.Etat, i.Banniere, i.Regles, pot,
 			[.. i.Entrees.SelectMany(e => e.Joueurs).Select(j => new InscritIronman(Membre(j).NomAffiche, Membre(j).RiotId ?? ""))], TableauIronman(i),
-			mienne is not null, GereIronman(moi, i), i.StatsPerso, mienne?.Champions ?? [], PotDe(i, i.Places * i.Taille).NetCents, Payes(i), 2 * i.Taille,
+			mienne?.Statut == "inscrit", GereIronman(moi, i), i.StatsPerso, mienne?.Champions ?? [], PotDe(i, i.Places * i.Taille).NetCents, Payes(i), 2 * i.Taille,
 			mienne is null ? null! : new MonInscriptionIronman(mienne.Id, mienne.Statut, mienne.Capitaine == moi.Id, null,
 				[.. mienne.Joueurs.Select(j => new JoueurInscrit(j, Membre(j).NomAffiche))], mienne.Paiement),
 			0, i.Skins.GetValueOrDefault(moi.Id)!,
@@ -179,18 +180,20 @@ public sealed partial class Monde
 		return (matchs.Count(m => m.Gagnant == e.Id), matchs.Count(m => m.Gagnant != e.Id));
 	}
 
-	/// <summary>Les points : 3 par victoire, 1 par défaite, 5 pour le titre, 2 pour la deuxième place.</summary>
-	static int PointsIronman(IronmanMonde i, EntreeIronman e)
-	{
-		var (v, d) = Bilan(i, e);
-		var deuxieme = i.Champion is { } c && c != e.Id && i.Tours[^1][0] is var f && (f.A == e.Id || f.B == e.Id);
-		return 3 * v + d + (i.Champion == e.Id ? 5 : deuxieme ? 2 : 0);
-	}
+	/// <summary>Les points de saison, comme la page le dit : 1 par victoire, 10 pour une 1re place, 5 pour une 2e.</summary>
+	static int PointsIronman(IronmanMonde i, EntreeIronman e) => Bilan(i, e).V + (i.Champion == e.Id ? 10 : Deuxieme(i, e) ? 5 : 0);
+
+	static bool Deuxieme(IronmanMonde i, EntreeIronman e) => i.Champion is { } c && c != e.Id && i.Tours[^1][0] is var f && (f.A == e.Id || f.B == e.Id);
+
+	/// <summary>Les points du ladder, partie par partie : le gagnant détruit trois tours, un inhibiteur et le nexus (8 points) ;
+	/// le perdant marque ce qu'il a détruit (les tours de l'autre, de 0 à 4 points).</summary>
+	static int PointsLadder(IronmanMonde i, EntreeIronman e) => i.Tours.SelectMany(t => t)
+		.Where(m => (m.A == e.Id || m.B == e.Id) && m.A is not null && m.B is not null && m.Gagnant is not null).Sum(m => m.Gagnant == e.Id ? 8 : (int)((m.A!.Value + m.B!.Value) % 5));
 
 	List<LigneSaisonIronman> ClassementIronman(string? format, string? carte) =>
 		[.. Participations(format, carte).GroupBy(p => p.Joueur).Select(g => (j: g.Key, pts: g.Sum(p => PointsIronman(p.Ironman, p.Entree)),
 			v: g.Sum(p => Bilan(p.Ironman, p.Entree).V), d: g.Sum(p => Bilan(p.Ironman, p.Entree).D), t: g.Count(p => p.Ironman.Champion == p.Entree.Id),
-			dx: g.Count(p => PointsIronman(p.Ironman, p.Entree) - 3 * Bilan(p.Ironman, p.Entree).V - Bilan(p.Ironman, p.Entree).D == 2), n: g.Count()))
+			dx: g.Count(p => Deuxieme(p.Ironman, p.Entree)), n: g.Count()))
 			.OrderByDescending(x => x.pts).ThenByDescending(x => x.v)
 			.Select((x, r) => new LigneSaisonIronman(r + 1, x.j.NomAffiche, x.j.RiotId, x.pts, x.v, x.d, x.v + x.d, x.t, x.dx, x.n, r < 8))];
 
@@ -394,7 +397,9 @@ public sealed partial class Monde
 		g.MapGet("ironman/ladder", (HttpContext h, string? format, string? carte, string? type) =>
 		{
 			Qui(h);
-			return ClassementIronman(format, carte).Select(l => new LigneLadderIronman(l.Rang, l.Nom, l.RiotId ?? "", l.Points, l.Parties, l.Victoires, 0)).ToList();
+			return Participations(format, carte).GroupBy(p => p.Joueur).Select(g => (j: g.Key, pts: g.Sum(p => PointsLadder(p.Ironman, p.Entree)),
+					n: g.Sum(p => Bilan(p.Ironman, p.Entree).V + Bilan(p.Ironman, p.Entree).D), v: g.Sum(p => Bilan(p.Ironman, p.Entree).V)))
+				.OrderByDescending(x => x.pts).Select((x, k) => new LigneLadderIronman(k + 1, x.j.NomUtilisateur, x.j.RiotId!, x.pts, x.n, x.v, 0)).ToList();
 		});
 		g.MapGet("ironman/saison", (HttpContext h, string? format, string? carte, string? type, string? categorie, int? annee, int? top) =>
 		{
@@ -548,7 +553,7 @@ public sealed partial class Monde
 			if (i.Taille == 1)
 			{
 				// Le billet paie la place : elle entre comme payée.
-				BilletsEnReserve[moi.Id] = BilletsEnReserve.GetValueOrDefault(moi.Id) + 1;
+				if (i.PrixCents > 0) BilletsEnReserve[moi.Id] = BilletsEnReserve.GetValueOrDefault(moi.Id) + 1;
 				var r = Inscrire(h, i, new EntreeIronman { Capitaine = moi.Id, Joueurs = [moi.Id] });
 				(b.Statut, b.Ironman) = ("utilise", i.Id);
 				return new JsonObject { ["statut"] = r.Statut };
@@ -636,7 +641,7 @@ public sealed partial class Monde
 			var passe = new IronmanMonde
 			{
 				Id = NouvelId(), Organisateur = admin.Id, Maison = true, Nom = $"Ironman du samedi — semaine {3 - s}", Debut = Maintenant.AddDays(-7 * s), Places = 8, Etat = "termine", Serie = serie.Id,
-				Regles = new ReglesIronman(VoieMilieu: true, ChampionsBrules: true, Series: "bo1", DeuxiemePlace: "skin", SkinValeurRp: 1350),
+				PrixCents = 500, Regles = new ReglesIronman(VoieMilieu: true, ChampionsBrules: true, Series: "bo1", DeuxiemePlace: "skin", SkinValeurRp: 1350, PrixCents: 500),
 			};
 			passe.Entrees = [.. joueurs.Select((j, k) => new EntreeIronman { Id = NouvelId(), Capitaine = j.Id, Joueurs = [j.Id], Champions = [.. SimChampions.Liste.Skip(k * 5 + s).Take(3)] })];
 			passe.Tours = [[.. Enumerable.Range(0, 4).Select(k => new MatchCupMonde { Tour = 1, Idx = k, A = passe.Entrees[2 * k].Id, B = passe.Entrees[2 * k + 1].Id })]];

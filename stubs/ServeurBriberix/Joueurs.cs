@@ -13,7 +13,7 @@ namespace ServeurBriberix;
 public sealed partial class Monde
 {
 	/// <summary>Un lien vu dans une partie : l'autre joueur, s'il a joué avec (sinon contre), s'il a gagné, quand.</summary>
-	sealed record Croisement(string RiotId, Compte? Autre, bool Avec, bool Victoire, DateTimeOffset Le, bool Detaillee);
+	sealed record Croisement(string Partie, string RiotId, Compte? Autre, bool Avec, bool Victoire, DateTimeOffset Le, bool Detaillee);
 
 	/// <summary>Les joueurs croisés par un membre : ses matchs de Cup joués, puis ses parties envoyées du client.</summary>
 	IEnumerable<Croisement> Croisements(Compte c)
@@ -22,15 +22,16 @@ public sealed partial class Monde
 			foreach (var (edition, m) in EditionsCups.SelectMany(ed => ed.Tours.SelectMany(t => t).Where(m => (m.A == e.Id || m.B == e.Id) && m.B is not null && m.A is not null && m.Gagnant is not null).Select(m => (ed, m))))
 			{
 				var face = Equipe(m.A == e.Id ? m.B!.Value : m.A!.Value);
-				foreach (var id in e.Membres.Keys.Where(id => id != c.Id)) yield return new(Membre(id).RiotId ?? Membre(id).NomUtilisateur, Membre(id), true, m.Gagnant == e.Id, edition.Depart ?? Samedi(edition.Semaine), false);
-				foreach (var id in face.Membres.Keys) yield return new(Membre(id).RiotId ?? Membre(id).NomUtilisateur, Membre(id), false, m.Gagnant == e.Id, edition.Depart ?? Samedi(edition.Semaine), false);
+				var partie = $"{edition.Cup}:{edition.Semaine}:{m.Tour}:{m.Idx}";
+				foreach (var id in e.Membres.Keys.Where(id => id != c.Id)) yield return new(partie, Membre(id).RiotId ?? Membre(id).NomUtilisateur, Membre(id), true, m.Gagnant == e.Id, edition.Depart ?? Samedi(edition.Semaine), false);
+				foreach (var id in face.Membres.Keys) yield return new(partie, Membre(id).RiotId ?? Membre(id).NomUtilisateur, Membre(id), false, m.Gagnant == e.Id, edition.Depart ?? Samedi(edition.Semaine), false);
 			}
 		foreach (var p in PartiesClient)
 		{
 			var joueurs = p.Joueurs.OfType<JsonObject>().ToList();
 			if (c.RiotId is null || joueurs.FirstOrDefault(j => string.Equals((string?)j["riotId"], c.RiotId, StringComparison.OrdinalIgnoreCase)) is not { } moi) continue;
 			foreach (var j in joueurs.Where(j => j != moi))
-				yield return new((string?)j["riotId"] ?? "?", MembreNomme((string?)j["riotId"] ?? ""), (int?)j["equipe"] == (int?)moi["equipe"], (bool?)moi["victoire"] == true, p.Date, true);
+				yield return new(p.Id.ToString(), (string?)j["riotId"] ?? "?", MembreNomme((string?)j["riotId"] ?? ""), (int?)j["equipe"] == (int?)moi["equipe"], (bool?)moi["victoire"] == true, p.Date, true);
 		}
 	}
 
@@ -41,7 +42,7 @@ public sealed partial class Monde
 		List<LienPartenaire> Liens(bool avec) => [.. croises.Where(x => x.Avec == avec).GroupBy(x => x.RiotId).Select(g => new LienPartenaire(
 			g.First().Autre is { } a ? Resume(a) : null!, g.Key, g.First().Autre is not null, g.Count(), g.Count(x => x.Victoire), g.Max(x => x.Le)))
 			.OrderByDescending(l => l.Parties).ThenBy(l => l.RiotId).Take(10)];
-		var parties = croises.Select(x => (x.Le, x.Detaillee)).Distinct().ToList();
+		var parties = croises.Select(x => (x.Partie, x.Detaillee)).Distinct().ToList();
 		return new Partenaires(parties.Count, parties.Count(p => p.Detaillee), Liens(true), Liens(false),
 			croises.Where(x => x.Autre is null).Select(x => x.RiotId).Distinct().Count(), "Compté des matchs de Cup joués et des parties personnalisées envoyées par l'application.");
 	}

@@ -116,8 +116,8 @@ public sealed partial class Monde
 	void LancerTournoi(TournoiOrgMonde t)
 	{
 		if (t.Etat != "inscriptions") throw new Refus("pas_ouvert", "Le tournoi n'est plus aux inscriptions.", 409);
-		if (t.Equipes.Count < 2) throw new Refus("trop_peu", "Il faut au moins deux équipes pour lancer le tournoi.", 409);
 		if (!t.RedevancePayee) throw new Refus("redevance_due", "La redevance d'hébergement n'est pas payée : le tournoi ne peut pas être lancé.", 402);
+		if (t.Equipes.Count < 2) throw new Refus("trop_peu", "Il faut au moins deux équipes pour lancer le tournoi.", 409);
 		var ordre = t.Appariement == "points" ? t.Equipes.OrderByDescending(id => PalierEquipe(Equipe(id))).ToList() : t.Equipes.OrderBy(_ => _hasard.Next()).ToList();
 		var taille = 2;
 		while (taille < ordre.Count) taille *= 2;
