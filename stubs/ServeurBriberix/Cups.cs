@@ -396,10 +396,10 @@ public sealed partial class Monde
 		var hiboux = Equipes.First(e => e.Slug == "les-hiboux");
 		var meute = Equipes.First(e => e.Slug == "la-meute");
 		// Les Hiboux et La Meute ont cinq joueurs principaux ; les Hiboux, un remplaçant.
-		foreach (var (nom, affiche, rang, poste) in new[] { ("mesange", "Mésange", "gold", "mid"), ("pic_vert", "Pic Vert", "silver", "adc"), ("geai_bleu", "Geai Bleu", "silver", "support") })
+		foreach (var (nom, affiche, rang, poste) in new[] { ("grive", "Grive", "gold", "mid"), ("pinson", "Pinson", "silver", "adc"), ("roitelet", "Roitelet", "silver", "support") })
 			hiboux.Membres[SemerJoueur(nom, affiche, rang, poste).Id] = "joueur";
 		hiboux.Membres[SemerJoueur("colibri", "Colibri", "gold", "top").Id] = "remplacant";
-		foreach (var (nom, affiche, rang, poste) in new[] { ("faucon", "Faucon", "diamond", "mid"), ("hermine", "Hermine", "emerald", "adc"), ("lynx_roux", "Lynx Roux", "platinum", "support") })
+		foreach (var (nom, affiche, rang, poste) in new[] { ("coyote", "Coyote", "diamond", "mid"), ("chacal", "Chacal", "emerald", "adc"), ("dingo", "Dingo", "platinum", "support") })
 			meute.Membres[SemerJoueur(nom, affiche, rang, poste).Id] = "joueur";
 		// Les autres équipes des Cups, que le monde fait jouer.
 		Equipe Autre(string nom, string tag, params Compte[] joueurs)
@@ -411,7 +411,7 @@ public sealed partial class Monde
 			return e;
 		}
 		var fury = new[] { hiboux, Autre("Les Sangliers", "SAN"), Autre("Les Castors", "CAS"), Autre("Les Hérons", "HER") };
-		var dodo = new[] { meute, Autre("Les Ours", "OUR", SemerJoueur("ours_brun", "Ours Brun", "platinum", "top"), SemerJoueur("ours_blanc", "Ours Blanc", "diamond", "jungle")),
+		var dodo = new[] { meute, Autre("Les Ours", "OUR", SemerJoueur("grizzli", "Grizzli", "platinum", "top"), SemerJoueur("kodiak", "Kodiak", "diamond", "jungle")),
 			Autre("Les Lynx", "LYN"), Autre("Les Aigles", "AIG") };
 		var amy = new[] { Autre("Les Dragons", "DRA"), Autre("Les Phénix", "PHX"), Autre("Les Griffons", "GRI"), Autre("Les Wyvernes", "WYV") };
 		var toutes = fury.Concat(dodo).Concat(amy).ToArray();

@@ -113,21 +113,21 @@ public sealed partial class Monde
 		return new PotIronman(brut, net, [new PartPot("1re", 60, net * 60 / 100), new PartPot("2e", 25, net * 25 / 100), new PartPot("site", 15, brut - net * 85 / 100)]);
 	}
 
-	int Payes(IronmanMonde i) => i.Entrees.Where(e => e.Statut == "inscrit").Sum(e => e.Joueurs.Count);
+	int PlacesPayees(IronmanMonde i) => i.Entrees.Where(e => e.Statut == "inscrit").Sum(e => e.Joueurs.Count);
 
 	IronmanResume ResumeIronman(IronmanMonde i) => new(i.Id, i.Nom, i.Format, i.Carte, i.Debut, i.Places, i.Entrees.Count, new PrixIronman(i.PrixCents, "CAD"),
 		new OrganisateurIronman(Membre(i.Organisateur).NomAffiche, i.Maison), i.Etat, i.Banniere, Resume(i.Regles, i.Carte),
-		PotDe(i, i.Places * i.Taille).NetCents, Payes(i), 2 * i.Taille, PlacesDe(i), i.Regles.Preset == "vrai", i.Regles.Intro, i.Regles.IntroVideo, i.Regles.CadeauOrganisateur, i.Regles.Don);
+		PotDe(i, i.Places * i.Taille).NetCents, PlacesPayees(i), 2 * i.Taille, PlacesDe(i), i.Regles.Preset == "vrai", i.Regles.Intro, i.Regles.IntroVideo, i.Regles.CadeauOrganisateur, i.Regles.Don);
 
 	IronmanDetail DetailIronman(IronmanMonde i, Compte moi)
 	{
 		var mienne = EntreeDe(i, moi);
 		var place = i.Champion is { } ch ? (EntreeDe(i, moi)?.Id == ch ? 1 : i.Tours[^1][0] is var f && mienne is not null && (f.A == mienne.Id || f.B == mienne.Id) ? 2 : 0) : 0;
-		var pot = PotDe(i, Payes(i));
+		var pot = PotDe(i, PlacesPayees(i));
 		return new IronmanDetail(i.Id, i.Nom, i.Format, i.Carte, i.Debut, i.Places, i.Entrees.Count, new PrixIronman(i.PrixCents, "CAD"),
 			new OrganisateurIronman(Membre(i.Organisateur).NomAffiche, i.Maison), i.Etat, i.Banniere, i.Regles, pot,
 			[.. i.Entrees.SelectMany(e => e.Joueurs).Select(j => new InscritIronman(Membre(j).NomAffiche, Membre(j).RiotId ?? ""))], TableauIronman(i),
-			mienne?.Statut == "inscrit", GereIronman(moi, i), i.StatsPerso, mienne?.Champions ?? [], PotDe(i, i.Places * i.Taille).NetCents, Payes(i), 2 * i.Taille,
+			mienne?.Statut == "inscrit", GereIronman(moi, i), i.StatsPerso, mienne?.Champions ?? [], PotDe(i, i.Places * i.Taille).NetCents, PlacesPayees(i), 2 * i.Taille,
 			mienne is null ? null! : new MonInscriptionIronman(mienne.Id, mienne.Statut, mienne.Capitaine == moi.Id, null,
 				[.. mienne.Joueurs.Select(j => new JoueurInscrit(j, Membre(j).NomAffiche))], mienne.Paiement),
 			0, i.Skins.GetValueOrDefault(moi.Id)!,
@@ -635,7 +635,7 @@ public sealed partial class Monde
 		var serie = new SerieIronmanMonde(NouvelId(), "Série d'hiver", "1v1", "faille");
 		SeriesIronman.Add(serie);
 		// Deux Ironman 1v1 de la série, joués les samedis passés : huit joueurs, tout le tableau.
-		var joueurs = new[] { "hibou_gris", "renard_roux", "loup_blanc", "chouette", "mesange", "faucon", "hermine", "pic_vert" }.Select(Nom).ToList();
+		var joueurs = new[] { "hibou_gris", "renard_roux", "loup_blanc", "chouette", "grive", "coyote", "chacal", "pinson" }.Select(Nom).ToList();
 		for (var s = 2; s >= 1; s--)
 		{
 			var passe = new IronmanMonde
@@ -658,7 +658,7 @@ public sealed partial class Monde
 			Id = NouvelId(), Organisateur = admin.Id, Maison = true, Nom = "Ironman du samedi — semaine 3", Debut = Maintenant.AddDays(3), Places = 16, Serie = serie.Id,
 			Regles = new ReglesIronman(VoieMilieu: true, ChampionsBrules: true, Series: "bo1", DeuxiemePlace: "skin", SkinValeurRp: 1350, Intro: "Un champion joué est brûlé pour tout le tournoi."),
 		};
-		prochain.Entrees = [.. new[] { "mesange", "faucon", "hermine" }.Select(n => new EntreeIronman { Id = NouvelId(), Capitaine = Nom(n).Id, Joueurs = [Nom(n).Id] })];
+		prochain.Entrees = [.. new[] { "grive", "coyote", "chacal" }.Select(n => new EntreeIronman { Id = NouvelId(), Capitaine = Nom(n).Id, Joueurs = [Nom(n).Id] })];
 		Ironmans.Add(prochain);
 		var fetes = new IronmanMonde
 		{
@@ -673,7 +673,7 @@ public sealed partial class Monde
 			Id = NouvelId(), Organisateur = admin.Id, Maison = true, Nom = "Ironman du vendredi soir", Debut = Maintenant.AddHours(-1), Places = 4, Etat = "en-cours",
 			Regles = new ReglesIronman(VoieMilieu: true, ChampionsBrules: true, Series: "bo1"),
 		};
-		enCours.Entrees = [.. new[] { "loup_blanc", "ours_brun", "chouette", "geai_bleu" }.Select(n => new EntreeIronman { Id = NouvelId(), Capitaine = Nom(n).Id, Joueurs = [Nom(n).Id] })];
+		enCours.Entrees = [.. new[] { "loup_blanc", "grizzli", "chouette", "roitelet" }.Select(n => new EntreeIronman { Id = NouvelId(), Capitaine = Nom(n).Id, Joueurs = [Nom(n).Id] })];
 		enCours.Tours = [[.. Enumerable.Range(0, 2).Select(k => new MatchCupMonde { Tour = 1, Idx = k, A = enCours.Entrees[2 * k].Id, B = enCours.Entrees[2 * k + 1].Id })]];
 		Ironmans.Add(enCours);
 		// Une équipe Ironman 2v2, et un billet offert par l'administration aux Hiboux.
