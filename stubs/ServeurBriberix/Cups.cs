@@ -76,19 +76,13 @@ public sealed partial class Monde
 		new() { Cle = "troll_smurf", Slug = "crazy", Nom = "Crazy Cup", PlageRang = "Ouverte à tous", Couleur = "#6a3fb5", Icone = "🃏", Places = 64, PalierMin = 0, PalierMax = 9 },
 	];
 
-	/// <summary>Les Cups fermées : les joueurs réservent leur place dans la liste d'attente (l'administration les ouvre).</summary>
-	public bool CupsFermees;
-	public readonly List<(long Compte, string Cup, DateTimeOffset Le)> ListeCups = [];
-
 	public readonly List<EditionCup> EditionsCups = [];
 	public readonly List<InscriptionCup> InscriptionsCups = [];
 	/// <summary>Les équipes semées que le monde fait jouer lui-même (sélection des champions, heure du match).</summary>
 	public readonly HashSet<long> EquipesDuMonde = [];
 
-	/// <summary>Le début de la saison en cours (l'administration le règle) ; sans date, le 1er janvier.</summary>
-	public DateOnly? DebutSaison;
 	public int NumeroSaison = 1;
-	DateTimeOffset LundiSaison => Lundi(new DateTimeOffset((DebutSaison ?? new DateOnly(Maintenant.Year, 1, 1)).ToDateTime(TimeOnly.MinValue), TimeSpan.Zero));
+	DateTimeOffset LundiSaison => Lundi(new DateTimeOffset(DebutDeSaison().ToDateTime(TimeOnly.MinValue), TimeSpan.Zero));
 
 	static readonly string[] Paliers = ["iron", "bronze", "silver", "gold", "platinum", "emerald", "diamond", "master", "grandmaster", "challenger"];
 	static readonly string[] PlagesHoraires = ["13 h", "15 h 30", "18 h", "20 h 30"];

@@ -15,8 +15,6 @@ public sealed record MatchVivant(string Sorte, string Ref, string Titre, string?
 
 public sealed partial class Monde
 {
-	/// <summary>Les signalements de match (envoyés par SignalerMatch, décidés par l'administration).</summary>
-	public readonly List<SignalementMatch> SignalementsMatch = [];
 
 	public static readonly Dictionary<string, string> MotifsSignalement = new()
 	{

@@ -40,8 +40,6 @@ public sealed partial class Monde
 {
 	public readonly List<TournoiOrgMonde> TournoisOrg = [];
 	public readonly Dictionary<long, SaisonOrgMonde> SaisonsOrg = [];
-	/// <summary>La redevance d'hébergement d'un tournoi, en cents (l'administration du site n'en paie pas).</summary>
-	public int PrixTournoiParDefaut = 500;
 
 	static readonly List<ModelePointage> ModelesPointage =
 	[

@@ -42,8 +42,11 @@ public class CupsTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 
 		// Fermées par l'administration : les joueurs gardent leur place dans la liste d'attente.
 		Monde.CupsFermees = true;
-		Assert.Equal(1, (await hibou.ReserverPlaceCupsAsync()).MaPlace);
-		Assert.Equal((true, 2), ((await renard.ReserverPlaceCupsAsync()).Fermees, (await renard.ListeCupsAsync()).MaPlace ?? 0));
+		var avant = Monde.ListeCups.Count;
+		Assert.Equal(avant + 1, (await hibou.ReserverPlaceCupsAsync()).MaPlace);
+		// Déjà dans la liste : sa place ne change pas.
+		var sienne = (await renard.ListeCupsAsync()).MaPlace;
+		Assert.Equal((true, sienne), ((await renard.ReserverPlaceCupsAsync()).Fermees, (await renard.ListeCupsAsync()).MaPlace));
 		Assert.Null((await hibou.RetirerPlaceCupsAsync()).MaPlace);
 	}
 }
