@@ -1,7 +1,7 @@
 // Stand-in du serveur BRIBERIX : le coaching. L'annuaire (/coachs), la page d'un coach (/coachs/{Nom}),
 // les commandes (/coaching/{Id}) et l'espace du coach (/mon-coaching : fiche, offres, être payé, calcul).
 // Rien n'est jamais payé ici : une commande commence « ouvert » ; la carte mène à une adresse de ce poste
-// qui ne paie rien, et un virement Interac déclaré reçu ne la marque pas payée. Seules les commandes
+// qui ne paie rien, et un virement Interac déclaré reçu est refusé : il ne la marque pas payée. Seules les commandes
 // semées (déjà payées avant) et celles qu'un test marque payées (PayerCommandeCoaching) le sont.
 using System.Globalization;
 using System.Text.Json.Nodes;
@@ -75,9 +75,9 @@ public sealed partial class Monde
 		(loup.JoursDispo, loup.HeuresDispo) = ([1, 3], "18:00–21:00");
 		// Des commandes d'avant : payées alors, par SydaRio, qui garde le paiement jusqu'à la séance.
 		var payee = NouvelleCommande(loup, corbeau, f.Offres[1], "briberix_carte");
-		(payee.Etat, payee.PayeeLe, payee.Versement, payee.SeanceDonneeLe) = ("paye", DateTimeOffset.UtcNow.AddDays(-3), "seance", DateTimeOffset.UtcNow.AddDays(-1));
+		(payee.Etat, payee.CreeeLe, payee.PayeeLe, payee.Versement, payee.SeanceDonneeLe) = ("paye", DateTimeOffset.UtcNow.AddDays(-4), DateTimeOffset.UtcNow.AddDays(-3), "seance", DateTimeOffset.UtcNow.AddDays(-1));
 		var ancienne = NouvelleCommande(loup, renard, f.Offres[0], "briberix_carte");
-		(ancienne.Etat, ancienne.PayeeLe, ancienne.Versement, ancienne.ConfirmeeLe, ancienne.AvisLe) = ("paye", DateTimeOffset.UtcNow.AddDays(-30), "verse", DateTimeOffset.UtcNow.AddDays(-28), DateTimeOffset.UtcNow.AddDays(-28));
+		(ancienne.Etat, ancienne.CreeeLe, ancienne.PayeeLe, ancienne.Versement, ancienne.ConfirmeeLe, ancienne.AvisLe) = ("paye", DateTimeOffset.UtcNow.AddDays(-31), DateTimeOffset.UtcNow.AddDays(-30), "verse", DateTimeOffset.UtcNow.AddDays(-28), DateTimeOffset.UtcNow.AddDays(-28));
 		ancienne.Avis = new AvisCommande(5, "Des conseils clairs, mon tracé en jungle a changé du tout au tout.", false, false);
 		NouvelleCommande(loup, hibou, f.Offres[0], "interac");
 	}
@@ -245,11 +245,9 @@ public sealed partial class Monde
 		});
 		g.MapPost("coaching/commandes/{id:long}/recu", (HttpContext h, long id) =>
 		{
-			var c = Commande(h, id, coach: true);
-			Etat(c, "envoye");
+			Etat(Commande(h, id, coach: true), "envoye");
 			// Le stand-in ne confirme aucun paiement : la commande reste non payée.
-			c.Note = "Réception notée ; ce serveur de démonstration ne marque aucune commande payée.";
-			return Vue(c, Qui(h));
+			throw new Refus("non_paye", "Ce serveur de démonstration ne marque aucune commande payée : elle reste en attente.", 402);
 		});
 		g.MapPost("coaching/commandes/{id:long}/pas-recu", (HttpContext h, long id) =>
 		{

@@ -62,7 +62,9 @@ public sealed partial class Monde
 	{
 		if (moi.Bloques.Contains(lui.Id)) return "Tu as bloqué ce membre : débloque-le pour lui écrire.";
 		if (lui.Bloques.Contains(moi.Id)) return "Ce membre ne reçoit pas tes messages.";
-		var connus = EquipeDe(moi) is { } e && e.Membres.ContainsKey(lui.Id) || MessagesPrives.Any(m => m.Message.De == lui.Id && m.Message.A == moi.Id);
+		// Connus : même équipe, même organisation, ou qui lui ont déjà écrit.
+		var connus = Equipes.Any(e => e.Membres.ContainsKey(moi.Id) && e.Membres.ContainsKey(lui.Id)) || OrganisationsDe(moi).Intersect(OrganisationsDe(lui)).Any()
+			|| MessagesPrives.Any(m => m.Message.De == moi.Id && m.Message.A == lui.Id);
 		if (lui.QuiMEcrit == "personne" || (lui.QuiMEcrit == "connus" && !connus)) return "Ce membre ne reçoit pas de messages de toi.";
 		return null;
 	}

@@ -66,10 +66,11 @@ public sealed partial class Monde
 		hiboux.Managers[admin.Id] = DateTimeOffset.UtcNow.AddDays(-20);
 		hiboux.ObjectifsGardes.Add(new ObjectifsGardes(NouvelId(), "Jungle", ["Placer les balises avant 3 min", "Communiquer les timers des sorts"]));
 		Recruteurs.Add(corbeau.Id);
+		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "les-faucons", Nom = "Les Faucons", Tag = "FAU", Cup = "bronze", CreePar = admin.Id, CodeInvitation = "FAU-2718", Organisation = hiboux.Organisation });
 		foreach (var (c, poste, rang, jours) in new[] { (corbeau, "mid", "gold", new[] { 0, 2, 4 }), (chouette, "support", "platinum", [1, 3, 5]), (mesange, "jungle", "silver", [5, 6]), (renard, "adc", "silver", [0, 1]) })
 		{
 			c.Carte = c.Carte with { PostePrincipal = poste, RangActuel = rang, Serveur = "na" };
-			(c.JoursDispo, c.HeuresDispo, c.DispoTableau, c.ChercheEquipe) = ([.. jours], "19:00–23:00", "oui", EquipeDe(c) is null);
+			(c.JoursDispo, c.HeuresDispo, c.DispoTableau, c.ChercheEquipe) = ([.. jours], "19:00–23:00", "oui", c == corbeau || c == chouette);
 		}
 		var t = new Tryout { Id = NouvelId(), Equipe = hiboux.Id, Joueur = corbeau.Id, Par = hibou.Id, Format = "scrim", CreeLe = DateTimeOffset.UtcNow.AddDays(-2), Objectifs = ["Communiquer les timers des sorts", "Garder la vague sous sa tour"] };
 		t.Avis[renard.Id] = new AvisTryout("oui", "Très bonne communication pendant la scrim.", [true, false], Le: DateTimeOffset.UtcNow.AddDays(-1));
