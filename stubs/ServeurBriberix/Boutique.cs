@@ -72,18 +72,15 @@ public sealed partial class Monde
 			Bourses = new NouveauDon(2000, "divise", 4, [], "", "personne", true, null) });
 		Dons.Add(new DonGarde { Id = NouvelId(), Compte = hibou.Id, Organisme = Organismes[0].Id, MontantCents = 2500, PayeLe = DateTimeOffset.UtcNow.AddDays(-3) });
 		var hiboux = Equipes.First(e => e.Slug == "les-hiboux");
-		Commanditaires.Add(new(NouvelId(), "equipe", hiboux.Id, "Café du Nexus", PaiementFictif("cafe-du-nexus"), "Le café des joueurs de nuit.", null));
-		Commanditaires.Add(new(NouvelId(), "organisation", ordre.Id, "Souris Agile", PaiementFictif("souris-agile"), "Des souris pour gagner.", null));
-		Commanditaires.Add(new(NouvelId(), "site", 0, "Écran Plat inc.", PaiementFictif("ecran-plat"), "Partenaire de la plateforme.", null));
+		Commanditaires.Add(new(NouvelId(), "equipe", hiboux.Id, "Café du Nexus", "https://cafe-du-nexus.test/", "Le café des joueurs de nuit.", null));
+		Commanditaires.Add(new(NouvelId(), "organisation", ordre.Id, "Souris Agile", "https://souris-agile.test/", "Des souris pour gagner.", null));
+		Commanditaires.Add(new(NouvelId(), "site", 0, "Écran Plat inc.", "https://ecran-plat.test/", "Partenaire de la plateforme.", null));
 		PaiementsOrgs[ordre.Id] = new PaiementsOrgGardes
 		{
 			Historique = [new PaiementRecuOrg(NouvelId(), new TournoiBref(NouvelId(), "Tournoi d'essai"), new EquipeBreve(hiboux.Tag, hiboux.Nom), "test",
 				new Argent(2000, "CAD"), new Argent(300, "CAD"), new Argent(100, "CAD"), "paye", DateTimeOffset.UtcNow.AddDays(-20), null)],
 		};
 	}
-
-	/// <summary>Une adresse de ce poste, pour ce que le monde sème avant toute requête.</summary>
-	static string PaiementFictif(string quoi) => $"http://127.0.0.1/{Serveur.Prefixe.Trim('/')}/paiement-fictif/{quoi}";
 
 	/// <summary>Pour un test : le don est payé (le seul chemin qui le paie).</summary>
 	public void PayerDon(long id) => Dons.First(d => d.Id == id).PayeLe = DateTimeOffset.UtcNow;
