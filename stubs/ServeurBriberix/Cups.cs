@@ -111,7 +111,7 @@ public sealed partial class Monde
 	// ---- Les équipes et leurs joueurs ----------------------------------------
 
 	/// <summary>Les joueurs principaux d'une équipe (sans les remplaçants), le capitaine d'abord.</summary>
-	IEnumerable<Compte> Principaux(Equipe e) => e.Membres.Where(m => m.Value != "remplacant").OrderBy(m => m.Key != e.Capitaine).Select(m => Membre(m.Key));
+	IEnumerable<Compte> Principaux(Equipe e) => e.Membres.Where(m => Principal(m.Value)).OrderBy(m => m.Key != e.Capitaine).Select(m => Membre(m.Key));
 
 	static int Palier(Compte c) => Math.Max(0, Array.IndexOf(Paliers, c.Carte.RangActuel ?? ""));
 

@@ -62,11 +62,11 @@ public sealed partial class Monde
 		var (admin, hibou, renard, corbeau, chouette) = (MembreNomme("sydario")!, MembreNomme("hibou_gris")!, MembreNomme("renard_roux")!, MembreNomme("corbeau")!, MembreNomme("chouette")!);
 		var mesange = Semer("mesange", "Mésange", "mesange@briberix.test", "Maude", "Bleue", ["joueur"]);
 		var hiboux = Equipes.First(e => e.Slug == "les-hiboux");
-		hiboux.Membres[mesange.Id] = "sub";
+		hiboux.Membres[mesange.Id] = "remplacant";
 		hiboux.Managers[admin.Id] = DateTimeOffset.UtcNow.AddDays(-20);
 		hiboux.ObjectifsGardes.Add(new ObjectifsGardes(NouvelId(), "Jungle", ["Placer les balises avant 3 min", "Communiquer les timers des sorts"]));
 		Recruteurs.Add(corbeau.Id);
-		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "les-faucons", Nom = "Les Faucons", Tag = "FAU", Cup = "bronze", CreePar = admin.Id, CodeInvitation = "FAU-2718", Organisation = hiboux.Organisation });
+		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "les-faucons", Nom = "Les Faucons", Tag = "FAU", CreePar = admin.Id, CodeInvitation = "FAU-2718", Organisation = hiboux.Organisation });
 		foreach (var (c, poste, rang, jours) in new[] { (corbeau, "mid", "gold", new[] { 0, 2, 4 }), (chouette, "support", "platinum", [1, 3, 5]), (mesange, "jungle", "silver", [5, 6]), (renard, "adc", "silver", [0, 1]) })
 		{
 			c.Carte = c.Carte with { PostePrincipal = poste, RangActuel = rang, Serveur = "na" };
@@ -78,7 +78,7 @@ public sealed partial class Monde
 		NotesEquipes.Add((NouvelId(), hiboux.Id, corbeau.Id, new NoteEquipe(0, "Disponible les soirs de semaine.", hibou.NomAffiche, DateTimeOffset.UtcNow.AddDays(-1)), hibou.Id));
 	}
 
-	static string Poste(string role) => role is "capitaine" or "joueur" ? "main" : role;
+	static string Poste(string role) => role switch { "capitaine" or "joueur" => "main", "remplacant" => "sub", _ => role };
 	static bool Principal(string role) => Poste(role) == "main";
 
 	bool Gere(Compte c, Equipe e) => e.Capitaine == c.Id || e.Managers.ContainsKey(c.Id);
@@ -175,7 +175,7 @@ public sealed partial class Monde
 		if (nom.Length is < 2 or > 32) throw new Refus("nom_invalide", "Le nom fait de 2 à 32 caractères.", 400, "nom");
 		if (tag.Length is < 2 or > 3 || !tag.All(char.IsAsciiLetterOrDigit)) throw new Refus("tag_invalide", "Le tag fait 2 ou 3 lettres ou chiffres, comme dans League of Legends.", 400, "tag");
 		if (Equipes.Any(e => string.Equals(e.Nom, nom, StringComparison.OrdinalIgnoreCase) || e.Slug == Slug(nom))) throw new Refus("nom_pris", "Une équipe porte déjà ce nom.", 409, "nom");
-		var e = new Equipe { Id = NouvelId(), Slug = Slug(nom), Nom = nom, Tag = tag, Description = (description ?? "").Trim(), Cup = "bronze", CreePar = par.Id, CodeInvitation = $"{tag}-{Random.Shared.Next(1000, 10000)}" };
+		var e = new Equipe { Id = NouvelId(), Slug = Slug(nom), Nom = nom, Tag = tag, Description = (description ?? "").Trim(), CreePar = par.Id, CodeInvitation = $"{tag}-{Random.Shared.Next(1000, 10000)}" };
 		Equipes.Add(e);
 		return e;
 	}
@@ -336,7 +336,7 @@ public sealed partial class Monde
 			var poste = a.Poste!;
 			var reduit = poste == "main" && (j.RiotId is null || e.Membres.Values.Count(Principal) >= 5);
 			if (reduit) poste = "sub";
-			if (poste == "manager") e.Managers[j.Id] = DateTimeOffset.UtcNow; else e.Membres[j.Id] = poste;
+			if (poste == "manager") e.Managers[j.Id] = DateTimeOffset.UtcNow; else e.Membres[j.Id] = poste switch { "main" => "joueur", "sub" => "remplacant", _ => poste };
 			j.ChercheEquipe = false;
 			Historique("ajout", moi, j, e, poste, null);
 			return new AjoutRecrutementFait(j.Id, poste, reduit);
@@ -348,7 +348,7 @@ public sealed partial class Monde
 			var e = Equipe((long?)o["equipe"] ?? 0);
 			var j = Designe((string?)o["joueur"]);
 			var ancien = e.Capitaine;
-			if (ancien is { } a) e.Membres[a] = "main";
+			if (ancien is { } a) e.Membres[a] = "joueur";
 			(e.Capitaine, e.Membres[j.Id]) = (j.Id, "capitaine");
 			Historique("capitaine", moi, j, e, "main", null);
 			return new CapitaineRecrutementFait(j.Id, ancien);
@@ -415,8 +415,8 @@ public sealed partial class Monde
 			var e = EquipeGeree(Qui(h), equipe);
 			long sortant = (long?)o["sortant"] ?? 0, entrant = (long?)o["entrant"] ?? 0;
 			if (!e.Membres.TryGetValue(sortant, out var rs) || !Principal(rs) || e.Capitaine == sortant) throw new Refus("sortant_invalide", "Celui qui sort est un joueur principal, pas le capitaine.", 400, "sortant");
-			if (e.Membres.GetValueOrDefault(entrant) != "sub") throw new Refus("entrant_invalide", "Celui qui entre est un remplaçant de l'équipe.", 400, "entrant");
-			(e.Membres[sortant], e.Membres[entrant]) = ("sub", "main");
+			if (e.Membres.GetValueOrDefault(entrant) != "remplacant") throw new Refus("entrant_invalide", "Celui qui entre est un remplaçant de l'équipe.", 400, "entrant");
+			(e.Membres[sortant], e.Membres[entrant]) = ("remplacant", "joueur");
 			return Results.NoContent();
 		});
 		g.MapGet("equipes/{id:long}/gestion", (HttpContext h, long id) => Gestion(Equipe(id), Qui(h)));

@@ -127,7 +127,7 @@ public class EchangesTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 		p.SourcesApi["equipes"] = DomainesApi.Serveur;
 		var (hibou, admin) = (await ServeurLance.Connecter("hibou@briberix.test", p), await ServeurLance.Connecter("donotreply@sydario.com", p));
 		var hiboux = Monde.Equipes.Single(e => e.Slug == "les-hiboux").Id;
-		var sansDiscord = await Assert.ThrowsAsync<ApiErreur>(() => hibou.InviterManagerAsync(hiboux, "chouette"));
+		var sansDiscord = await Assert.ThrowsAsync<ApiErreur>(() => hibou.InviterManagerAsync(hiboux, "corbeau"));
 		await hibou.InviterManagerAsync(hiboux, "loup_blanc");
 		await hibou.RemplacementAsync(hiboux, Id("renard_roux"), Id("mesange"));
 		var gestion = await hibou.GestionEquipeAsync(hiboux);
@@ -139,12 +139,12 @@ public class EchangesTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 		await Assert.ThrowsAsync<ApiErreur>(() => admin.RelancerJoueurAsync(hiboux, Id("renard_roux")));
 		Assert.NotNull((await admin.SuiviManagerAsync()).Single(s => s.Equipe.Id == hiboux).Joueurs.Single(j => j.Joueur.NomUtilisateur == "renard_roux").RelanceLe);
 
-		var tag = await Assert.ThrowsAsync<ApiErreur>(() => admin.CreerEquipeSansCapitaineAsync(new NouvelleEquipeSansCapitaine("Les Aigles", "A-", null, null)));
-		var aigles = await admin.CreerEquipeSansCapitaineAsync(new NouvelleEquipeSansCapitaine("Les Aigles", "AIG", null, Monde.Organisations[0].Id));
-		Assert.Contains(await admin.MesEquipesSansCapitaineAsync(), e => e.Equipe.Tag == "AIG");
-		await admin.SupprimerEquipeSansCapitaineAsync(aigles.Equipe.Id);
-		Assert.Equal(("tag", "Le Clan Modèle"), (tag.Champ, aigles.Organisation.Nom));
-		Assert.DoesNotContain(await admin.MesEquipesSansCapitaineAsync(), e => e.Equipe.Tag == "AIG");
+		var tag = await Assert.ThrowsAsync<ApiErreur>(() => admin.CreerEquipeSansCapitaineAsync(new NouvelleEquipeSansCapitaine("Les Milans", "A-", null, null)));
+		var milans = await admin.CreerEquipeSansCapitaineAsync(new NouvelleEquipeSansCapitaine("Les Milans", "MIL", null, Monde.Organisations[0].Id));
+		Assert.Contains(await admin.MesEquipesSansCapitaineAsync(), e => e.Equipe.Tag == "MIL");
+		await admin.SupprimerEquipeSansCapitaineAsync(milans.Equipe.Id);
+		Assert.Equal(("tag", "Le Clan Modèle"), (tag.Champ, milans.Organisation.Nom));
+		Assert.DoesNotContain(await admin.MesEquipesSansCapitaineAsync(), e => e.Equipe.Tag == "MIL");
 		Assert.Equal("manager", (await admin.CreerEquipeManagerAsync("Les Ducs", "DUC", "")).Role);
 	}
 
