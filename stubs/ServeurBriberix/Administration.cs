@@ -232,7 +232,6 @@ public sealed partial class Monde
 		Organisations.Add(new Organisation { Id = NouvelId(), Slug = "sydario", Nom = "SydaRio", Tag = "SYD", Description = "Les tournois de la maison.", Fondateur = admin.Id, Admins = [admin.Id] });
 		SemerSecurite();
 		SemerModeration();
-		SemerEvenement();
 	}
 
 	/// <summary>Le membre qu'un administrateur nomme : nom d'utilisateur, nom affiché, Riot ID, matricule ou courriel.</summary>

@@ -20,6 +20,8 @@ public sealed class CupMonde
 	public bool Actif = true, ALAffiche = true;
 	/// <summary>« ouverte », « a_venir » ou « fermee ».</summary>
 	public string Inscriptions = "ouverte";
+	/// <summary>Les codes des parties (« fictif » : donné seul à la fin de la sélection ; « manuel » ou « riot » : par l'administration) et la caméra exigée.</summary>
+	public string ModeCodes = "fictif", Camera = "optionnelle";
 }
 
 /// <summary>Un match d'un tableau de Cup : les deux équipes (null : exempté), le gagnant, l'heure, le code, la sélection.</summary>
@@ -29,7 +31,7 @@ public sealed class MatchCupMonde
 	public long? A, B, Gagnant;
 	public string? Score, Code, Selection;
 	public int Plage;
-	/// <summary>L'heure d'un match de tournoi d'organisation, telle que le gérant l'écrit.</summary>
+	/// <summary>L'heure d'un match telle que le gérant d'un tournoi l'écrit, ou « Dimanche » (un match de Cup reporté).</summary>
 	public string? Heure;
 	public bool OkA, OkB;
 	public long? ProposePar;
@@ -46,6 +48,10 @@ public sealed class EditionCup
 	public Dictionary<long, int> Piges = [];
 	public DateTimeOffset? Depart;
 	public List<List<MatchCupMonde>> Tours = [];
+	/// <summary>Les minutes pour se présenter au départ ; les joueurs vus et les paires questionnées par l'administration.</summary>
+	public int Minutes = 15;
+	public HashSet<long> Vus = [];
+	public HashSet<(long, long)> Questions = [];
 	public MatchCupMonde? Finale => Tours.Count > 0 && Tours[^1].Count == 1 ? Tours[^1][0] : null;
 	public bool Terminee => Finale?.Gagnant is not null;
 }
@@ -120,7 +126,7 @@ public sealed partial class Monde
 
 	IEnumerable<CupMonde> CupsOuvertes(Equipe e) => LesCups.Where(c => c.Actif && PalierEquipe(e) >= c.PalierMin && PalierEquipe(e) <= c.PalierMax);
 
-	public EquipeCup EnCup(Equipe e) => new(e.Id, e.Nom, e.Tag, e.Slug, null, false, null, null, 0, e.Capitaine);
+	public EquipeCup EnCup(Equipe e) => new(e.Id, e.Nom, e.Tag, e.Slug, null, false, null, null, EquipesEssai.Contains(e.Id) ? 1 : 0, e.Capitaine);
 
 	public EquipeCup? EnCup(long? id) => id is { } i ? EnCup(Equipe(i)) : null;
 
@@ -209,7 +215,7 @@ public sealed partial class Monde
 		var etat = new EtatCompetitionCup(semaine, Libelle(semaine),
 			i.Division is { } div ? new EntreeCup(div, $"{i.Votes.Count(v => v.Value == div)}/{principaux.Count}", i.Le!.Value.ToUnixTimeSeconds(), edition!.Equipes.IndexOf(e.Id) + 1) : null!,
 			[.. principaux.Select(p => EnMembreCup(p, e))], i.Votes.ToDictionary(v => v.Key.ToString(), v => v.Value),
-			match is null ? null! : MatchCourantDe(edition!, match, e.Id), match is not null && edition!.Depart is { } dep && Maintenant >= dep.AddMinutes(15),
+			match is null ? null! : MatchCourantDe(edition!, match, e.Id), match is not null && edition!.Depart is { } dep && Maintenant >= dep.AddMinutes(edition.Minutes),
 			[.. principaux.Where(p => !i.Remplacements.ContainsKey(p.Id)).Select(p => p.Id).Concat(i.Remplacements.Values)],
 			new PlageEquipe(plage, PlagesHoraires[plage], compte.Max() == 0, compte, i.Plages.Count(p => principaux.Any(x => x.Id == p.Key)), principaux.Count,
 				i.Plages.ToDictionary(p => p.Key.ToString(), p => (IReadOnlyList<int>)p.Value), PlagesHoraires, PlagesMin, PlagesMax),
@@ -262,6 +268,7 @@ public sealed partial class Monde
 			var moi = Qui(h);
 			var (e, i) = EquipeCupDe(moi);
 			var cup = Cup((string?)o["cup"] ?? "");
+			CupsOuvertesParLAdministration();
 			if (!Principaux(e).Any(p => p.Id == moi.Id)) throw new Refus("pas_principal", "Seuls les joueurs principaux votent.", 403);
 			if (Principaux(e).Count() < PrincipauxMin) throw new Refus("equipe_incomplete", $"Le vote s'ouvre quand l'équipe a {PrincipauxMin} joueurs principaux.", 409);
 			if (i.Division is not null) throw new Refus("deja_inscrite", "Ton équipe a déjà sa place cette semaine.", 409);
@@ -274,6 +281,7 @@ public sealed partial class Monde
 			var moi = Qui(h);
 			var (e, i) = EquipeCupDe(moi);
 			Capitaine(moi, e);
+			CupsOuvertesParLAdministration();
 			var pret = CompetitionDe(moi).Etat.VoteReady ?? throw new Refus("votes_manquants", "Tous les joueurs principaux doivent d'abord voter.", 409);
 			Inscrire(e, i, Cup(pret.Division));
 			return CompetitionDe(moi);
@@ -285,6 +293,7 @@ public sealed partial class Monde
 			Capitaine(moi, e);
 			if (i.Division is null) throw new Refus("sans_place", "Ton équipe n'a pas encore de place.", 409);
 			AvantDepart(i);
+			CupsOuvertesParLAdministration();
 			var cup = Cup((string?)o["cup"] ?? "");
 			if (!CupsOuvertes(e).Contains(cup)) throw new Refus("cup_fermee", $"La {cup.Nom} n'est pas ouverte au rang de ton équipe.", 422, "cup");
 			Liberer(e, i);
@@ -376,6 +385,12 @@ public sealed partial class Monde
 		(i.Division, i.Le) = (cup.Cle, Maintenant);
 	}
 
+	/// <summary>Fermées par l'administration (admin/cups/fermees), les Cups refusent votes et inscriptions : reste la liste d'attente.</summary>
+	void CupsOuvertesParLAdministration()
+	{
+		if (CupsFermees) throw new Refus("cups_fermees", "Les Cups sont fermées : réserve ta place dans la liste d'attente.", 409);
+	}
+
 	void Liberer(Equipe e, InscriptionCup i)
 	{
 		var edition = Edition(i.Division!, SemaineCourante);
@@ -409,6 +424,9 @@ public sealed partial class Monde
 			Autre("Les Lynx", "LYN"), Autre("Les Aigles", "AIG") };
 		var amy = new[] { Autre("Les Dragons", "DRA"), Autre("Les Phénix", "PHX"), Autre("Les Griffons", "GRI"), Autre("Les Wyvernes", "WYV") };
 		var toutes = fury.Concat(dodo).Concat(amy).ToArray();
+		// La Cup de chaque équipe (celle de sa liste d'attente), par les clés du référentiel.
+		foreach (var (cup, equipes) in new[] { ("division_toxique", fury), ("division_ultra_toxique", dodo), ("supreme_toxicite", amy) })
+			foreach (var e in equipes) e.Cup = cup;
 		// Les huit samedis déjà joués : chaque Cup, un tableau de quatre équipes, tout joué.
 		for (var s = 0; s < 8; s++)
 		{

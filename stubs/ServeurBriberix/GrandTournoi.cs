@@ -96,8 +96,9 @@ public sealed partial class Monde
 	/// <summary>Le match de l'équipe qui n'est pas encore joué.</summary>
 	static MatchCupMonde? MatchDe(EditionCup e, long equipe) => e.Tours.SelectMany(t => t).LastOrDefault(m => (m.A == equipe || m.B == equipe) && m.Gagnant is null && m.A is not null && m.B is not null);
 
-	HeureMatch HeureDe(MatchCupMonde m) => new(m.Plage, PlagesHoraires[m.Plage], m.OkA ? 1 : 0, m.OkB ? 1 : 0, m.Confirmee, m.ProposePar is null, m.ProposePar,
-		Selections.FirstOrDefault(s => s.Code == m.Selection)?.Statut == "done" ? m.Code : null, false);
+	/// <summary>L'heure du match ; son code, une fois la sélection finie (ou donné par l'administration sans sélection).</summary>
+	HeureMatch HeureDe(MatchCupMonde m) => new(m.Plage, m.Heure ?? PlagesHoraires[m.Plage], m.OkA ? 1 : 0, m.OkB ? 1 : 0, m.Confirmee, m.ProposePar is null, m.ProposePar,
+		Selections.FirstOrDefault(s => s.Code == m.Selection) is not { } sel || sel.Statut == "done" ? m.Code : null, false);
 
 	MatchCourant MatchCourantDe(EditionCup e, MatchCupMonde m, long equipe) => new(e.Cup,
 		new MatchBracket(m.Tour, m.Idx, EnCup(m.A), EnCup(m.B), EnCup(m.Gagnant), false), HeureDe(m), m.A == equipe ? "a" : "b",
@@ -114,24 +115,25 @@ public sealed partial class Monde
 	{
 		if (i.Division is not { } d || Edition(d, i.Semaine) is not { Depart: { } depart } e || e.Terminee) return null;
 		var c = Cup(d);
-		return new ConvocationCup(d, c.Nom, c.Couleur, depart.AddMinutes(10).ToUnixTimeMilliseconds(),
-			$"Rejoins le salon vocal de ton équipe sur Discord avant {depart.AddMinutes(10).ToLocalTime():HH:mm}, micro allumé.", depart.ToUnixTimeMilliseconds(), 15);
+		return new ConvocationCup(d, c.Nom, c.Couleur, depart.AddMinutes(e.Minutes - 5).ToUnixTimeMilliseconds(),
+			$"Rejoins le salon vocal de ton équipe sur Discord avant {depart.AddMinutes(e.Minutes - 5).ToLocalTime():HH:mm}, {(c.Camera == "obligatoire" ? "caméra et micro allumés" : "micro allumé")}.", depart.ToUnixTimeMilliseconds(), e.Minutes);
 	}
 
-	static int Mode(EditionCup e) => e.Depart is not { } d ? 0 : e.Terminee ? 4 : Maintenant < d.AddMinutes(15) ? 1 : e.Tours[^1].Count == 1 ? 3 : 2;
+	static int Mode(EditionCup e) => e.Depart is not { } d ? 0 : e.Terminee ? 4 : Maintenant < d.AddMinutes(e.Minutes) ? 1 : e.Tours[^1].Count == 1 ? 3 : 2;
+
+	/// <summary>Les parties d'une série selon le format de la Cup et le nombre de matchs du tour (1 : la finale).</summary>
+	static string Bo(string format, int matchsDuTour) => format == "bo3" || format == "bo3f" && matchsDuTour == 1 || format == "bo3s" && matchsDuTour <= 2 ? "BO3" : "BO1";
 
 	EtatCupDirect EtatDirect(EditionCup e)
 	{
 		var c = Cup(e.Cup);
 		var tour = e.Tours.Count == 0 ? [] : e.Tours.LastOrDefault(t => t.Any(m => m.Gagnant is null)) ?? e.Tours[^1];
 		long ms(DateTimeOffset? d) => d?.ToUnixTimeMilliseconds() ?? 0;
-		var bo = c.Format == "bo3f" && tour.Count == 1 ? "BO3" : "BO1";
-		return new EtatCupDirect(c.Cle, new DivisionCup(c.Nom, c.PlageRang, c.Icone, c.Couleur), e.Depart is { } d ? new DepartCup(d.ToUnixTimeMilliseconds(), 15) : null!,
-			e.Semaine, [.. e.Equipes.Select(id => EnCup(Equipe(id)))], e.Equipes.Count, Mode(e), ms(e.Depart?.AddMinutes(15)), ms(e.Depart?.AddMinutes(15) ?? Samedi(e.Semaine).AddMinutes(15)),
-			ms(e.Depart?.AddMinutes(10)), e.Depart is null && c.Inscriptions == "ouverte", e.Depart is { } dd && Maintenant >= dd.AddMinutes(15),
+		return new EtatCupDirect(c.Cle, new DivisionCup(c.Nom, c.PlageRang, c.Icone, c.Couleur), e.Depart is { } d ? new DepartCup(d.ToUnixTimeMilliseconds(), e.Minutes) : null!,
+			e.Semaine, [.. e.Equipes.Select(id => EnCup(Equipe(id)))], e.Equipes.Count, Mode(e), ms(e.Depart?.AddMinutes(e.Minutes)), ms(e.Depart?.AddMinutes(e.Minutes) ?? Samedi(e.Semaine).AddMinutes(15)),
+			ms(e.Depart?.AddMinutes(e.Minutes - 5)), e.Depart is null && c.Inscriptions == "ouverte", e.Depart is { } dd && Maintenant >= dd.AddMinutes(e.Minutes),
 			tour.FirstOrDefault()?.Tour ?? 0, e.Tours.Count == 0 ? 0 : (int)Math.Log2(e.Tours[0].Count * 2),
-			[.. tour.Select(m => MatchDirectDe(e, m))], EnCup(e.Finale?.Gagnant), e.Piges.Count, c.Format,
-			c.Format switch { "bo3f" => "BO1, puis finale en BO3", _ => "BO1 à tous les tours" }, bo);
+			[.. tour.Select(m => MatchDirectDe(e, m))], EnCup(e.Finale?.Gagnant), e.Piges.Count, c.Format, FormatsCup[c.Format], Bo(c.Format, tour.Count));
 	}
 
 	MatchDirect MatchDirectDe(EditionCup e, MatchCupMonde m)
@@ -212,11 +214,11 @@ public sealed partial class Monde
 			if (s.Statut == "skins" && EquipesDuMonde.Contains(s.Equipe(cote)) && !s.Pret[cote]) { s.Pret[cote] = true; if (s.Statut == "done") DonnerCode(s); }
 	}
 
-	/// <summary>La sélection finie, le match a son code de partie.</summary>
+	/// <summary>La sélection finie, le match a son code de partie (en mode « fictif » ; sinon, l'administration le donne).</summary>
 	void DonnerCode(SelectionMonde s)
 	{
 		var m = Edition(s.Cup, SemaineCourante).Tours.SelectMany(t => t).First(x => x.Selection == s.Code);
-		m.Code ??= $"LCM{s.Tour}{s.Idx}-{s.Code}";
+		if (Cup(s.Cup).ModeCodes == "fictif") m.Code ??= $"LCM{s.Tour}{s.Idx}-{s.Code}";
 	}
 
 	static readonly string[] MotifsSkins = ["de la Faille", "d'Ombre", "Arcanique", "des Étoiles"];

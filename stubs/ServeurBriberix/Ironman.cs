@@ -41,6 +41,8 @@ public sealed class IronmanMonde
 	public Dictionary<long, MonSkinIronman> Skins = [];
 	public HashSet<long> SkinsRecus = [];
 	public Dictionary<long, string> Virements = [];
+	/// <summary>Les gains que l'administration a marqués versés (admin/ironman/gains/{id}/verse), par joueur.</summary>
+	public Dictionary<long, DateTimeOffset> Verses = [];
 	public long? Serie;
 	public long? Champion => Tours.Count > 0 && Tours[^1].Count == 1 ? Tours[^1][0].Gagnant : null;
 	public int Taille => Format.Length > 0 && char.IsDigit(Format[0]) ? Format[0] - '0' : 1;
@@ -115,6 +117,24 @@ public sealed partial class Monde
 
 	int PlacesPayees(IronmanMonde i) => i.Entrees.Where(e => e.Statut == "inscrit").Sum(e => e.Joueurs.Count);
 
+	/// <summary>Les joueurs des deux finalistes de chaque compétition terminée, avec leur place.</summary>
+	IEnumerable<(IronmanMonde Ironman, EntreeIronman Entree, long Joueur, int Place)> Laureats() =>
+		from i in Ironmans where i.Etat == "termine" && i.Champion is not null
+		from e in i.Entrees where e.Id == i.Tours[^1][0].A || e.Id == i.Tours[^1][0].B
+		from j in e.Joueurs
+		select (i, e, j, e.Id == i.Champion ? 1 : 2);
+
+	/// <summary>Le gain d'un lauréat : le joueur le voit (MonGain), l'administration le verse (admin/ironman/gains).</summary>
+	MonGainIronman GainDe(IronmanMonde i, long joueur, int place)
+	{
+		var pot = PotDe(i, PlacesPayees(i));
+		return new MonGainIronman(place, place == 1 ? pot.Parts[0].Cents : pot.Parts[1].Cents, place == 2 && i.Regles.DeuxiemePlace is "skin" ? "skin" : "argent",
+			i.Verses.ContainsKey(joueur) ? "verse" : "du", i.Virements.ContainsKey(joueur));
+	}
+
+	/// <summary>Le numéro d'un gain : celui de l'inscription, et le rang du joueur dans l'équipe.</summary>
+	static long IdGain(EntreeIronman e, long joueur) => e.Id * 10 + e.Joueurs.IndexOf(joueur);
+
 	IronmanResume ResumeIronman(IronmanMonde i) => new(i.Id, i.Nom, i.Format, i.Carte, i.Debut, i.Places, i.Entrees.Count, new PrixIronman(i.PrixCents, "CAD"),
 		new OrganisateurIronman(Membre(i.Organisateur).NomAffiche, i.Maison), i.Etat, i.Banniere, Resume(i.Regles, i.Carte),
 		PotDe(i, i.Places * i.Taille).NetCents, PlacesPayees(i), 2 * i.Taille, PlacesDe(i), i.Regles.Preset == "vrai", i.Regles.Intro, i.Regles.IntroVideo, i.Regles.CadeauOrganisateur, i.Regles.Don);
@@ -131,8 +151,7 @@ public sealed partial class Monde
 			mienne is null ? null! : new MonInscriptionIronman(mienne.Id, mienne.Statut, mienne.Capitaine == moi.Id, null,
 				[.. mienne.Joueurs.Select(j => new JoueurInscrit(j, Membre(j).NomAffiche))], mienne.Paiement),
 			0, i.Skins.GetValueOrDefault(moi.Id)!,
-			place == 0 || i.Etat != "termine" ? null! : new MonGainIronman(place, place == 1 ? pot.Parts[0].Cents : pot.Parts[1].Cents,
-				place == 2 && i.Regles.DeuxiemePlace is "skin" ? "skin" : "argent", i.Virements.ContainsKey(moi.Id) ? "verse" : "du", i.Virements.ContainsKey(moi.Id)),
+			place == 0 || i.Etat != "termine" ? null! : GainDe(i, moi.Id, place),
 			PlacesDe(i), i.Regles.Preset == "vrai", i.Regles.Intro, i.Regles.IntroVideo, i.Regles.CadeauOrganisateur, i.Regles.Don,
 			new BilletsOfferts(i.BilletsOffertsDispo > 0, i.DemandesBillet.Contains(moi.Id) ? "attente" : "", [.. i.Donateurs.Select(d => new DonateurBillets(d.Nom, d.Message, d.Billets))]),
 			GereIronman(moi, i) ? new BilanIronman([new LigneBilan("Joueurs", "billets payés", pot.BrutCents, "entree"), new LigneBilan("Gagnants", "prix", -(pot.Parts[0].Cents + pot.Parts[1].Cents), "sortie")], i.Etat != "termine") : null!,
@@ -649,6 +668,14 @@ public sealed partial class Monde
 			{
 				foreach (var m in passe.Tours[^1]) m.Gagnant = _hasard.Next(3) > 0 ? m.A : m.B;
 				AvancerTours(passe.Tours);
+			}
+			if (s == 2)
+			{
+				// Le champion a donné son adresse Interac ; l'autre finaliste a choisi son skin.
+				var finale = passe.Tours[^1][0];
+				var (champion, finaliste) = (passe.Entrees.First(e => e.Id == passe.Champion).Joueurs[0], passe.Entrees.First(e => e.Id != passe.Champion && (e.Id == finale.A || e.Id == finale.B)).Joueurs[0]);
+				passe.Virements[champion] = Membre(champion).Courriel;
+				passe.Skins[finaliste] = new MonSkinIronman("Ahri", 1, "Ahri de la Faille", 1350);
 			}
 			Ironmans.Add(passe);
 		}

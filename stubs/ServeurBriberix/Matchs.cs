@@ -15,13 +15,6 @@ public sealed record MatchVivant(string Sorte, string Ref, string Titre, string?
 
 public sealed partial class Monde
 {
-
-	public static readonly Dictionary<string, string> MotifsSignalement = new()
-	{
-		["regle"] = "Règle non respectée", ["champion"] = "Champion déjà joué (Ironman)", ["triche"] = "Triche (programme, compte prêté…)",
-		["insulte"] = "Insultes ou propos haineux", ["abandon"] = "Abandon volontaire ou partie sabotée", ["autre"] = "Autre",
-	};
-
 	static string Duel(Equipe a, Equipe b) => $"[{a.Tag}] {a.Nom} contre [{b.Tag}] {b.Nom}";
 
 	static string RefCup(EditionCup e, MatchCupMonde m) => JsonSerializer.Serialize(new { cup = e.Cup, semaine = e.Semaine, tour = m.Tour, idx = m.Idx });
@@ -41,9 +34,9 @@ public sealed partial class Monde
 			{
 				var enCours = e.Semaine == SemaineCourante && e.Depart is not null && m.Gagnant is null;
 				var c = Cup(e.Cup);
-				return new MatchMien("cup", $"{c.Nom} · {Libelle(e.Semaine)}", "Le Clan Modèle", c.Format == "bo3f" && m == e.Finale ? "BO3" : "BO1", m.Tour, m.Idx,
+				return new MatchMien("cup", $"{c.Nom} · {Libelle(e.Semaine)}", "Le Clan Modèle", Bo(c.Format, e.Tours[m.Tour - 1].Count), m.Tour, m.Idx,
 					Resume(Equipe(m.A!.Value)), Resume(Equipe(m.B!.Value)), m.Gagnant, eq.Id, enCours, e.Depart ?? Samedi(e.Semaine),
-					m.EnJeuDepuis is { } j && enCours ? $"en jeu depuis {j.ToLocalTime():HH:mm}" : PlagesHoraires[m.Plage], HeureDe(m).Code ?? "",
+					m.EnJeuDepuis is { } j && enCours ? $"en jeu depuis {j.ToLocalTime():HH:mm}" : HeureDe(m).Label!, HeureDe(m).Code ?? "",
 					m.Gagnant is null ? "" : m.Gagnant == eq.Id ? "victoire" : "defaite", e.Semaine == SemaineCourante ? new LienApp("evenement") : null);
 			}));
 
@@ -60,7 +53,7 @@ public sealed partial class Monde
 		g.MapGet("moi/matchs-en-cours", (HttpContext h) =>
 		{
 			var moi = Qui(h);
-			return new MesMatchsEnCours(MotifsSignalement, [.. MatchsVivants().Where(m => m.A.Membres.ContainsKey(moi.Id) || m.B.Membres.ContainsKey(moi.Id)).Select(m =>
+			return new MesMatchsEnCours(Motifs, [.. MatchsVivants().Where(m => m.A.Membres.ContainsKey(moi.Id) || m.B.Membres.ContainsKey(moi.Id)).Select(m =>
 			{
 				var (camp, face) = m.A.Membres.ContainsKey(moi.Id) ? (m.A, m.B) : (m.B, m.A);
 				return new MatchEnCours(m.Sorte, m.Ref, m.Titre, m.Code, [.. camp.Membres.Keys.Select(id => Resume(Membre(id)))], [.. face.Membres.Keys.Select(id => Resume(Membre(id)))]);

@@ -1,7 +1,7 @@
 // Stand-in du serveur BRIBERIX : la modération et ce que l'administration tient à côté. Signalements de match (un
 // joueur signale, l'admin décide ; un signalement fondé devient une mesure), la mesure et son appel (/appel), les
-// annonces des organisations sur l'accueil, les gains et skins Ironman à remettre, la liste « Réserver ma place » des
-// Cups. Et deux services extérieurs qui n'existent pas ici : la connexion par Discord (refusée, avec un message que
+// annonces des organisations sur l'accueil, les gains et skins à remettre des Ironman joués (Ironman.cs), la liste
+// « Réserver ma place » des Cups (Cups.cs). Et deux services extérieurs qui n'existent pas ici : la connexion par Discord (refusée, avec un message que
 // le seuil affiche) et le pont vers le site (une adresse sur ce serveur même, qui ne sert ni ne paie rien).
 using System.Text.Json.Nodes;
 using garnevan.sydario.com.Services.Api;
@@ -24,33 +24,10 @@ public sealed partial class Organisation
 	public long? ALAccueil;
 }
 
-/// <summary>Un gain en argent d'un Ironman, à verser par Interac.</summary>
-public sealed class GainIronman
-{
-	public long Id, Joueur;
-	public CompetitionRef Competition = null!;
-	public int Place, Cents;
-	public string Statut = "du";
-	public string? Interac;
-	public DateTimeOffset? VerseLe;
-}
-
-/// <summary>Un skin à offrir (2e place d'un Ironman) : le plafond en RP et le choix du joueur.</summary>
-public sealed class SkinIronman
-{
-	public long Joueur;
-	public CompetitionRef Competition = null!;
-	public int ValeurMaxRp;
-	public SkinChoisiAdmin? Choix;
-	public string Statut = "du";
-}
-
 public sealed partial class Monde
 {
 	public readonly List<SignalementMatch> SignalementsMatch = [];
-	public readonly List<GainIronman> GainsIronman = [];
-	public readonly List<SkinIronman> SkinsIronman = [];
-	/// <summary>La liste « Réserver ma place » des Cups : qui, dans quelle Cup, depuis quand ; et les Cups fermées.</summary>
+	/// <summary>La liste « Réserver ma place » des Cups : qui, dans quelle Cup (sa clé, celle de son équipe), depuis quand ; et les Cups fermées.</summary>
 	public readonly List<(long Compte, string Cup, DateTimeOffset Le)> ListeCups = [];
 	public bool CupsFermees;
 	public const int MaxAnnoncesAccueil = 5;
@@ -71,7 +48,9 @@ public sealed partial class Monde
 			if (!Motifs.ContainsKey(s.Motif ?? "")) throw new Refus("motif_requis", "Choisis ce qui s'est passé.", 400, "motif");
 			var vise = Membre(s.Joueur);
 			if (vise == moi) throw new Refus("soi_meme", "Tu ne peux pas te signaler toi-même.", 400, "joueur");
-			SignalementsMatch.Add(new SignalementMatch(NouvelId(), s.Sorte, $"{s.Sorte} {s.Ref}", "joueur", new(vise.Id, vise.NomAffiche), new(moi.Id, moi.NomAffiche),
+			// Le match se nomme comme la compétition le montre (les matchs en cours), sinon par sa référence.
+			var titre = MatchsVivants().FirstOrDefault(m => m.Sorte == s.Sorte && m.Ref == s.Ref)?.Titre ?? $"{s.Sorte} {s.Ref}";
+			SignalementsMatch.Add(new SignalementMatch(NouvelId(), s.Sorte, titre, "joueur", new(vise.Id, vise.NomAffiche), new(moi.Id, moi.NomAffiche),
 				s.Motif!, Motifs[s.Motif!], s.Minute, s.Details, "ouvert", StatutsSignalement["ouvert"], null, DateTimeOffset.UtcNow, null));
 			return Results.NoContent();
 		});
@@ -151,25 +130,30 @@ public sealed partial class Monde
 			return Results.NoContent();
 		});
 
-		// ---- Ironman : gains et skins à remettre ----
+		// ---- Ironman : gains et skins à remettre, ceux des finalistes des compétitions jouées ----
 		g.MapGet("admin/ironman/gains", (HttpContext h) =>
 		{
 			Administrateur(h);
-			return GainsIronman.Select(x => new GainIronmanAdmin(x.Id, x.Competition, Membre(x.Joueur).NomAffiche, x.Place, new PrixIronman(x.Cents, "CAD"), x.Statut, x.VerseLe, x.Interac)).ToList();
+			return Laureats().Select(l => (l, gain: GainDe(l.Ironman, l.Joueur, l.Place))).Where(x => x.gain.Sorte == "argent")
+				.Select(x => new GainIronmanAdmin(IdGain(x.l.Entree, x.l.Joueur), new CompetitionRef(x.l.Ironman.Id, x.l.Ironman.Nom), Membre(x.l.Joueur).NomAffiche, x.l.Place,
+					new PrixIronman(x.gain.Cents, "CAD"), x.gain.Statut, x.l.Ironman.Verses.TryGetValue(x.l.Joueur, out var le) ? le : null, x.l.Ironman.Virements.GetValueOrDefault(x.l.Joueur))).ToList();
 		});
 		g.MapGet("admin/ironman/skins", (HttpContext h) =>
 		{
 			Administrateur(h);
-			return SkinsIronman.Select(x => new SkinIronmanAdmin(x.Competition, Membre(x.Joueur).NomAffiche, x.ValeurMaxRp, x.Choix, x.Statut)).ToList();
+			return Laureats().Where(l => l.Place == 2 && l.Ironman.Regles.DeuxiemePlace is "skin" or "cash-skin").Select(l => new SkinIronmanAdmin(new CompetitionRef(l.Ironman.Id, l.Ironman.Nom),
+				Membre(l.Joueur).NomAffiche, l.Ironman.Regles.SkinValeurRp ?? 1350, l.Ironman.Skins.GetValueOrDefault(l.Joueur) is { } s ? new SkinChoisiAdmin(s.Champion, s.Skin, s.Nom, s.Rp) : null,
+				l.Ironman.SkinsRecus.Contains(l.Joueur) ? "recu" : "du")).ToList();
 		});
 		g.MapPost("admin/ironman/gains/{id:long}/verse", (HttpContext h, long id) =>
 		{
 			Administrateur(h);
 			// L'administrateur note le virement qu'il a fait lui-même : le serveur ne paie rien.
-			var x = GainsIronman.FirstOrDefault(x => x.Id == id) ?? throw new Refus("introuvable", "Ce gain n'existe pas.", 404);
-			if (x.Statut != "du") throw new Refus("deja_verse", "Ce gain est déjà versé.", 409);
-			if (string.IsNullOrEmpty(x.Interac)) throw new Refus("sans_interac", "Le joueur n'a pas encore donné son adresse Interac.", 409);
-			(x.Statut, x.VerseLe) = ("verse", DateTimeOffset.UtcNow);
+			var (i, _, joueur, _) = Laureats().FirstOrDefault(l => IdGain(l.Entree, l.Joueur) == id && GainDe(l.Ironman, l.Joueur, l.Place).Sorte == "argent");
+			if (i is null) throw new Refus("introuvable", "Ce gain n'existe pas.", 404);
+			if (i.Verses.ContainsKey(joueur)) throw new Refus("deja_verse", "Ce gain est déjà versé.", 409);
+			if (!i.Virements.ContainsKey(joueur)) throw new Refus("sans_interac", "Le joueur n'a pas encore donné son adresse Interac.", 409);
+			i.Verses[joueur] = DateTimeOffset.UtcNow;
 			return Results.NoContent();
 		});
 
@@ -213,17 +197,17 @@ public sealed partial class Monde
 	ListeCupsAdmin ListeCupsAdmin() => new(CupsFermees, ListeCups.OrderBy(p => p.Le).Select((p, i) =>
 	{
 		var c = Membre(p.Compte);
-		return new PlaceListeCups(i + 1, c.Id, c.NomAffiche, c.NomUtilisateur, c.Carte.RangActuel!, p.Cup, CupsEvenement.GetValueOrDefault(p.Cup)?.Name!,
+		return new PlaceListeCups(i + 1, c.Id, c.NomAffiche, c.NomUtilisateur, c.Carte.RangActuel!, p.Cup, LesCups.FirstOrDefault(x => x.Cle == p.Cup)?.Nom!,
 			EquipeDe(c) is { } e ? new EquipePlaceCups(e.Id, e.Nom, e.Tag) : null, p.Le);
 	}).ToList());
 
 	void SemerModeration()
 	{
-		var (renard, loup, chouette, corbeau, hibou) = (MembreNomme("renard_roux")!, MembreNomme("loup_blanc")!, MembreNomme("chouette")!, MembreNomme("corbeau")!, MembreNomme("hibou_gris")!);
+		var (renard, loup, chouette, corbeau) = (MembreNomme("renard_roux")!, MembreNomme("loup_blanc")!, MembreNomme("chouette")!, MembreNomme("corbeau")!);
 		var il_y_a = (int heures) => DateTimeOffset.UtcNow.AddHours(-heures);
-		SignalementsMatch.Add(new SignalementMatch(NouvelId(), "cup", "cup or · Les Hiboux contre La Meute", "joueur", new(loup.Id, loup.NomAffiche), new(renard.Id, renard.NomAffiche),
+		SignalementsMatch.Add(new SignalementMatch(NouvelId(), "cup", "Crazy Cup · tour 1 · [HIB] Les Hiboux contre [MEU] La Meute", "joueur", new(loup.Id, loup.NomAffiche), new(renard.Id, renard.NomAffiche),
 			"insulte", Motifs["insulte"], 14, "Insultes répétées dans le chat de la partie après le premier dragon.", "ouvert", StatutsSignalement["ouvert"], null, il_y_a(20), null));
-		SignalementsMatch.Add(new SignalementMatch(NouvelId(), "ironman", "ironman · série d'automne", "spectateur", new(corbeau.Id, corbeau.NomAffiche), new(chouette.Id, chouette.NomAffiche),
+		SignalementsMatch.Add(new SignalementMatch(NouvelId(), "ironman", "Ironman · Série d'hiver", "spectateur", new(corbeau.Id, corbeau.NomAffiche), new(chouette.Id, chouette.NomAffiche),
 			"champion", Motifs["champion"], null, "A rejoué Ahri au troisième match.", "fonde", StatutsSignalement["fonde"], "Suspendu des Ironman deux semaines.", il_y_a(72), il_y_a(48)));
 		corbeau.Mesure = new MesureAppel("sanction", "Suspendu des Ironman deux semaines.", Motifs["champion"], il_y_a(48));
 
@@ -231,14 +215,9 @@ public sealed partial class Monde
 		ordre.AnnoncesAccueil.Add(new AnnonceAccueil(NouvelId(), "Inscriptions ouvertes pour la Cup de samedi", "Les capitaines réservent leur place d'ici vendredi soir.", "/cups", il_y_a(5)));
 		ordre.ALAccueil = ordre.AnnoncesAccueil[0].Id;
 
-		var automne = new CompetitionRef(NouvelId(), "Ironman d'automne");
-		GainsIronman.Add(new GainIronman { Id = NouvelId(), Joueur = hibou.Id, Competition = automne, Place = 1, Cents = 5000, Interac = "hibou@briberix.test" });
-		GainsIronman.Add(new GainIronman { Id = NouvelId(), Joueur = renard.Id, Competition = automne, Place = 1, Cents = 5000 });
-		SkinsIronman.Add(new SkinIronman { Joueur = loup.Id, Competition = automne, ValeurMaxRp = 1350, Choix = new SkinChoisiAdmin("Ahri", 1, "Ahri des neiges", 1350) });
-		SkinsIronman.Add(new SkinIronman { Joueur = chouette.Id, Competition = automne, ValeurMaxRp = 1350 });
-
-		ListeCups.Add((chouette.Id, "or", il_y_a(30)));
-		ListeCups.Add((corbeau.Id, "argent", il_y_a(26)));
-		ListeCups.Add((renard.Id, "argent", il_y_a(4)));
+		// La liste d'attente, par les clés des Cups (Cups.cs) : la Cup de l'équipe, la Crazy Cup (ouverte à tous) sans équipe.
+		ListeCups.Add((chouette.Id, "division_ultra_toxique", il_y_a(30)));
+		ListeCups.Add((corbeau.Id, "troll_smurf", il_y_a(26)));
+		ListeCups.Add((renard.Id, "division_toxique", il_y_a(4)));
 	}
 }

@@ -27,7 +27,8 @@ public sealed partial class Monde
 	public List<LigneCalculee> Classement(string cup, int saison, int? trimestre)
 	{
 		var jouees = Jouees(cup, saison, trimestre).ToList();
-		var lignes = jouees.SelectMany(e => e.Equipes).Distinct().Select(id =>
+		// Les équipes d'essai de l'administration ne se classent pas.
+		var lignes = jouees.SelectMany(e => e.Equipes).Distinct().Where(id => !EquipesEssai.Contains(id)).Select(id =>
 		{
 			var siennes = jouees.Where(e => e.Equipes.Contains(id)).ToList();
 			var points = siennes.Select(e => PointsDuSamedi(e, id)).OrderDescending().ToList();

@@ -1,5 +1,6 @@
 // Stand-in du serveur BRIBERIX : les tournois d'organisation. Les gabarits (règles, inscriptions), la création
-// (gratuite ; la redevance d'hébergement reste à payer : l'adresse de paiement pointe ce stand-in, qui
+// (gratuite ; la redevance d'hébergement, au prix que règle l'administration, reste à payer sauf pour les membres
+// et organisations que l'administration en dispense : l'adresse de paiement pointe ce stand-in, qui
 // n'encaisse rien, et le tournoi ne se lance pas sans elle), les réglages,
 // l'inscription des équipes (le droit en argent aussi reste à payer), le lancement qui tire le tableau, les
 // matchs (heure, code, gagnant), la remise du prize pool, l'annulation ; la saison d'une organisation et son
@@ -104,6 +105,10 @@ public sealed partial class Monde
 			new RedevanceTournoi(PrixTournoiParDefaut, "CAD", t.RedevancePayee));
 	}
 
+	/// <summary>Pas de redevance : l'administration du site, un prix à zéro, ou un membre ou une organisation aux tournois gratuits (admin/tournois/gratuit).</summary>
+	bool SansRedevance(Compte moi, long organisation) => moi.Admin == "complet" || PrixTournoiParDefaut == 0 || moi.TournoisGratuits
+		|| Organisations.FirstOrDefault(o => o.Id == organisation)?.TournoisGratuits == true;
+
 	/// <summary>Une adresse de paiement sur ce stand-in même : elle ne paie rien.</summary>
 	static string AdressePaiement(HttpContext h, string quoi, long id) => Ici(h, $"paiement/{quoi}/{id}");
 
@@ -195,7 +200,7 @@ public sealed partial class Monde
 				Portee = n.Portee ?? inscription.Portee, Droit = n.Droit ?? inscription.Droit ?? 0, Region = n.Region ?? inscription.Region,
 				PalierMin = n.PalierMin ?? inscription.PalierMin, PalierMax = n.PalierMax ?? inscription.PalierMax, TailleEquipe = n.TailleEquipe ?? 5, Carte = n.Carte ?? "faille",
 				Modele = n.Modele, ReglesPerso = n.ReglesPerso, Appariement = n.Appariement ?? "hasard", Partage = n.Partage ?? new(60, 25, 7.5), DroitArgentCents = n.DroitArgentCents,
-				Reglement = n.Reglement, RedevancePayee = moi.Admin == "complet" || PrixTournoiParDefaut == 0,
+				Reglement = n.Reglement, RedevancePayee = SansRedevance(moi, id),
 			};
 			TournoisOrg.Add(t);
 			return new JsonObject { ["statut"] = "cree", ["tournoi"] = new JsonObject { ["id"] = t.Id } };

@@ -33,7 +33,12 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 		// Le départ de la saison est ramené au samedi suivant.
 		Assert.Equal("2026-09-05", await admin.ChangerDebutSaisonAsync("2026-09-02"));
 		var liste = await admin.FermerCupsAsync(true);
+		// Fermées : le vote d'un joueur est refusé, sa place dans la liste d'attente arrive à l'admin sous le nom de sa Cup.
+		var hibou = await Membre("hibou");
+		Assert.Equal("cups_fermees", (await Assert.ThrowsAsync<ApiErreur>(() => hibou.VoterCupAsync("division_toxique"))).Code);
+		await hibou.ReserverPlaceCupsAsync();
 		Assert.True(liste.Fermees);
+		Assert.Equal("Fury Cup", (await admin.ListeCupsAdminAsync()).Joueurs.Single(j => j.Utilisateur == "hibou_gris").NomCup);
 		Assert.DoesNotContain((await admin.RetirerDeListeCupsAsync(liste.Joueurs[0].Id)).Joueurs, j => j.Id == liste.Joueurs[0].Id);
 	}
 
@@ -110,6 +115,15 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 		var clan = (await admin.OrganisationsListeAdminAsync()).Single(o => o.Slug == "le-clan-modele");
 		await admin.ChangerTournoisGratuitsAsync(new(OrganisationId: clan.Id, Gratuit: true));
 		var g = await admin.ChangerTournoisGratuitsAsync(new(PrixParDefaut: 750));
+		// La redevance des tournois qu'ils créent : au prix réglé, rien à payer pour le membre aux tournois gratuits.
+		async Task<RedevanceTournoi> Redevance(string nom)
+		{
+			var api = await Membre(nom);
+			await api.CreerTournoiOrgAsync(98765, new("Coupe d'essai", "Un soir.", "2030-01-10T19:00", 4, "rapide", "ouvert"));
+			return (await api.TournoiOrgAsync(serveur.Serveur.Monde.TournoisOrg[^1].Id)).Redevance!;
+		}
+		Assert.Equal(new RedevanceTournoi(750, "CAD", true), await Redevance("renard"));
+		Assert.Equal(new RedevanceTournoi(750, "CAD", false), await Redevance("hibou"));
 
 		Assert.Contains("renard_roux", g.Joueurs.Select(TournoisGratuits.Libelle));
 		Assert.Equal((750, clan.Id), (g.PrixParDefaut, TournoisGratuits.Identifiant(g.Organisations.Single())));
@@ -121,9 +135,14 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 	{
 		var admin = await Admin();
 		var gains = (await admin.GainsIronmanAsync())!;
-		await admin.VerserGainIronmanAsync(gains.Single(g => g.Interac is not null).Id);
+		var donne = gains.Single(g => g.Interac is not null);
+		await admin.VerserGainIronmanAsync(donne.Id);
 
 		Assert.Equal("verse", (await admin.GainsIronmanAsync())!.Single(g => g.Interac is not null).Statut);
+		// Le champion le voit sur la page de la compétition qu'il a jouée.
+		var champion = await ServeurLance.Connecter(serveur.Serveur.Monde.Membres.Single(m => m.NomAffiche == donne.Joueur).Courriel);
+		var sien = (await champion.IronmanAsync(donne.Competition.Id)).MonGain;
+		Assert.Equal(("verse", donne.Place, donne.Montant.Cents), (sien.Statut, sien.Place, sien.Cents));
 		Assert.Equal("sans_interac", (await Assert.ThrowsAsync<ApiErreur>(() => admin.VerserGainIronmanAsync(gains.Single(g => g.Interac is null).Id))).Code);
 		Assert.Equal("du", (await admin.SkinsIronmanAdminAsync())![0].Statut);
 	}
@@ -175,15 +194,20 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 	public async Task Le_Grand_Tournoi_demarre_avec_des_equipes_d_essai_jusqu_au_champion()
 	{
 		var admin = await Admin();
-		Assert.Equal(3, (await admin.ActionEvenementAsync("bronze", "factices", Champs(("n", "3")))).Etat.Count);
-		Assert.Equal(1, (await admin.ActionEvenementAsync("bronze", "demarrer", Champs(("minutes", "15")))).Etat.Mode);
-		serveur.Serveur.Monde.CupsGrandTournoi["bronze"].Reveal = 0; // l'heure du dévoilement est passée
+		var hibou = await Membre("hibou");
+		// Le panneau a les Cups que les joueurs voient en direct.
+		Assert.Equal((await hibou.EvenementAsync()).Select(c => c.Cup), (await admin.EvenementAsync()).Select(c => c.Cup));
+		Assert.Equal(3, (await admin.ActionEvenementAsync("troll_smurf", "factices", Champs(("n", "3")))).Etat.Count);
+		Assert.Equal(1, (await admin.ActionEvenementAsync("troll_smurf", "demarrer", Champs(("minutes", "15")))).Etat.Mode);
+		var monde = serveur.Serveur.Monde;
+		monde.Edition("troll_smurf", monde.SemaineCourante).Depart = Monde.Maintenant.AddMinutes(-20); // l'heure du dévoilement est passée
 
 		// Trois équipes : un match et une exemptée au premier tour, puis la finale.
-		var m = Assert.Single((await admin.PanneauEvenementAsync("bronze")).Etat.Matches);
-		var finale = Assert.Single((await admin.ActionEvenementAsync("bronze", "gagnant", Champs(("round", 1), ("idx", 0), ("team", m.A.Id!.Value)))).Etat.Matches);
+		var m = (await admin.PanneauEvenementAsync("troll_smurf")).Etat.Matches.Single(x => x.Winner == 0);
+		var finale = Assert.Single((await admin.ActionEvenementAsync("troll_smurf", "gagnant", Champs(("round", 1), ("idx", m.Idx), ("team", m.A.Id!.Value)))).Etat.Matches);
 		Assert.Contains(m.A.Id, new[] { finale.A.Id, finale.B.Id });
-		var fin = (await admin.ActionEvenementAsync("bronze", "gagnant", Champs(("round", 2), ("idx", 0), ("team", finale.B.Id!.Value)))).Etat;
+		await admin.ActionEvenementAsync("troll_smurf", "gagnant", Champs(("round", 2), ("idx", 0), ("team", finale.B.Id!.Value)));
+		var fin = (await hibou.EvenementAsync()).Single(c => c.Cup == "troll_smurf").Etat;
 		Assert.Equal((4, finale.B.Id), (fin.Mode, fin.Champion!.Id));
 	}
 
