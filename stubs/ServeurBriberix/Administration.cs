@@ -37,6 +37,7 @@ public sealed partial class Monde
 	public string GroupeInscriptions = "normal";
 	/// <summary>Le départ de la saison (un samedi), null : le premier samedi de janvier.</summary>
 	public DateOnly? DebutSaison;
+	/// <summary>Le prix par défaut d'un tournoi (admin/tournois/gratuit) : la redevance d'hébergement que paie son créateur, en cents (Tournois.cs).</summary>
 	public int PrixTournoiParDefaut = 500;
 	public string VersionMinimale = "";
 	/// <summary>Les ouvertures de l'application, la première vue et le compte de chaque installation.</summary>

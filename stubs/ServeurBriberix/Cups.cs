@@ -229,6 +229,9 @@ public sealed partial class Monde
 		return new MaCompetition(Resume(e), e.Capitaine == moi.Id, semaine, Libelle(semaine), etat);
 	}
 
+	static EtatCup EtatDe(CupMonde c) => new(c.Cle, c.Nom, c.Actif, c.Inscriptions,
+		c.Inscriptions switch { "a_venir" => "Inscriptions à venir", "fermee" => "Inscriptions fermées", _ => "Inscriptions ouvertes" }, c.ALAffiche);
+
 	ListeCups ListeDe(Compte moi) => new(CupsFermees, ListeCups.Count, moi.Roles.Contains("joueur"),
 		ListeCups.OrderBy(p => p.Le).ToList().FindIndex(p => p.Compte == moi.Id) is var p and >= 0 ? p + 1 : null, CupsFermees ? "Les Cups ouvrent bientôt." : null);
 
@@ -244,8 +247,23 @@ public sealed partial class Monde
 				SemaineDuTrimestre(Numero(s)), SorteDe(Numero(s)), Samedi(s), Libelle(s), s == SemaineCourante))]);
 		});
 		g.MapGet("cups", (HttpContext h, string? semaine) => { Qui(h); return LesCups.Where(c => c.Actif).Select(c => CupVue(c, semaine ?? SemaineCourante)).ToList(); });
-		g.MapGet("cups/etat", () => LesCups.Select(c => new EtatCup(c.Cle, c.Nom, c.Actif, c.Inscriptions,
-			c.Inscriptions switch { "a_venir" => "Inscriptions à venir", "fermee" => "Inscriptions fermées", _ => "Inscriptions ouvertes" }, c.ALAffiche)).ToList());
+		g.MapGet("cups/etat", () => LesCups.Select(EtatDe).ToList());
+		// L'administration règle l'état de chaque Cup et son affiche (ReglagesCupsAffiche, sur /admin) : les joueurs le voient ici.
+		g.MapPut("admin/cups/{cle}", (HttpContext h, string cle, ReglageCup r) =>
+		{
+			Administrateur(h);
+			var c = Cup(cle);
+			if (r.Inscriptions is not (null or "ouverte" or "a_venir" or "fermee")) throw new Refus("inscriptions_invalides", "Inscriptions ouvertes, à venir ou fermées.", 400, "inscriptions");
+			(c.Actif, c.Inscriptions, c.ALAffiche) = (r.Actif ?? c.Actif, r.Inscriptions ?? c.Inscriptions, r.ALAffiche ?? c.ALAffiche);
+			return EtatDe(c);
+		});
+		g.MapGet("admin/affiche", (HttpContext h) => { Administrateur(h); return LesCups.Select(c => new ElementAffiche(c.Cle, "cup", c.Nom, c.ALAffiche)).ToList(); });
+		g.MapPut("admin/affiche", (HttpContext h, JsonObject o) =>
+		{
+			Administrateur(h);
+			Cup((string?)o["cle"] ?? "").ALAffiche = (bool?)o["aLAffiche"] ?? true;
+			return Results.NoContent();
+		});
 		g.MapGet("cups/liste", (HttpContext h) => ListeDe(Qui(h)));
 		g.MapPost("cups/liste", (HttpContext h) =>
 		{

@@ -45,7 +45,7 @@ public sealed partial class Monde
 			{
 				"codemode" when Champ("mode") is "manuel" or "fictif" or "riot" => Faire(() => c.ModeCodes = Champ("mode"), "Mode des codes enregistré."),
 				"camera" when CamerasCup.ContainsKey(Champ("camera")) => Faire(() => c.Camera = Champ("camera"), "Caméra enregistrée."),
-				"format" when FormatsCup.ContainsKey(Champ("format")) && e.Tours.Count == 0 => Faire(() => c.Format = Champ("format"), "Format enregistré."),
+				"format" when FormatsCup.ContainsKey(Champ("format")) && Mode(e) <= 1 => Faire(() => c.Format = Champ("format"), "Format enregistré."),
 				"retenues" => Faire(() => (RetenueTaxes, RetenueVirement) = (Pourcent(Champ("tax"), "tax"), Pourcent(Champ("transfer"), "transfer")), "Retenues enregistrées."),
 				"factices" when e.Depart is null && e.Tours.Count == 0 => Faire(() =>
 				{

@@ -96,9 +96,8 @@ public sealed partial class Monde
 	/// <summary>Le match de l'équipe qui n'est pas encore joué.</summary>
 	static MatchCupMonde? MatchDe(EditionCup e, long equipe) => e.Tours.SelectMany(t => t).LastOrDefault(m => (m.A == equipe || m.B == equipe) && m.Gagnant is null && m.A is not null && m.B is not null);
 
-	/// <summary>L'heure du match ; son code, une fois la sélection finie (ou donné par l'administration sans sélection).</summary>
-	HeureMatch HeureDe(MatchCupMonde m) => new(m.Plage, m.Heure ?? PlagesHoraires[m.Plage], m.OkA ? 1 : 0, m.OkB ? 1 : 0, m.Confirmee, m.ProposePar is null, m.ProposePar,
-		Selections.FirstOrDefault(s => s.Code == m.Selection) is not { } sel || sel.Statut == "done" ? m.Code : null, false);
+	/// <summary>L'heure du match ; son code, donné à la fin de la sélection (mode « fictif ») ou par l'administration.</summary>
+	HeureMatch HeureDe(MatchCupMonde m) => new(m.Plage, m.Heure ?? PlagesHoraires[m.Plage], m.OkA ? 1 : 0, m.OkB ? 1 : 0, m.Confirmee, m.ProposePar is null, m.ProposePar, m.Code, false);
 
 	MatchCourant MatchCourantDe(EditionCup e, MatchCupMonde m, long equipe) => new(e.Cup,
 		new MatchBracket(m.Tour, m.Idx, EnCup(m.A), EnCup(m.B), EnCup(m.Gagnant), false), HeureDe(m), m.A == equipe ? "a" : "b",

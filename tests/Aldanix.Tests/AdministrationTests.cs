@@ -39,6 +39,8 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 		await hibou.ReserverPlaceCupsAsync();
 		Assert.True(liste.Fermees);
 		Assert.Equal("Fury Cup", (await admin.ListeCupsAdminAsync()).Joueurs.Single(j => j.Utilisateur == "hibou_gris").NomCup);
+		await admin.ReglerCupAsync("amy", new(Inscriptions: "a_venir"));
+		Assert.Equal("a_venir", (await hibou.EtatCupsAsync()).Single(c => c.Cle == "supreme_toxicite").Inscriptions);
 		Assert.DoesNotContain((await admin.RetirerDeListeCupsAsync(liste.Joueurs[0].Id)).Joueurs, j => j.Id == liste.Joueurs[0].Id);
 	}
 
