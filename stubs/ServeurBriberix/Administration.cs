@@ -37,6 +37,7 @@ public sealed partial class Monde
 	public string GroupeInscriptions = "normal";
 	/// <summary>Le départ de la saison (un samedi), null : le premier samedi de janvier.</summary>
 	public DateOnly? DebutSaison;
+	/// <summary>Le prix par défaut d'un tournoi (admin/tournois/gratuit) : la redevance d'hébergement que paie son créateur, en cents (Tournois.cs).</summary>
 	public int PrixTournoiParDefaut = 500;
 	public string VersionMinimale = "";
 	/// <summary>Les ouvertures de l'application, la première vue et le compte de chaque installation.</summary>
@@ -232,7 +233,6 @@ public sealed partial class Monde
 		Organisations.Add(new Organisation { Id = NouvelId(), Slug = "sydario", Nom = "SydaRio", Tag = "SYD", Description = "Les tournois de la maison.", Fondateur = admin.Id, Admins = [admin.Id] });
 		SemerSecurite();
 		SemerModeration();
-		SemerEvenement();
 	}
 
 	/// <summary>Le membre qu'un administrateur nomme : nom d'utilisateur, nom affiché, Riot ID, matricule ou courriel.</summary>
