@@ -78,8 +78,8 @@ public sealed partial class Monde
 		Semer("corbeau", "Corbeau", "corbeau@briberix.test", "Camille", "Noir", ["joueur"]);
 		var ordre = new Organisation { Id = NouvelId(), Slug = "le-clan-modele", Nom = "Le Clan Modèle", Tag = "LCM", Description = "L'organisation de la communauté.", Fondateur = admin.Id, Admins = [admin.Id] };
 		Organisations.Add(ordre);
-		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "les-hiboux", Nom = "Les Hiboux", Tag = "HIB", Cup = "argent", Capitaine = hibou.Id, Organisation = ordre.Id, Membres = { [hibou.Id] = "capitaine", [renard.Id] = "joueur" } });
-		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "la-meute", Nom = "La Meute", Tag = "MEU", Cup = "or", Capitaine = loup.Id, Organisation = ordre.Id, Membres = { [loup.Id] = "capitaine", [chouette.Id] = "joueur" } });
+		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "les-hiboux", Nom = "Les Hiboux", Tag = "HIB", Cup = "division_toxique", Capitaine = hibou.Id, Organisation = ordre.Id, Membres = { [hibou.Id] = "capitaine", [renard.Id] = "joueur" } });
+		Equipes.Add(new Equipe { Id = NouvelId(), Slug = "la-meute", Nom = "La Meute", Tag = "MEU", Cup = "division_ultra_toxique", Capitaine = loup.Id, Organisation = ordre.Id, Membres = { [loup.Id] = "capitaine", [chouette.Id] = "joueur" } });
 		Semer();
 	}
 
