@@ -1,11 +1,6 @@
 using Bunit;
 using Confrerie = garnevan.sydario.com.Components.Pages.Confrerie;
 using Ordre = garnevan.sydario.com.Components.Pages.Ordre;
-using garnevan.sydario.com.Services;
-using garnevan.sydario.com.Services.Api;
-using garnevan.sydario.com.Services.Api.Simulation;
-using garnevan.sydario.com.Services.Lcu;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace garnevan.sydario.com.Tests;
 
@@ -15,36 +10,8 @@ public class Seules { }
 
 /// <summary>Les pages rendues par bUnit avec les services de l'application, en mode démo, tout simulé, le compte démo connecté.</summary>
 [Collection(nameof(PagesTests))]
-public class PagesTests : BunitContext, IAsyncLifetime
+public class PagesTests : BancPages
 {
-	sealed class Muet : INotificateur
-	{
-		public void Afficher(string titre, string message, Uri? ouvrir = null) { }
-	}
-
-	public async Task InitializeAsync()
-	{
-		var p = Environnement.ToutSimule();
-		Services.AddSingleton(p);
-		Services.AddSingleton<INotificateur, Muet>();
-		Services.AddSingleton<NavigationSite>();
-		Services.AddSingleton<DataDragon>();
-		Services.AddSingleton<SurveillantLol>();
-		Services.AddSingleton<ApiBriberixHttp>();
-		Services.AddSingleton<ApiBriberixSimulee>();
-		Services.AddSingleton<IApiBriberix, ApiBriberixMixte>();
-		Services.AddSingleton<CoffreJetons>();
-		Services.AddSingleton<SessionBriberix>();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		var api = Services.GetRequiredService<IApiBriberix>();
-		Services.GetRequiredService<SessionBriberix>().Ouvrir(
-			await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test"))));
-	}
-
-	Task IAsyncLifetime.DisposeAsync() => Task.CompletedTask;
-
-	static readonly TimeSpan Delai = TimeSpan.FromSeconds(20);
-
 	[Fact]
 	public void Une_page_lit_sa_liste()
 	{
