@@ -96,4 +96,53 @@ public class CompteTests : BancPages
 		Assert.EndsWith("/seuil", Nav.Uri);
 		Assert.False(Session.Connecte);
 	}
+
+	[Fact]
+	public async Task Les_sceaux_gardent_le_nom_affiche_et_changent_le_mot_de_passe()
+	{
+		var cut = Render<Sceaux>();
+		cut.WaitForElement("input[maxlength='32']", Delai);
+		await cut.Saisir("input[maxlength='32']", "La Sorcière");
+		await cut.Envoyer();
+		Assert.Equal("Ton identité est enregistrée.", cut.Find(".bandeau.info").TextContent);
+		Assert.Equal("La Sorcière", Session.Moi!.NomAffiche);
+		Assert.Equal("La Sorcière", Render<Sceaux>().WaitForElement("input[maxlength='32']", Delai).GetAttribute("value"));
+
+		await cut.Cliquer("button.onglet:nth-child(2)");
+		await cut.Saisir("input[autocomplete=new-password]", "nouveau1");
+		await cut.Envoyer();
+		Assert.Equal("Le mot de passe actuel est incorrect.", cut.Find(".bandeau.erreur").TextContent);
+		await cut.Saisir("input[autocomplete=current-password]", "ancien");
+		await cut.Saisir("input[autocomplete=new-password]", "court");
+		await cut.Envoyer();
+		Assert.Equal("champ fautif", cut.Find("input[autocomplete=new-password]").ParentElement!.ClassName);
+		await cut.Saisir("input[autocomplete=new-password]", "nouveau1");
+		await cut.Envoyer();
+		Assert.StartsWith("Mot de passe changé.", cut.Find(".bandeau.info").TextContent);
+	}
+
+	[Fact]
+	public async Task Le_second_sceau_s_active_avec_ses_codes_de_secours_et_se_retire()
+	{
+		Nav.NavigateTo("sceaux?onglet=securite");
+		var cut = Render<Sceaux>();
+		cut.WaitForElement("section:nth-child(2) button.bouton", Delai);
+		await cut.Cliquer("section:nth-child(2) button.bouton");
+		await cut.Saisir("input[maxlength='6']", "12345");
+		await cut.Envoyer("section:nth-child(2) form");
+		Assert.StartsWith("Code incorrect", cut.Find(".bandeau.erreur").TextContent);
+		await cut.Saisir("input[maxlength='6']", "123456");
+		await cut.Envoyer("section:nth-child(2) form");
+		Assert.True(Session.Moi!.DeuxFacteurs);
+		var codes = cut.FindAll(".codes-secours code").Select(c => c.TextContent).ToList();
+		Assert.Equal(8, codes.Count);
+		await cut.Saisir("input[maxlength='6']", "654321");
+		await cut.Envoyer("section:nth-child(2) form");
+		Assert.StartsWith("Nouveaux codes de secours", cut.Find(".bandeau.info").TextContent);
+		Assert.NotEqual(codes, cut.FindAll(".codes-secours code").Select(c => c.TextContent));
+		await cut.Saisir("input[maxlength='6']", "654321");
+		await cut.Cliquer("section:nth-child(2) button.danger");
+		Assert.False(Session.Moi!.DeuxFacteurs);
+		Assert.Empty(cut.FindAll(".codes-secours"));
+	}
 }
