@@ -1,0 +1,45 @@
+using Bunit;
+using garnevan.sydario.com.Components.Pages;
+using garnevan.sydario.com.Services.Api;
+
+namespace garnevan.sydario.com.Tests;
+
+/// <summary>Le joueur : sa fiche et son Discord (bestiaire), ses missives.</summary>
+[Collection(nameof(PagesTests))]
+public class JoueurTests : BancPages
+{
+	[Fact]
+	public async Task La_fiche_veut_un_poste_principal_puis_s_enregistre()
+	{
+		var cut = Render<Bestiaire>();
+		cut.WaitForElement("form select", Delai);
+		await cut.Saisir("form select", "");
+		await cut.Envoyer();
+		Assert.StartsWith("Choisis ton poste principal", cut.Find(".bandeau.erreur").TextContent);
+		await cut.Saisir("form select", "jungle");
+		await cut.Envoyer();
+		Assert.Equal("Ta fiche est enregistrée.", cut.Find(".bandeau.info").TextContent);
+		Assert.Equal("jungle", (await Api.FicheAsync()).PosteMain);
+		Assert.Equal("jungle", Render<Bestiaire>().WaitForElement("form select", Delai).GetAttribute("value"));
+	}
+
+	[Fact]
+	public async Task Discord_se_lie_par_l_autorisation_et_son_nom_se_montre_ou_se_cache()
+	{
+		Session.Ouvrir(await Api.InscriptionAsync(new DemandeInscription("lea_roy", "lea@sydario.com", "motdepasse", "Léa", "Roy", "fr", null, Session.Appareil)));
+		var cut = Render<Bestiaire>();
+		cut.WaitForElement("form select", Delai);
+		await cut.Cliquer("button.onglet:nth-child(3)");
+		await cut.Cliquer("section.discord button.bouton");
+		await cut.Cliquer(".fenetre button.bouton");
+		cut.WaitForElement("section.discord input[type=checkbox]", Delai);
+		Assert.Equal("Discord est lié : les équipes sont débloquées.", cut.Find(".bandeau.info").TextContent);
+		Assert.Equal("lea_roy_discord", Session.Moi!.Discord.Nom);
+
+		await cut.Saisir("section.discord input[type=checkbox]", true);
+		Assert.Equal("Ton nom Discord est visible.", cut.Find(".bandeau.info").TextContent);
+		Assert.True((await Api.ConnexionsAsync())[0].Visible);
+		await cut.Saisir("section.discord input[type=checkbox]", false);
+		Assert.False((await Api.ConnexionsAsync())[0].Visible);
+	}
+}
