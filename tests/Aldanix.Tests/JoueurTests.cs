@@ -42,4 +42,40 @@ public class JoueurTests : BancPages
 		await cut.Saisir("section.discord input[type=checkbox]", false);
 		Assert.False((await Api.ConnexionsAsync())[0].Visible);
 	}
+
+	[Fact]
+	public async Task Les_missives_se_lisent_une_ou_toutes_et_partent_au_feu()
+	{
+		var cut = Render<Missives>();
+		cut.WaitForElement(".missive", Delai);
+		Assert.Equal(2, cut.FindAll(".missive.scellee").Count);
+		await cut.Cliquer(".missive.scellee button.lien-plume");
+		Assert.Single(cut.FindAll(".missive.scellee"));
+		Assert.Equal(1, Session.Moi!.Compteurs.NotificationsNonLues);
+		await cut.Cliquer("header button.bouton-plume");
+		Assert.Empty(cut.FindAll(".missive.scellee"));
+		Assert.Equal(0, Session.Moi!.Compteurs.NotificationsNonLues);
+		await cut.Cliquer(".missive button.lien-plume");
+		Assert.Single(cut.FindAll(".missive"));
+		await cut.Cliquer("header button.danger");
+		await cut.Cliquer(".fenetre button.bouton");
+		Assert.Equal("Les missives sont parties en fumée.", cut.Find(".bandeau.info").TextContent);
+		Assert.Empty((await Api.NotificationsAsync()).Elements);
+	}
+
+	[Fact]
+	public async Task Une_invitation_de_l_ordre_s_accepte_dans_les_missives()
+	{
+		// La confrérie du compte passe dans un autre ordre ; l'ordre qu'il a fondé l'invite de nouveau.
+		var ordre = await Api.CreerOrganisationAsync("Les Veilleurs", "VEI", "");
+		await Api.RejoindreOrganisationAsync("ORDRE-CDH");
+		await Api.InviterEquipeAsync(ordre.Organisation.Id, "HIB");
+		var cut = Render<Missives>();
+		cut.WaitForElement(".liste button.bouton-plume", Delai);
+		Assert.Contains("Les Veilleurs invite ton équipe Les Hiboux.", cut.Find(".liste").TextContent);
+		await cut.Cliquer(".liste button.bouton-plume");
+		Assert.Equal("Bienvenue chez Les Veilleurs !", cut.Find(".bandeau.info").TextContent);
+		Assert.Empty(cut.FindAll(".liste"));
+		Assert.Equal("Les Veilleurs", Session.Moi!.EquipeActive!.Organisation!.Nom);
+	}
 }
