@@ -123,4 +123,16 @@ public class EquipesTests : BancPages
 		Assert.Equal("Ta demande est envoyée au capitaine.", cut.Find(".bandeau.info").TextContent);
 		Assert.True(cut.Find(".en-tete-actions button.bouton").HasAttribute("disabled"));
 	}
+
+	[Fact]
+	public async Task La_page_publique_d_un_ordre_montre_ses_confreries_et_ses_annonces()
+	{
+		var ordre = (await Api.CreerOrganisationAsync("Les Veilleurs", "VEI", "")).Organisation;
+		await Api.AnnoncerOrganisationAsync(ordre.Id, "annonce", "Grande Cup samedi soir !");
+		var cut = Render<OrdrePublic>(p => p.Add(c => c.Slug, ordre.Slug));
+		cut.WaitForElement(".carte-registre", Delai);
+		Assert.Equal("Les Veilleurs", cut.Find("h1").TextContent);
+		Assert.Contains("Les Hiboux", Assert.Single(cut.FindAll(".carte-registre")).TextContent);
+		Assert.StartsWith("Grande Cup samedi soir !", cut.Find(".liste .liste-corps").TextContent.Trim());
+	}
 }
