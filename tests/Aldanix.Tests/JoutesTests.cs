@@ -25,4 +25,25 @@ public class JoutesTests : BancPages
 		Assert.Equal("Te voilà dans le bassin de la semaine.", cut.Find(".bandeau.info").TextContent);
 		Assert.Equal("sub", Assert.Single(await Api.BassinAsync(null), o => o.Joueur.Id == Session.Moi!.Id).Sorte);
 	}
+
+	[Fact]
+	public async Task Un_jour_du_calendrier_montre_ses_cups_et_qui_est_libre_et_une_convocation_ne_part_qu_une_fois()
+	{
+		var cut = Render<Calendriers>();
+		cut.WaitForElement(".calendrier-libres", Delai);
+		await cut.InvokeAsync(() => cut.FindAll("button.calendrier-jour")
+			.First(j => j.QuerySelector(".ev-cup") != null && j.QuerySelector(".calendrier-libres") != null).ClickAsync(new()));
+		Assert.Equal(["Fury Cup", "DoDo Cup", "Amy Cup", "Crazy Cup"], cut.FindAll(".calendrier-detail .ev-cup + .liste-corps strong").Select(e => e.TextContent));
+		var libres = cut.FindAll(".calendrier-detail .liste:last-child .portrait-nom").Select(e => e.TextContent).ToList();
+		Assert.NotEmpty(libres);
+		Assert.Equal(cut.Find(".calendrier-jour.choisi .calendrier-libres").TextContent, $"{libres.Count} libres");
+
+		await cut.Cliquer(".calendrier-detail li button.bouton-plume");
+		var invite = cut.Find(".bandeau.info").TextContent;
+		Assert.Matches("^Convocation envoyée à .+ pour Les Hiboux.$", invite);
+		await cut.Cliquer(".calendrier-detail li button.bouton-plume");
+		Assert.EndsWith("est déjà invité.", cut.Find(".bandeau.erreur").TextContent);
+		var envoyee = Assert.Single((await Api.GestionEquipeAsync(Session.Moi!.EquipeActive!.Id)).InvitationsEnvoyees!);
+		Assert.Contains(envoyee.Joueur.Nom, invite);
+	}
 }
