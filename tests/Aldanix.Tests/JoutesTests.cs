@@ -46,4 +46,22 @@ public class JoutesTests : BancPages
 		var envoyee = Assert.Single((await Api.GestionEquipeAsync(Session.Moi!.EquipeActive!.Id)).InvitationsEnvoyees!);
 		Assert.Contains(envoyee.Joueur.Nom, invite);
 	}
+
+	[Fact]
+	public async Task Les_lices_relevent_le_defi_d_une_autre_equipe_et_refusent_une_sixieme_offre()
+	{
+		var cut = Render<Lices>();
+		cut.WaitForElement(".avis button.bouton-plume", Delai);
+		await cut.Cliquer(".avis button.bouton-plume");
+		Assert.Equal("Défi relevé : rendez-vous contre Les Loups de Québec.", cut.Find(".bandeau.info").TextContent);
+		Assert.Equal("Les Loups de Québec", Assert.Single(await Api.ScrimsAsync("reserve"), s => s.Invite?.Nom == "Les Hiboux").Hote.Nom);
+
+		for (var i = 0; i < 6; i++)
+		{
+			await cut.Cliquer("header button.bouton");
+			await cut.Envoyer(".fenetre form");
+		}
+		Assert.Equal("Ton équipe a déjà 5 offres de scrim ouvertes.", cut.Find(".bandeau.erreur").TextContent);
+		Assert.Equal(5, (await Api.ScrimsAsync()).Count(s => s.Hote.Nom == "Les Hiboux"));
+	}
 }
