@@ -64,4 +64,20 @@ public class JoutesTests : BancPages
 		Assert.Equal("Ton équipe a déjà 5 offres de scrim ouvertes.", cut.Find(".bandeau.erreur").TextContent);
 		Assert.Equal(5, (await Api.ScrimsAsync()).Count(s => s.Hote.Nom == "Les Hiboux"));
 	}
+
+	[Fact]
+	public async Task Une_rediffusion_garde_un_lien_youtube_sur_le_match_et_refuse_un_autre_site()
+	{
+		Nav.NavigateTo("rediffusions?cup=division_toxique&tour=1&idx=0");
+		var cut = Render<Rediffusions>();
+		cut.WaitForElement(".fenetre input[type=checkbox]", Delai);
+		await cut.Saisir(".fenetre input[type=checkbox]", true);
+		await cut.Saisir(".fenetre .carte-envoi input", "https://vimeo.com/123456");
+		await cut.Cliquer(".fenetre .carte-envoi button");
+		Assert.StartsWith("Colle le lien d'une vidéo YouTube", cut.Find(".fenetre .bandeau.erreur").TextContent);
+		await cut.Saisir(".fenetre .carte-envoi input", "https://youtu.be/dQw4w9WgXcQ");
+		await cut.Cliquer(".fenetre .carte-envoi button");
+		Assert.Equal("Vidéo liée au match. Merci !", cut.Find(".fenetre .bandeau.info").TextContent);
+		Assert.Equal("https://youtu.be/dQw4w9WgXcQ", Assert.Single((await Api.VideosMatchAsync("division_toxique", 1, 0)).Videos).Url);
+	}
 }
