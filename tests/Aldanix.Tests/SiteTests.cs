@@ -1,0 +1,26 @@
+using Bunit;
+using garnevan.sydario.com.Components.Pages;
+
+namespace garnevan.sydario.com.Tests;
+
+/// <summary>Les pages du site dans l'application : l'infolettre, la bibliothèque, la bourse.</summary>
+[Collection(nameof(PagesTests))]
+public class SiteTests : BancPages
+{
+	[Fact]
+	public async Task L_infolettre_se_quitte_et_se_reprend_et_un_numero_inconnu_le_dit()
+	{
+		var cut = Render<InfolettrePage>();
+		cut.WaitForElement(".interrupteur input", Delai);
+		await cut.Saisir(".interrupteur input", false);
+		Assert.Equal("Tu ne recevras plus l'infolettre par courriel.", cut.Find(".bandeau.info").TextContent);
+		Assert.False((await Api.ReglagesNotificationsAsync()).Infolettre);
+		await cut.Saisir(".interrupteur input", true);
+		Assert.Equal("Tu recevras l'infolettre par courriel.", cut.Find(".bandeau.info").TextContent);
+		Assert.True((await Api.ReglagesNotificationsAsync()).Infolettre);
+
+		cut = Render<InfolettrePage>(p => p.Add(c => c.Slug, "nulle-part"));
+		cut.WaitForElement(".bandeau.erreur", Delai);
+		Assert.Equal("Infolettre introuvable.", cut.Find(".bandeau.erreur").TextContent);
+	}
+}
