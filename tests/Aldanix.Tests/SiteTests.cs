@@ -23,4 +23,23 @@ public class SiteTests : BancPages
 		cut.WaitForElement(".bandeau.erreur", Delai);
 		Assert.Equal("Infolettre introuvable.", cut.Find(".bandeau.erreur").TextContent);
 	}
+
+	[Fact]
+	public async Task La_bibliotheque_refuse_un_mot_trop_court_puis_l_envoie_et_dit_un_article_inconnu()
+	{
+		var cut = Render<Bibliotheque>();
+		cut.WaitForElement("article", Delai);
+		await cut.InvokeAsync(() => cut.FindAll("button.lien-plume").Single(b => b.TextContent == "Laisser un mot").ClickAsync(new()));
+		await cut.Saisir(".fenetre textarea", "Bug");
+		await cut.Cliquer(".fenetre .ligne-actions button.bouton");
+		Assert.Equal("Écris au moins quelques mots (10 caractères).", cut.Find(".fenetre .bandeau.erreur").TextContent);
+		await cut.Saisir(".fenetre textarea", "Le bouton Fonder ne répond pas.");
+		await cut.Cliquer(".fenetre .ligne-actions button.bouton");
+		Assert.Equal("Merci ! Ton mot est arrivé à l'équipe du site.", cut.Find(".bandeau.info").TextContent);
+		Assert.Empty(cut.FindAll(".fenetre"));
+
+		cut = Render<Bibliotheque>(p => p.Add(c => c.Slug, "nulle-part"));
+		cut.WaitForElement(".bandeau.erreur", Delai);
+		Assert.Equal("Cet article n'existe pas.", cut.Find(".bandeau.erreur").TextContent);
+	}
 }
