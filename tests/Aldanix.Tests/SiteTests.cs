@@ -42,4 +42,19 @@ public class SiteTests : BancPages
 		cut.WaitForElement(".bandeau.erreur", Delai);
 		Assert.Equal("Cet article n'existe pas.", cut.Find(".bandeau.erreur").TextContent);
 	}
+
+	[Fact]
+	public async Task La_bourse_fait_le_devis_des_billets_d_une_cup_pour_le_trimestre()
+	{
+		var cut = Render<Bourse>();
+		cut.WaitForElement(".carte-cup .actions-cup", Delai);
+		Assert.Equal("Pour le trimestre (9 sem.)", cut.Find(".actions-cup button:nth-child(3)").TextContent);
+		await cut.Cliquer(".carte-cup:first-child .actions-cup button:nth-child(3)");
+		var carte = cut.Find(".devis-cup").Closest(".carte-cup")!;
+		Assert.Equal("Fury Cup", carte.QuerySelector(".titre")!.TextContent);
+		var lignes = carte.QuerySelectorAll(".devis-cup tr").Select(l => l.TextContent).ToList();
+		Assert.Equal(9 + 3, lignes.Count);
+		Assert.All(lignes[..9], l => Assert.Matches(@"^sorciere_pale · semaine \d+(\+\d)?5,00 \$$", l));
+		Assert.Equal(["Montant45,00 $", "Taxes6,74 $", "Total51,74 $"], lignes[^3..]);
+	}
 }

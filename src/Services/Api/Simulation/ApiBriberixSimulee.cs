@@ -32,7 +32,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         if (!d.PourMoi) throw Refus("refuse", "Choisis au moins une personne.", 422);
 
         var semaines = d.Etendue == "trimestre"
-            ? Enumerable.Range(0, 13).Select(i => SemaineCourante() + (i == 0 ? "" : $"+{i}")).ToList()
+            ? Enumerable.Range(0, 9).Select(i => SemaineCourante() + (i == 0 ? "" : $"+{i}")).ToList()
             : new List<string> { SemaineCourante() };
 
         var moi = _m.ResumeJoueur(_m.MoiId);
