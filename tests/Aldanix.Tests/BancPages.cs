@@ -54,7 +54,9 @@ public abstract class BancPages : BunitContext, IAsyncLifetime
 		Services.AddSingleton<SignauxApp>();
 		Services.AddSingleton<DataDragon>();
 		JSInterop.Mode = JSRuntimeMode.Loose;
-		// Comme au démarrage de l'application, puis la connexion au seuil.
+		// Comme au démarrage de l'application, sans compte gardé par un autre test, puis la connexion au seuil.
+		var coffre = Services.GetRequiredService<CoffreJetons>();
+		foreach (var c in coffre.Comptes.ToList()) coffre.Oublier(c.Id);
 		await Session.InitialiserAsync();
 		Session.Ouvrir(await Api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test"))));
 	}

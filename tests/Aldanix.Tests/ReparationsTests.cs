@@ -3,7 +3,6 @@ using ClientLol;
 using garnevan.sydario.com.Components.Pages;
 using garnevan.sydario.com.Services;
 using garnevan.sydario.com.Services.Api;
-using garnevan.sydario.com.Services.Api.Simulation;
 using garnevan.sydario.com.Services.Lcu;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -15,44 +14,18 @@ namespace garnevan.sydario.com.Tests;
 /// tout simulé : la session démarre avant toute connexion, comme l'application, puis le compte démo entre.
 /// </summary>
 [Collection(nameof(PagesTests))]
-public class ReparationsTests : BunitContext, IAsyncLifetime
+public class ReparationsTests : BancPages
 {
-	sealed class Muet : INotificateur
-	{
-		public void Afficher(string titre, string message, Uri? ouvrir = null) { }
-	}
-
 	readonly string _dossierLol = Path.Combine(Environnement.Donnees, "lol-" + Guid.NewGuid().ToString("N"));
 	ClientSimule? _client;
-	IApiBriberix Api => Services.GetRequiredService<IApiBriberix>();
-	static readonly TimeSpan Delai = TimeSpan.FromSeconds(20);
 
-	public async Task InitializeAsync()
+	public override Task InitializeAsync()
 	{
-		var p = Environnement.ToutSimule();
-		p.DossierLol = _dossierLol;
-		Services.AddSingleton(p);
-		Services.AddSingleton<INotificateur, Muet>();
-		Services.AddSingleton<NavigationSite>();
-		Services.AddSingleton<DataDragon>();
-		Services.AddSingleton<SurveillantLol>();
-		Services.AddSingleton<ActionsLcu>();
-		Services.AddSingleton<GardeInvitations>();
-		Services.AddSingleton<ApiBriberixHttp>();
-		Services.AddSingleton<ApiBriberixSimulee>();
-		Services.AddSingleton<IApiBriberix, ApiBriberixMixte>();
-		Services.AddSingleton<CoffreJetons>();
-		Services.AddSingleton<SessionBriberix>();
-		JSInterop.Mode = JSRuntimeMode.Loose;
-		// Aucun compte gardé par un autre test : le démarrage se fait sans session.
-		var coffre = Services.GetRequiredService<CoffreJetons>();
-		foreach (var c in coffre.Comptes.ToList()) coffre.Oublier(c.Id);
-		var session = Services.GetRequiredService<SessionBriberix>();
-		await session.InitialiserAsync();
-		session.Ouvrir(await Api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test"))));
+		Reglages.DossierLol = _dossierLol;
+		return base.InitializeAsync();
 	}
 
-	async Task IAsyncLifetime.DisposeAsync()
+	public override async Task DisposeAsync()
 	{
 		if (_client is not null) await _client.DisposeAsync();
 	}
