@@ -1,8 +1,8 @@
 // Stand-in du serveur BRIBERIX : le coaching. L'annuaire (/coachs), la page d'un coach (/coachs/{Nom}),
 // les commandes (/coaching/{Id}) et l'espace du coach (/mon-coaching : fiche, offres, être payé, calcul).
 // Rien n'est jamais payé ici : une commande commence « ouvert » ; la carte mène à une adresse de ce poste
-// qui ne paie rien, et un virement Interac déclaré reçu est refusé : il ne la marque pas payée. Seules les commandes
-// semées (déjà payées avant) et celles qu'un test marque payées (PayerCommandeCoaching) le sont.
+// qui ne paie rien, et un virement Interac déclaré reçu est refusé : il ne la marque pas payée. Seules la commande
+// semée déjà close (payée, donnée et notée il y a un mois) et celles qu'un test marque payées (PayerCommandeCoaching) le sont.
 using System.Globalization;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -73,9 +73,8 @@ public sealed partial class Monde
 		f.Offres.Add(new OffreCoaching(NouvelId(), "Revue de parties", "Trois parties revues, notes écrites.", Prix(2500), "seance", 60, true, Parties: 3, Facon: "revue"));
 		f.Offres.Add(new OffreCoaching(NouvelId(), "Séance en direct", "On joue ensemble sur Discord.", Prix(4000), "heure", 60, true, Facon: "direct"));
 		(loup.JoursDispo, loup.HeuresDispo) = ([1, 3], "18:00–21:00");
-		// Des commandes d'avant : payées alors, par SydaRio, qui garde le paiement jusqu'à la séance.
-		var payee = NouvelleCommande(loup, corbeau, f.Offres[1], "briberix_carte");
-		(payee.Etat, payee.CreeeLe, payee.PayeeLe, payee.Versement, payee.SeanceDonneeLe) = ("paye", DateTimeOffset.UtcNow.AddDays(-4), DateTimeOffset.UtcNow.AddDays(-3), "seance", DateTimeOffset.UtcNow.AddDays(-1));
+		// Une commande en attente de son paiement par carte, et une d'il y a un mois, close : payée, donnée et notée.
+		NouvelleCommande(loup, corbeau, f.Offres[1], "briberix_carte").CreeeLe = DateTimeOffset.UtcNow.AddDays(-4);
 		var ancienne = NouvelleCommande(loup, renard, f.Offres[0], "briberix_carte");
 		(ancienne.Etat, ancienne.CreeeLe, ancienne.PayeeLe, ancienne.Versement, ancienne.ConfirmeeLe, ancienne.AvisLe) = ("paye", DateTimeOffset.UtcNow.AddDays(-31), DateTimeOffset.UtcNow.AddDays(-30), "verse", DateTimeOffset.UtcNow.AddDays(-28), DateTimeOffset.UtcNow.AddDays(-28));
 		ancienne.Avis = new AvisCommande(5, "Des conseils clairs, mon tracé en jungle a changé du tout au tout.", false, false);
