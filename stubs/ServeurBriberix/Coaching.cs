@@ -190,7 +190,7 @@ public sealed partial class Monde
 	/// <summary>Les coachs du tableau des disponibilités.</summary>
 	List<CoachDispo> CoachsDispo(string? rang, string? poste, int? jour) => [.. CoachsVisibles()
 		.Where(c => (poste is null || c.Coaching.Postes.Contains(poste)) && (jour is null || c.JoursDispo.Contains(jour.Value))
-			&& (rang is null || (Array.IndexOf(Rangs, rang) is var i && i >= Array.IndexOf(Rangs, c.Coaching.RangMin) && (c.Coaching.RangMax.Length == 0 || i <= Array.IndexOf(Rangs, c.Coaching.RangMax)))))
+			&& (rang is null || (Array.IndexOf(Paliers, rang) is var i && i >= Array.IndexOf(Paliers, c.Coaching.RangMin) && (c.Coaching.RangMax.Length == 0 || i <= Array.IndexOf(Paliers, c.Coaching.RangMax)))))
 		.Select(c => Notes(c) is var (note, avis) ? new CoachDispo(c.NomUtilisateur, c.NomAffiche, c.Coaching.Titre, RangNom(c.Coaching.RangMin), RangNom(c.Coaching.RangMax), c.Coaching.Postes,
 			c.Coaching.Langues, c.Coaching.Offres.Where(o => o.Active).Min(o => o.Prix.Cents), note, avis, c.JoursDispo.Count > 0 ? "oui" : "inconnu", "", Semaine(c), c.JoursDispo) : null!)];
 
@@ -319,7 +319,7 @@ public sealed partial class Monde
 			foreach (var (liste, choix, champ) in new[] { (m.Postes, ChoixCoach.Postes!, "postes"), (m.Langues, ChoixCoach.Langues!, "langues"), (m.Moyens, ChoixCoach.Moyens!, "moyens") })
 				if (liste.Any(x => !choix.ContainsKey(x))) throw new Refus("choix_invalide", "Choix inconnu.", 400, champ);
 			foreach (var (rang, champ) in new[] { (m.RangMin, "rangMin"), (m.RangMax, "rangMax") })
-				if (rang.Length > 0 && !Rangs.Contains(rang)) throw new Refus("choix_invalide", "Rang inconnu.", 400, champ);
+				if (rang.Length > 0 && !Paliers.Contains(rang)) throw new Refus("choix_invalide", "Rang inconnu.", 400, champ);
 			if (m.Accroche.Length > 140) throw new Refus("accroche_longue", "L'accroche fait 140 caractères au plus.", 400, "accroche");
 			var f = moi.Coaching;
 			(f.Actif, f.Titre, f.Accroche, f.Presentation, f.Conditions, f.Regles) = (m.Actif, m.Titre, m.Accroche, m.Presentation, m.Conditions, m.Regles ?? "");

@@ -54,7 +54,6 @@ public sealed partial class Monde
 	public readonly List<HistoriqueRecrutement> HistoriqueRecrutement = [];
 	static readonly string[] FormatsTryout = ["soloduo", "scrim", "flex", "2v2", "3v3", "5v5"];
 	static readonly string[] PostesRecrutement = ["main", "sub", "coach", "streamer", "manager"];
-	static readonly string[] Rangs = ["iron", "bronze", "silver", "gold", "platinum", "emerald", "diamond", "master", "grandmaster", "challenger"];
 	static readonly string[] NomsRangs = ["Fer", "Bronze", "Argent", "Or", "Platine", "Émeraude", "Diamant", "Maître", "Grand maître", "Challenger"];
 
 	void SemerOutilsEquipes()
@@ -148,7 +147,7 @@ public sealed partial class Monde
 		return new Recrutement(niveau, niveau == "complet", equipes, joueurs, new ChoixRecrutement(PostesRecrutement, FormatsTryout), [.. Enumerable.Reverse(HistoriqueRecrutement)]);
 	}
 
-	static string? RangNom(string? rang) => Array.IndexOf(Rangs, rang) is var i and >= 0 ? NomsRangs[i] : null;
+	static string? RangNom(string? rang) => Array.IndexOf(Paliers, rang) is var i and >= 0 ? NomsRangs[i] : null;
 
 	void Historique(string action, Compte par, Compte joueur, Equipe e, string poste, long? tryout) =>
 		HistoriqueRecrutement.Add(new(action, par.NomAffiche, joueur.NomAffiche, e.Nom, poste, tryout, DateTimeOffset.UtcNow));
@@ -444,7 +443,7 @@ public sealed partial class Monde
 			Qui(h);
 			var filtres = new FiltresDispos(rang, dispo, poste, jour, voir);
 			bool Voir(string quoi) => voir is null || voir == quoi;
-			int Ordre(string? r) => Array.IndexOf(Rangs, r);
+			int Ordre(string? r) => Array.IndexOf(Paliers, r);
 			var joueurs = !Voir("joueurs") ? [] : Membres.Where(m => m.ChercheEquipe && (rang is null || m.Carte.RangActuel == rang) && (dispo is null || (m.DispoTableau ?? "inconnu") == dispo)
 					&& (poste is null || m.Carte.PostePrincipal == poste || m.Carte.PosteSecondaire == poste) && (jour is null || m.JoursDispo.Contains(jour.Value)))
 				.OrderByDescending(m => Ordre(m.Carte.RangActuel))
@@ -458,7 +457,7 @@ public sealed partial class Monde
 			var organisations = !Voir("organisations") ? [] : Organisations.Where(o => cherchent.Any(e => e.Organisation == o.Id))
 				.Select(o => new OrganisationDispo(o.Slug, o.Nom, [.. cherchent.Where(e => e.Organisation == o.Id).Select(e => e.Nom)], Equipes.Count(e => e.Organisation == o.Id && e.Capitaine is null))).ToList();
 			var coachs = !Voir("coachs") ? [] : CoachsDispo(rang, poste, jour);
-			return new TableauDispos(filtres, new ChoixDispos([.. Rangs.Select((r, i) => new CleNomDispo(r, NomsRangs[i]))], ["oui", "non", "inconnu"], ["top", "jungle", "mid", "adc", "support"],
+			return new TableauDispos(filtres, new ChoixDispos([.. Paliers.Select((r, i) => new CleNomDispo(r, NomsRangs[i]))], ["oui", "non", "inconnu"], ["top", "jungle", "mid", "adc", "support"],
 				[0, 1, 2, 3, 4, 5, 6], ["joueurs", "equipes", "organisations", "coachs"]), joueurs, equipes, organisations, coachs);
 		});
 	}

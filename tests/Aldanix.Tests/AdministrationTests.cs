@@ -244,7 +244,7 @@ public class AdministrationTests(ServeurLance serveur) : IClassFixture<ServeurLa
 	public async Task Comptes_deux_comptes_gardes_et_on_passe_de_l_un_a_l_autre()
 	{
 		var p = Environnement.Mixte();
-		var api = new ApiBriberixMixte(new ApiBriberixHttp(), new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon())), p);
+		var api = Environnement.Api(p);
 		var session = new SessionBriberix(api, new CoffreJetons(), p, new SansNotification());
 		DemandeConnexion Demande(string nom) => new(nom + "@briberix.test", Monde.MotDePasseSeme, "7j", session.Appareil);
 		session.Ouvrir(await api.ConnexionAsync(Demande("hibou")));

@@ -55,9 +55,6 @@ public sealed class ServeurApi : IAsyncLifetime
 [Collection(nameof(ServeurLance))]
 public class ApiTests(ServeurApi serveur) : IClassFixture<ServeurApi>
 {
-	static ApiBriberixMixte Mixte(Parametres p) =>
-		new(new ApiBriberixHttp(), new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon())), p);
-
 	[Fact]
 	public async Task Le_client_http_lit_ecrit_et_rend_l_erreur_du_serveur()
 	{
@@ -96,7 +93,7 @@ public class ApiTests(ServeurApi serveur) : IClassFixture<ServeurApi>
 	{
 		var demo = Environnement.ToutSimule();
 		demo.SourcesApi[DomainesApi.Documents] = DomainesApi.Serveur;
-		var api = Mixte(demo);
+		var api = Environnement.Api(demo);
 		await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test")));
 
 		Assert.True(api.EstSimulee);
@@ -105,7 +102,7 @@ public class ApiTests(ServeurApi serveur) : IClassFixture<ServeurApi>
 		await api.DocumentsAsync();
 		Assert.Equal("GET documents", serveur.Recus[avant]);
 
-		var horsDemo = Mixte(new Parametres { SourcesApi = demo.SourcesApi });
+		var horsDemo = Environnement.Api(new Parametres { SourcesApi = demo.SourcesApi });
 		Assert.False(horsDemo.EstSimulee);
 		var e = await Assert.ThrowsAsync<ApiErreur>(() => horsDemo.CreerOrganisationAsync("Ordre", "ORD", ""));
 		Assert.Equal(ApiBientot.Code, e.Code);

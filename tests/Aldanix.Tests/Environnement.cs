@@ -42,6 +42,10 @@ static class Environnement
 		return p;
 	}
 
+	/// <summary>L'API de l'application telle que MauiProgram la joint : le mixte, le client du serveur et la simulation.</summary>
+	public static Services.Api.ApiBriberixMixte Api(Services.Parametres p) =>
+		new(new Services.Api.ApiBriberixHttp(), new Services.Api.Simulation.ApiBriberixSimulee(new Services.Lcu.SurveillantLol(p, new Services.DataDragon())), p);
+
 	[ModuleInitializer]
 	internal static void Initialiser()
 	{

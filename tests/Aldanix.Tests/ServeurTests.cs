@@ -23,7 +23,7 @@ public sealed class ServeurLance : IAsyncLifetime
 	public static async Task<ApiBriberixMixte> Connecter(string courriel, Parametres? p = null)
 	{
 		p ??= Environnement.Mixte();
-		var api = new ApiBriberixMixte(new ApiBriberixHttp(), new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon())), p);
+		var api = Environnement.Api(p);
 		api.Jeton = (await api.ConnexionAsync(new DemandeConnexion(courriel, Monde.MotDePasseSeme, "7j", new Appareil("1", "test")))).Jeton;
 		return api;
 	}
@@ -38,7 +38,7 @@ public class IdentiteTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 	public async Task Inscription_connexion_et_la_simulation_suit_le_compte_du_serveur()
 	{
 		var p = Environnement.Mixte();
-		var api = new ApiBriberixMixte(new ApiBriberixHttp(), new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon())), p);
+		var api = Environnement.Api(p);
 		var pris = await Assert.ThrowsAsync<ApiErreur>(() => api.InscriptionAsync(new DemandeInscription("hibou_gris", "autre@briberix.test", "motdepasse1", "A", "B", "fr", "", new Appareil("1", "test"))));
 		var r = await api.InscriptionAsync(new DemandeInscription("pic_vert", "pic@briberix.test", "motdepasse1", "Paul", "Vert", "fr", "", new Appareil("1", "test")));
 		api.Jeton = r.Jeton;

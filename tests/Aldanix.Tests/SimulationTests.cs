@@ -13,7 +13,7 @@ public class SimulationTests
 	static async Task<IApiBriberix> Connecte()
 	{
 		var p = Environnement.ToutSimule();
-		IApiBriberix api = new ApiBriberixMixte(new ApiBriberixHttp(), new ApiBriberixSimulee(new SurveillantLol(p, new DataDragon())), p);
+		IApiBriberix api = Environnement.Api(p);
 		await api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", Poste));
 		return api;
 	}
