@@ -167,7 +167,8 @@ public sealed partial class Monde
 			var e = Equipe(id);
 			var c = Designe((string?)o["joueur"]);
 			if (e.Membres.ContainsKey(c.Id)) throw new Refus("deja_membre", $"{c.NomAffiche} est déjà dans {e.Nom}.", 409, "joueur");
-			e.Membres[c.Id] = (string?)o["role"] == "sub" ? "remplacant" : "joueur";
+			// Cinq principaux au plus : au-delà, le joueur entre remplaçant.
+			e.Membres[c.Id] = (string?)o["role"] == "sub" || e.Membres.Values.Count(Principal) >= 5 ? "remplacant" : "joueur";
 			Console.WriteLine($"avis : {c.NomUtilisateur} ajouté à {e.Nom} par l'administration");
 			return Results.NoContent();
 		});

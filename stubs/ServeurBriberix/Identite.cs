@@ -234,7 +234,7 @@ public sealed partial class Monde
 		var equipe = EquipeDe(c);
 		return new Moi(c.Id, c.NomUtilisateur, c.NomAffiche, "", c.Courriel, c.Langue, Matricule(c), c.Roles, c.RolesChoisis, [],
 			new MoiRiot(c.RiotId is not null, c.RiotId is not null, c.RiotId!, null!, c.Serveur), new MoiDiscord(c.Discord is not null, c.Discord!, true),
-			c.DeuxFacteurs, new Forfait("gratuit", null), c.Jetons, new Compteurs(0, 0), equipe is null ? null! : Resume(equipe),
+			c.DeuxFacteurs, new Forfait("gratuit", null), c.Jetons, new Compteurs(c.Notifications.Count(n => n.LueLe is null), InvitationsDe(c).Count), equipe is null ? null! : Resume(equipe),
 			[
 				new("roles", "Dis-nous qui tu es", c.RolesChoisis, false),
 				new("riot", "Lier ton compte Riot", c.RiotId is not null, false),

@@ -103,10 +103,12 @@ public sealed partial class Monde
 		SemerAdministration();
 		SemerCompetition();
 		SemerEchanges();
+		SemerEquipes();
 	}
 	partial void SemerAdministration();
 	partial void SemerCompetition();
 	partial void SemerEchanges();
+	partial void SemerEquipes();
 
 	/// <summary>Les routes de chaque domaine, sous /api/app/v1/.</summary>
 	public void Routes(RouteGroupBuilder g)
@@ -115,10 +117,12 @@ public sealed partial class Monde
 		RoutesAdministration(g);
 		RoutesCompetition(g);
 		RoutesEchanges(g);
+		RoutesEquipes(g);
 	}
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);
 	partial void RoutesEchanges(RouteGroupBuilder g);
+	partial void RoutesEquipes(RouteGroupBuilder g);
 
 	// ---- Qui parle ------------------------------------------------------
 
@@ -143,13 +147,14 @@ public sealed partial class Monde
 	public Compte? MembreNomme(string nom) => Membres.FirstOrDefault(m => string.Equals(m.NomUtilisateur, nom, StringComparison.OrdinalIgnoreCase) || string.Equals(m.RiotId, nom, StringComparison.OrdinalIgnoreCase));
 	public Equipe Equipe(long id) => Equipes.FirstOrDefault(e => e.Id == id) ?? throw new Refus("introuvable", "Cette équipe n'existe pas.", 404);
 	public Organisation Organisation(long id) => Organisations.FirstOrDefault(o => o.Id == id) ?? throw new Refus("introuvable", "Cette organisation n'existe pas.", 404);
-	public Equipe? EquipeDe(Compte c) => Equipes.FirstOrDefault(e => e.Membres.ContainsKey(c.Id));
+	/// <summary>L'équipe active du compte (moi/equipe-active), sinon la première des siennes.</summary>
+	public Equipe? EquipeDe(Compte c) => Equipes.FirstOrDefault(e => e.Id == c.EquipeActive && e.Membres.ContainsKey(c.Id)) ?? Equipes.FirstOrDefault(e => e.Membres.ContainsKey(c.Id));
 
 	// ---- Les résumés, au format de l'application -------------------------
 
 	public JoueurResume Resume(Compte c) => new(c.Id, c.NomUtilisateur, c.NomAffiche, null, c.RiotId is null ? null : new RiotResume(c.RiotId, "", c.Serveur, true), null, false, c.Discord is not null);
 
-	public EquipeResume Resume(Equipe e) => new(e.Id, e.Slug, e.Nom, e.Tag, null, e.Cup, e.Membres.Count, e.Membres.Count >= 5,
+	public EquipeResume Resume(Equipe e) => new(e.Id, e.Slug, e.Nom, e.Tag, null, e.Cup, e.Membres.Count, e.Membres.Count >= 5, e.Recrute, e.Recrute && e.Besoins.Count > 0,
 		Organisation: e.Organisation is { } o ? Resume(Organisation(o)) : null);
 
 	public OrganisationResume Resume(Organisation o) => new(o.Id, o.Slug, o.Nom, o.Tag, null);

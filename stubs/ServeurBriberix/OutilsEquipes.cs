@@ -357,9 +357,10 @@ public sealed partial class Monde
 		g.MapPost("equipes", (HttpContext h, JsonObject o) =>
 		{
 			var moi = Qui(h);
+			if ((bool?)o["joueurBriberix"] != true) return Results.Ok(CreerEquipe(moi, (string?)o["nom"], (string?)o["tag"], (string?)o["description"]));
 			var e = EquipeSansCapitaine(moi, (string?)o["nom"], (string?)o["tag"], (string?)o["description"]);
 			e.Managers[moi.Id] = DateTimeOffset.UtcNow;
-			return new EquipeCreeManager(Resume(e), "manager", true, e.CodeInvitation, null);
+			return Results.Ok(new EquipeCreeManager(Resume(e), "manager", true, e.CodeInvitation, null));
 		});
 		g.MapPost("equipes/sans-capitaine", (HttpContext h, NouvelleEquipeSansCapitaine n) =>
 		{
@@ -418,7 +419,7 @@ public sealed partial class Monde
 			(e.Membres[sortant], e.Membres[entrant]) = ("remplacant", "joueur");
 			return Results.NoContent();
 		});
-		g.MapGet("equipes/{id:long}/gestion", (HttpContext h, long id) => Gestion(Equipe(id), Qui(h)));
+		g.MapGet("equipes/{id:long}/gestion", (HttpContext h, long id) => GestionEquipe(EquipeVivante(id), Qui(h)));
 		g.MapGet("manager/equipes", (HttpContext h) =>
 		{
 			var moi = Qui(h);

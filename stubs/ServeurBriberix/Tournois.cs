@@ -4,8 +4,8 @@
 // n'encaisse rien, et le tournoi ne se lance pas sans elle), les réglages,
 // l'inscription des équipes (le droit en argent aussi reste à payer), le lancement qui tire le tableau, les
 // matchs (heure, code, gagnant), la remise du prize pool, l'annulation ; la saison d'une organisation et son
-// classement, calculé des tournois joués avec le modèle de pointage choisi. En mode mixte, les organisations
-// sont simulées : une organisation que ce serveur ne connaît pas est gardée par son numéro, sans autre contrôle.
+// classement, calculé des tournois joués avec le modèle de pointage choisi. Une organisation que ce serveur ne
+// connaît pas est gardée par son numéro, sans autre contrôle.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using garnevan.sydario.com.Services.Api;

@@ -46,8 +46,8 @@ public class IdentiteTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 		Assert.Equal((409, "nomUtilisateur"), (pris.Statut, pris.Champ));
 		Assert.Equal("pic_vert", (await api.MoiAsync()).NomUtilisateur);
 		Assert.Contains(serveur.Serveur.Monde.Membres, m => m.NomUtilisateur == "pic_vert");
-		// Les équipes restent simulées, dans un monde fait pour ce compte.
-		Assert.NotEmpty((await api.EquipesAsync(null, null)).Elements);
+		// Les joueurs restent simulés, dans un monde fait pour ce compte.
+		Assert.NotEmpty((await api.JoueursAsync(null, null)).Elements);
 		Assert.Equal("pic_vert", api.Simulee!.MoiSimule().NomUtilisateur);
 	}
 

@@ -45,21 +45,11 @@ public sealed partial class ApiBriberixHttp
     public async Task<OrganisationDetail> GestionOrganisationAsync(long id) =>
         N(Organisation(await Envoyer<JsonObject>(HttpMethod.Get, $"organisations/{id}/gestion")));
 
-    // Remet la réponse du serveur en forme avant de la lire : demandes et
-    // invitations enrobées, date et titre des annonces repris.
+    // Remet la réponse du serveur en forme avant de la lire : date et titre
+    // des annonces repris (demandes et invitations se lisent telles quelles,
+    // en équipes).
     private static OrganisationDetail Organisation(JsonObject o)
     {
-        // Chaque demande ou invitation est enrobée avec sa date et
-        // l'identifiant de l'équipe.
-        foreach (var k in new[] { "invitationsEquipes", "demandes" })
-            if (o[k] is JsonArray a)
-                o[k] = new JsonArray(a.Select(demande => new JsonObject
-                {
-                    ["type"] = "demande_adhesion",
-                    ["cree_le"] = demande?["le"]?.DeepClone(),
-                    ["equipeId"] = demande?["id"]?.DeepClone(),
-                    ["texte"] = demande?.DeepClone(),
-                }).ToArray());
         // `le` → `creeLe` quand la date manque.
         if (o["annonces"] is JsonArray annonces)
             foreach (var ann in annonces.OfType<JsonObject>())
