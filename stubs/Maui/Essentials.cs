@@ -1,7 +1,8 @@
 // Stand-in pour Microsoft.Maui.Essentials : le paquet servi ici, dans sa version net10.0 portable,
 // lève « not implemented » à chaque appel. Ce stand-in fait le vrai travail sur cette machine :
 // les préférences dans un fichier du dossier de données de l'application, le presse-papiers
-// en mémoire, le lanceur écrit sur la sortie standard ce qu'il ouvrirait.
+// en mémoire, le lanceur écrit sur la sortie standard ce qu'il ouvrirait, le sélecteur de fichiers répond
+// le fichier que nomme la variable d'environnement ALDANIX_FICHIER.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -135,10 +136,11 @@ namespace Microsoft.Maui.Storage
 
 	public static class FilePicker
 	{
-		/// <summary>Aucun sélecteur de fichiers ici : comme si l'utilisateur annulait.</summary>
+		/// <summary>Aucune fenêtre de choix ici : le fichier que nomme ALDANIX_FICHIER, sinon comme si l'utilisateur annulait.</summary>
 		sealed class Selecteur : IFilePicker
 		{
-			public Task<FileResult?> PickAsync(PickOptions? options = null) => Task.FromResult<FileResult?>(null);
+			public Task<FileResult?> PickAsync(PickOptions? options = null) =>
+				Task.FromResult(Environment.GetEnvironmentVariable("ALDANIX_FICHIER") is { Length: > 0 } chemin ? new FileResult(chemin) : null);
 		}
 
 		public static IFilePicker Default { get; } = new Selecteur();

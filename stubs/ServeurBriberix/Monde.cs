@@ -103,10 +103,12 @@ public sealed partial class Monde
 		SemerAdministration();
 		SemerCompetition();
 		SemerEchanges();
+		SemerBourse();
 	}
 	partial void SemerAdministration();
 	partial void SemerCompetition();
 	partial void SemerEchanges();
+	partial void SemerBourse();
 
 	/// <summary>Les routes de chaque domaine, sous /api/app/v1/.</summary>
 	public void Routes(RouteGroupBuilder g)
@@ -115,6 +117,10 @@ public sealed partial class Monde
 		RoutesAdministration(g);
 		RoutesCompetition(g);
 		RoutesEchanges(g);
+		RoutesComptesLies(g);
+		RoutesDonnees(g);
+		RoutesBourse(g);
+		RoutesVideos(g);
 	}
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);
