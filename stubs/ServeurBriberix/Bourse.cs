@@ -53,6 +53,9 @@ public sealed partial class Monde
 
 	static Prix Cad(int cents) => new(cents, "CAD");
 
+	/// <summary>Le mode de paiement que s'est choisi un administrateur ; un joueur n'en a pas (il paie comme tous).</summary>
+	static string? ModePaiementDe(Compte c) => c.Admin == "complet" ? c.ModePaiement : null;
+
 	/// <summary>Les taxes d'un montant : TPS et TVQ au Québec, TPS seule ailleurs.</summary>
 	static List<(string Nom, int Cents)> TaxesSur(Compte c, int cents) =>
 		c.RegionFiscale == "QC" ? [("TPS (5 %)", (int)Math.Round(cents * 0.05)), ("TVQ (9,975 %)", (int)Math.Round(cents * 0.09975))] : [("TPS (5 %)", (int)Math.Round(cents * 0.05))];
@@ -84,7 +87,7 @@ public sealed partial class Monde
 		g.MapGet("moi/jetons", (HttpContext h) =>
 		{
 			var moi = Qui(h);
-			return new MesJetons(moi.Jetons, true, moi.ModePaiement, moi.RegionFiscale, [.. PaquetsJetons.Select((p, i) =>
+			return new MesJetons(moi.Jetons, true, ModePaiementDe(moi), moi.RegionFiscale, [.. PaquetsJetons.Select((p, i) =>
 			{
 				var taxes = TaxesSur(moi, p.Cents).Sum(t => t.Cents);
 				return new PaquetJetons(p.Cle, i + 1, p.Jetons, p.Bonus, p.Jetons + p.Bonus, Cad(p.Cents), Cad(taxes), Cad(p.Cents + taxes));
@@ -100,7 +103,7 @@ public sealed partial class Monde
 		g.MapGet("moi/forfait", (HttpContext h, string? cup) =>
 		{
 			var moi = Qui(h);
-			return new MonForfait("gratuit", false, true, moi.ModePaiement, moi.RegionFiscale, DevisDuForfait(moi, moi, cup), Signatures);
+			return new MonForfait("gratuit", false, true, ModePaiementDe(moi)!, moi.RegionFiscale, DevisDuForfait(moi, moi, cup), Signatures);
 		});
 		g.MapPost("forfait/achat", (HttpContext h, JsonObject o) =>
 		{
@@ -154,7 +157,7 @@ public sealed partial class Monde
 			void Ecrire(string texte, XFont police, string? montant = null, double saut = 20)
 			{
 				g.DrawString(texte, police, XBrushes.Black, 60, y);
-				if (montant is not null) g.DrawString(montant, police, XBrushes.Black, new XRect(60, y - police.Size, page.Width.Point - 120, police.Size * 1.5), XStringFormats.TopRight);
+				if (montant is not null) g.DrawString(montant, police, XBrushes.Black, page.Width.Point - 60, y, XStringFormats.BaseLineRight);
 				y += saut;
 			}
 			Ecrire($"BRIBERIX · Facture {f.Numero}", Police(18, true), saut: 30);

@@ -100,6 +100,12 @@ public class ComptesTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 		var envoi = await renard.CommencerEnvoiVideoAsync("division_ultra_toxique", 1, 1, new DebutEnvoiVideo("match", 1, octets.Length, type, true));
 		Assert.StartsWith(serveur.Serveur.Adresse, envoi.Url);
 		Assert.Equal("envoi_incomplet", (await Assert.ThrowsAsync<ApiErreur>(() => renard.TerminerEnvoiVideoAsync(envoi.Id, ""))).Code);
+		// Un premier essai coupé après un mégaoctet : l'envoi reprend là où l'adresse d'envoi en est.
+		using (var coupe = new HttpRequestMessage(HttpMethod.Put, envoi.Url) { Content = new ByteArrayContent(octets, 0, 1 << 20) })
+		{
+			coupe.Content.Headers.ContentRange = new(0, (1 << 20) - 1, octets.Length);
+			Assert.Equal(308, (int)(await new HttpClient().SendAsync(coupe)).StatusCode);
+		}
 		var id = await EnvoiYoutube.EnvoyerAsync(envoi.Url, fichier, type, null, CancellationToken.None);
 		var envoyee = await renard.TerminerEnvoiVideoAsync(envoi.Id, id!);
 
