@@ -255,6 +255,7 @@ public sealed partial class Monde
 			var c = Cup(cle);
 			if (r.Inscriptions is not (null or "ouverte" or "a_venir" or "fermee")) throw new Refus("inscriptions_invalides", "Inscriptions ouvertes, à venir ou fermées.", 400, "inscriptions");
 			(c.Actif, c.Inscriptions, c.ALAffiche) = (r.Actif ?? c.Actif, r.Inscriptions ?? c.Inscriptions, r.ALAffiche ?? c.ALAffiche);
+			Publier(new EvenementFlux("competition", c.Cle, $"{c.Nom} : {EtatDe(c).InscriptionsLibelle}.", c.Cle));
 			return EtatDe(c);
 		});
 		g.MapGet("admin/affiche", (HttpContext h) => { Administrateur(h); return LesCups.Select(c => new ElementAffiche(c.Cle, "cup", c.Nom, c.ALAffiche)).ToList(); });
@@ -292,7 +293,7 @@ public sealed partial class Monde
 			if (i.Division is not null) throw new Refus("deja_inscrite", "Ton équipe a déjà sa place cette semaine.", 409);
 			if (!CupsOuvertes(e).Contains(cup)) throw new Refus("cup_fermee", $"La {cup.Nom} n'est pas ouverte au rang de ton équipe.", 422, "cup");
 			i.Votes[moi.Id] = cup.Cle;
-			return CompetitionDe(moi);
+			return Changee(moi, MembresDe(e.Id));
 		});
 		g.MapPost("moi/competition/confirmer", (HttpContext h) =>
 		{
@@ -302,7 +303,7 @@ public sealed partial class Monde
 			CupsOuvertesParLAdministration();
 			var pret = CompetitionDe(moi).Etat.VoteReady ?? throw new Refus("votes_manquants", "Tous les joueurs principaux doivent d'abord voter.", 409);
 			Inscrire(e, i, Cup(pret.Division));
-			return CompetitionDe(moi);
+			return Changee(moi);
 		});
 		g.MapPost("moi/competition/changer", (HttpContext h, JsonObject o) =>
 		{
@@ -316,7 +317,7 @@ public sealed partial class Monde
 			if (!CupsOuvertes(e).Contains(cup)) throw new Refus("cup_fermee", $"La {cup.Nom} n'est pas ouverte au rang de ton équipe.", 422, "cup");
 			Liberer(e, i);
 			Inscrire(e, i, cup);
-			return CompetitionDe(moi);
+			return Changee(moi);
 		});
 		g.MapDelete("moi/competition/reservation", (HttpContext h) =>
 		{
@@ -327,7 +328,7 @@ public sealed partial class Monde
 			AvantDepart(i);
 			Liberer(e, i);
 			i.Votes.Clear();
-			return CompetitionDe(moi);
+			return Changee(moi);
 		});
 		g.MapPost("moi/competition/plages", (HttpContext h, JsonObject o) =>
 		{
@@ -338,7 +339,7 @@ public sealed partial class Monde
 			if (choix.Count is < PlagesMin or > PlagesMax || choix.Any(x => x < 0 || x >= PlagesHoraires.Length))
 				throw new Refus("plages_invalides", $"Coche {PlagesMin} ou {PlagesMax} plages.", 422, "indices");
 			i.Plages[moi.Id] = choix;
-			return CompetitionDe(moi);
+			return Changee(moi, MembresDe(e.Id));
 		});
 		g.MapPost("moi/competition/pige", (HttpContext h, JsonObject o) =>
 		{
@@ -352,7 +353,7 @@ public sealed partial class Monde
 			// La case choisie ne dit rien : le numéro caché est tiré parmi ceux qui restent.
 			var libres = Enumerable.Range(1, Cup(d).Places).Except(edition.Piges.Values).ToList();
 			edition.Piges[e.Id] = libres[_hasard.Next(libres.Count)];
-			return CompetitionDe(moi);
+			return Changee(moi);
 		});
 		g.MapPost("moi/competition/heure", (HttpContext h, JsonObject o) =>
 		{
@@ -370,7 +371,7 @@ public sealed partial class Monde
 				(m.Plage, m.ProposePar, m.OkA, m.OkB) = (autre, e.Id, cote == "a", cote == "b");
 			}
 			JouerPourLeMonde(m);
-			return CompetitionDe(moi);
+			return Changee(moi, MembresDe(m.A, m.B));
 		});
 		g.MapPost("moi/competition/remplacements", (HttpContext h, JsonObject o) =>
 		{
@@ -382,7 +383,7 @@ public sealed partial class Monde
 			if (e.Membres.GetValueOrDefault(remplacant) != "remplacant") throw new Refus("remplacant_inconnu", "Le remplaçant doit faire partie de l'équipe.", 422, "remplacantId");
 			if (i.Remplacements.ContainsValue(remplacant)) throw new Refus("deja_remplacant", "Il remplace déjà quelqu'un cette semaine.", 409, "remplacantId");
 			i.Remplacements[titulaire] = remplacant;
-			return CompetitionDe(moi);
+			return Changee(moi, MembresDe(e.Id));
 		});
 		g.MapDelete("moi/competition/remplacements/{titulaireId:long}", (HttpContext h, long titulaireId) =>
 		{
@@ -390,8 +391,15 @@ public sealed partial class Monde
 			var (e, i) = EquipeCupDe(moi);
 			if (e.Capitaine != moi.Id && moi.Id != titulaireId) throw new Refus("capitaine_requis", "Le capitaine ou le joueur remplacé annule.", 403);
 			i.Remplacements.Remove(titulaireId);
-			return CompetitionDe(moi);
+			return Changee(moi, MembresDe(e.Id));
 		});
+	}
+
+	/// <summary>La semaine des Cups a changé : les membres donnés (tous, sans liste) l'apprennent en direct (/cups, /palmares, /grand-tournoi).</summary>
+	MaCompetition Changee(Compte moi, IEnumerable<long>? membres = null)
+	{
+		Publier(new EvenementFlux("competition", SemaineCourante, "La semaine des Cups a changé."), membres);
+		return CompetitionDe(moi);
 	}
 
 	void Inscrire(Equipe e, InscriptionCup i, CupMonde cup)

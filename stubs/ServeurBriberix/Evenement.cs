@@ -41,6 +41,7 @@ public sealed partial class Monde
 			MatchCupMonde MatchVise() => e.Tours.SelectMany(t => t).FirstOrDefault(m => m.Tour == Entier("round") && m.Idx == Entier("idx") && m.A is not null && m.B is not null)
 				?? throw new Refus("introuvable", "Ce match n'existe pas.", 404);
 			string? selection = null;
+			MatchCupMonde? code = null;
 			var message = action switch
 			{
 				"codemode" when Champ("mode") is "manuel" or "fictif" or "riot" => Faire(() => c.ModeCodes = Champ("mode"), "Mode des codes enregistré."),
@@ -69,14 +70,15 @@ public sealed partial class Monde
 				{
 					(e.Depart, e.Minutes) = (Maintenant, Math.Clamp(Entier("minutes"), 5, 60));
 					if (e.Tours.Count == 0) TirerTableau(e);
+					// L'appel des capitaines : chacun l'apprend en direct (le toast « Appel des capitaines »).
 					foreach (var x in e.Equipes.Select(Equipe).Where(x => x.Capitaine is not null))
-						Console.WriteLine($"avis au capitaine de {x.Nom} : le Grand Tournoi commence, présente-toi dans {e.Minutes} minutes");
+						Publier(new EvenementFlux("appel", c.Cle, $"{c.Nom} : le Grand Tournoi commence, présente-toi dans {e.Minutes} minutes.", c.Cle), [x.Capitaine!.Value]);
 				}, "L'événement est démarré : les capitaines sont avisés."),
 				"arreter" when e.Depart is not null && !e.Terminee => Faire(() => e.Depart = null, "La convocation est retirée."),
 				"vu" => Faire(() => { if (Champ("on") == "1") e.Vus.Add(Entier("user")); else e.Vus.Remove(Entier("user")); }, "Présence notée."),
 				"question" => Faire(() => e.Questions.Add((Entier("a"), Entier("b"))), "La question est envoyée aux deux joueurs."),
-				"code" when Champ("code").Trim().Length > 0 => Faire(() => MatchVise().Code = Champ("code").Trim(), "Le code est envoyé aux deux équipes."),
-				"codetest" => Faire(() => MatchVise().Code = $"ESSAI-{Random.Shared.Next(100000, 999999)}", "Un code fictif est envoyé aux deux équipes."),
+				"code" when Champ("code").Trim().Length > 0 => Faire(() => (code = MatchVise()).Code = Champ("code").Trim(), "Le code est envoyé aux deux équipes."),
+				"codetest" => Faire(() => (code = MatchVise()).Code = $"ESSAI-{Random.Shared.Next(100000, 999999)}", "Un code fictif est envoyé aux deux équipes."),
 				"dimanche" => Faire(() => MatchVise().Heure = "Dimanche", "Le match est reporté au dimanche."),
 				"gagnant" => Faire(() => Gagner(e, MatchVise(), Entier("team"), Champ("score")), "La victoire est inscrite."),
 				"verifier" or "fictif" when c.ModeCodes == "fictif" => Faire(() => { var m = MatchVise(); Gagner(e, m, _hasard.Next(2) == 0 ? m.A!.Value : m.B!.Value, "2-1"); }, "Un résultat fictif est inscrit."),
@@ -98,6 +100,8 @@ public sealed partial class Monde
 				"mastodon" => throw new Refus("mastodon_indisponible", "La publication sur Mastodon n'est pas branchée ici.", 503),
 				_ => throw new Refus("action_refusee", $"« {action} » n'est pas possible maintenant dans cette Cup.", 409),
 			};
+			// Ce que l'administration change se voit dans /grand-tournoi, en direct ; un code, seulement par les deux équipes.
+			Publier(new EvenementFlux("evenement", c.Cle, message, c.Cle, code?.Code), code is null ? null : MembresDe(code.A, code.B));
 			return new ReponseActionEvenement(true, message, selection, EtatDirect(e));
 		});
 	}

@@ -248,6 +248,14 @@ public sealed partial class Monde
 			[.. SelectionMonde.Ordre.Select((o, i) => new OrdreSel(o.Type, o.Cote, i < s.Etape, i == s.Etape))]);
 	}
 
+	/// <summary>La sélection après un coup : les deux équipes la voient changer en direct (Conclave, /grand-tournoi).</summary>
+	Selection Jouee(SelectionMonde s, Compte moi)
+	{
+		var vue = SelectionVue(s, moi);
+		Publier(new EvenementFlux("selection", s.Code, $"{Cup(s.Cup).Nom} · tour {s.Tour} : la sélection avance.", s.Cup), MembresDe(s.Bleu, s.Rouge));
+		return vue;
+	}
+
 	SelectionMonde SelectionNommee(string code) => Selections.FirstOrDefault(s => s.Code == code) ?? throw new Refus("introuvable", "Cette sélection n'existe pas.", 404);
 
 	/// <summary>Le côté du joueur dans la sélection (capitaine seulement quand <paramref name="capitaine"/>).</summary>
@@ -272,6 +280,8 @@ public sealed partial class Monde
 			if (i.Appel != "attente") throw new Refus("deja_repondu", "Tu as déjà répondu à l'appel.", 409);
 			var aide = (string?)o["choix"] == "aide";
 			(i.Appel, i.AppelRepondu) = (aide ? "site" : "avise", Maintenant);
+			// « Avisez mes joueurs » : le site les appelle, chacun en direct.
+			if (aide) Publier(new EvenementFlux("appel", i.Division!, $"{Cup(i.Division!).Nom} : le Grand Tournoi commence, ton capitaine t'attend.", i.Division), MembresDe(e.Id).Where(id => id != moi.Id));
 			return new MessageServeur(aide ? "C'est noté : nous avisons tes joueurs." : "C'est noté : merci d'avoir avisé tes joueurs.");
 		});
 		g.MapPost("moi/evenement/partie", (HttpContext h, JsonObject o) =>
@@ -279,11 +289,13 @@ public sealed partial class Monde
 			var moi = Qui(h);
 			var (e, _) = EquipeCupDe(moi);
 			Capitaine(moi, e);
-			var m = Edition(Cup((string?)o["cup"] ?? "").Cle, SemaineCourante).Tours.SelectMany(t => t)
+			var cup = Cup((string?)o["cup"] ?? "").Cle;
+			var m = Edition(cup, SemaineCourante).Tours.SelectMany(t => t)
 				.FirstOrDefault(m => m.Tour == (int?)o["tour"] && m.Idx == (int?)o["idx"] && (m.A == e.Id || m.B == e.Id)) ?? throw new Refus("introuvable", "Ce match n'est pas le tien.", 404);
 			if (m.Gagnant is not null) throw new Refus("match_joue", "Ce match est déjà joué.", 409);
 			if (m.Code is null) throw new Refus("sans_code", "Le code de la partie n'est pas encore donné : finissez la sélection des champions.", 409);
 			(m.EnJeuDepuis, m.SignalePar) = (Maintenant, moi.Id);
+			Publier(new EvenementFlux("evenement", cup, $"{e.Nom} est en partie.", cup));
 			return new MessageServeur("C'est noté : bonne partie ! Le résultat s'inscrit dès que la partie est envoyée.");
 		});
 		g.MapPost("moi/evenement/demandes-remplacement/{id:long}", (HttpContext h, long id, JsonObject o) =>
@@ -313,7 +325,7 @@ public sealed partial class Monde
 			if (Pris(s).Contains(champion) || !SimChampions.Liste.Contains(champion)) throw new Refus("champion_pris", "Ce champion est déjà pris ou banni.", 409, "champion");
 			s.Tenu[cote] = champion;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/verrouiller", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -323,7 +335,7 @@ public sealed partial class Monde
 			var champion = (string?)o["champion"] is { Length: > 0 } c ? c : null;
 			if (champion is null && SelectionMonde.Ordre[s.Etape].Type != "ban") throw new Refus("champion_requis", "Choisis un champion.", 422, "champion");
 			Jouer(s, champion);
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/joueur", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -335,7 +347,7 @@ public sealed partial class Monde
 			foreach (var autre in s.Picks[cote].Where(x => x.Joueur == joueur)) autre.Joueur = null;
 			p.Joueur = joueur;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/skin", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -347,7 +359,7 @@ public sealed partial class Monde
 			if (p.Classique || s.ToutClassique[cote == "red" ? "blue" : "red"]) throw new Refus("classique_exige", "L'équipe adverse exige le skin classique.", 409, "skin");
 			p.Skin = skin.Num;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/classique", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -359,7 +371,7 @@ public sealed partial class Monde
 			if ((string?)o["champion"] == "tous") s.ToutClassique[cote] = exige;
 			else (s.Picks[autre].FirstOrDefault(p => p.Champion == (string?)o["champion"]) ?? throw new Refus("introuvable", "Ce champion n'est pas choisi en face.", 404)).Classique = exige;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/pret", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -369,7 +381,7 @@ public sealed partial class Monde
 			s.Pret[cote] = true;
 			s.Version++;
 			if (s.Statut == "done") DonnerCode(s);
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 	}
 

@@ -205,12 +205,7 @@ public sealed partial class Monde
 			Installations[id] = (avant.Version ?? "", avant.Os ?? "", DateTimeOffset.UtcNow, (bool?)o["actif"] ?? false);
 			return Results.NoContent();
 		});
-		g.MapGet("app/en-ligne", () =>
-		{
-			var recentes = Installations.Values.Where(i => i.Vu > DateTimeOffset.UtcNow.AddMinutes(-5)).ToList();
-			return new PresenceApp(Sessions.Values.Where(s => s.ExpireLe > DateTimeOffset.UtcNow).Select(s => s.Compte).Distinct().Count(),
-				recentes.Count(i => i.Actif), recentes.Count, DateTimeOffset.UtcNow);
-		});
+		g.MapGet("app/en-ligne", Presence);
 	}
 
 	static readonly ChoixCarteJoueur ChoixCarte = new(["na", "euw", "eune", "other"], ["top", "jungle", "mid", "adc", "support", "fill"],

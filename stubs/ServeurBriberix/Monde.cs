@@ -115,7 +115,9 @@ public sealed partial class Monde
 		RoutesAdministration(g);
 		RoutesCompetition(g);
 		RoutesEchanges(g);
+		RoutesFlux(g);
 	}
+	partial void RoutesFlux(RouteGroupBuilder g);
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);
 	partial void RoutesEchanges(RouteGroupBuilder g);

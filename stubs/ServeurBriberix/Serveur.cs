@@ -41,8 +41,8 @@ public sealed class Serveur : IAsyncDisposable
 		b.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNameCaseInsensitive = true);
 		var app = b.Build();
 		var monde = new Monde();
-		// Une requête à la fois : le monde n'a qu'un fil.
-		var verrou = new SemaphoreSlim(1);
+		// Une requête à la fois : le monde n'a qu'un fil (le flux en direct le lâche, Flux.cs).
+		var verrou = monde.Verrou;
 		app.Use(async (c, suite) =>
 		{
 			await verrou.WaitAsync();

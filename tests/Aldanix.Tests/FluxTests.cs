@@ -1,0 +1,41 @@
+using garnevan.sydario.com.Services.Api;
+using ServeurBriberix;
+
+namespace garnevan.sydario.com.Tests;
+
+// Issue 20 contre le stand-in du serveur, en mode mixte : le flux en direct, l'achat en boutique, le mot de
+// passe changé, le tableau provisoire de la semaine. Un monde neuf pour la classe.
+
+[Collection(nameof(ServeurLance))]
+public class FluxTests(ServeurLance serveur) : IClassFixture<ServeurLance>
+{
+	/// <summary>Ouvre le flux de l'API et rend le premier événement qui répond au filtre (10 s au plus).</summary>
+	static Task<EvenementFlux> Attendre(ApiBriberixMixte api, Func<EvenementFlux, bool> filtre)
+	{
+		var recu = new TaskCompletionSource<EvenementFlux>(TaskCreationOptions.RunContinuationsAsynchronously);
+		api.Evenement += e => { if (filtre(e)) recu.TrySetResult(e); };
+		api.OuvrirFlux();
+		return recu.Task.WaitAsync(TimeSpan.FromSeconds(10));
+	}
+
+	[Fact]
+	public async Task Le_code_que_l_administration_envoie_arrive_en_direct_aux_deux_equipes_seulement()
+	{
+		var loup = await ServeurLance.Connecter("loup@briberix.test");
+		var hibou = await ServeurLance.Connecter("hibou@briberix.test");
+		var admin = await ServeurLance.Connecter("donotreply@sydario.com");
+		var presence = Attendre(loup, e => e.Type == "presence");
+		var code = Attendre(loup, e => e.Code is not null);
+		var ailleurs = Attendre(hibou, e => e.Type == "evenement");
+		await presence;
+
+		await admin.ActionEvenementAsync("division_ultra_toxique", "code", new Dictionary<string, object?> { ["round"] = 1, ["idx"] = 0, ["code"] = "LCM-DIRECT" });
+		// Ce qui touche toute la Cup va à tous : c'est le premier événement que reçoit hibou, sans le code.
+		await admin.ActionEvenementAsync("division_ultra_toxique", "camera", new Dictionary<string, object?> { ["camera"] = "obligatoire" });
+
+		Assert.Equal(("evenement", "LCM-DIRECT"), ((await code).Type, (await code).Code));
+		Assert.True((await presence).Connectes >= 3);
+		Assert.Equal(("Caméra enregistrée.", null), ((await ailleurs).Resume, (await ailleurs).Code));
+		(loup.Jeton, hibou.Jeton) = (null, null);
+	}
+}
