@@ -145,7 +145,7 @@ public sealed partial class Monde
 		g.MapGet("boutique", (HttpContext h) =>
 		{
 			var moi = Qui(h);
-			return new Boutique(false, [.. ArticlesVus(moi, "publique")], [.. ArticlesVus(moi, "interne")], "");
+			return new Boutique(true, [.. ArticlesVus(moi, "publique")], [.. ArticlesVus(moi, "interne")], "");
 		});
 		g.MapGet("boutique/{id:long}", (HttpContext h, long id) => Article(Qui(h), id));
 		g.MapPost("boutique/{id:long}/devis", (HttpContext h, long id, CommandeBoutique c) =>
