@@ -129,6 +129,9 @@ public sealed partial class Monde
 			var nouveau = (string?)o["nouveau"] ?? "";
 			if (nouveau.Length < 8) throw new Refus("mdp_court", "Le nouveau mot de passe doit contenir au moins 8 caractères.", 400, "nouveau");
 			moi.MotDePasse = nouveau;
+			// Comme la réinitialisation : les autres sessions du compte se ferment, celle-ci reste.
+			var jeton = h.Request.Headers.Authorization.ToString()[7..];
+			foreach (var s in Sessions.Values.Where(s => s.Compte == moi.Id && s.Jeton != jeton).ToList()) Sessions.Remove(s.Jeton);
 			return Results.NoContent();
 		});
 		g.MapPut("moi/roles", (HttpContext h, DemandeRoles r) =>
