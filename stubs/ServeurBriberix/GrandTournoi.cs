@@ -72,13 +72,20 @@ public sealed partial class Monde
 	{
 		var libres = Enumerable.Range(1, Math.Max(e.Equipes.Count, Cup(e.Cup).Places)).Except(e.Piges.Values).OrderBy(_ => _hasard.Next()).ToList();
 		foreach (var id in e.Equipes.Where(id => !e.Piges.ContainsKey(id))) { e.Piges[id] = libres[0]; libres.RemoveAt(0); }
-		var ordre = e.Equipes.OrderBy(id => e.Piges[id]).Select(id => (long?)id).ToList();
+		e.Tours.Clear();
+		e.Tours.AddRange(Arbre(e.Equipes.OrderBy(id => e.Piges[id])));
+	}
+
+	/// <summary>Le tableau des équipes dans l'ordre donné, complété d'exemptés jusqu'à une puissance de deux.</summary>
+	static List<List<MatchCupMonde>> Arbre(IEnumerable<long> equipes)
+	{
+		var ordre = equipes.Select(id => (long?)id).ToList();
 		var taille = 2;
 		while (taille < ordre.Count) taille *= 2;
 		while (ordre.Count < taille) ordre.Add(null);
-		e.Tours.Clear();
-		e.Tours.Add([.. Enumerable.Range(0, taille / 2).Select(i => new MatchCupMonde { Tour = 1, Idx = i, A = ordre[2 * i], B = ordre[2 * i + 1], Plage = 1 })]);
-		AvancerTours(e.Tours);
+		List<List<MatchCupMonde>> tours = [[.. Enumerable.Range(0, taille / 2).Select(i => new MatchCupMonde { Tour = 1, Idx = i, A = ordre[2 * i], B = ordre[2 * i + 1], Plage = 1 })]];
+		AvancerTours(tours);
+		return tours;
 	}
 
 	/// <summary>Les exemptés passent ; un tour joué ouvre le suivant.</summary>

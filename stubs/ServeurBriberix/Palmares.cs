@@ -38,9 +38,17 @@ public sealed partial class Monde
 		return [.. lignes.Select((l, i) => l with { Rang = i + 1 })];
 	}
 
-	public BracketCup Tableau(EditionCup e) => new([.. e.Equipes.Select(id => EnCup(Equipe(id)))],
-		[.. e.Tours.Select(t => (IReadOnlyList<MatchBracket>)[.. t.Select(m => new MatchBracket(m.Tour, m.Idx, EnCup(m.A), EnCup(m.B), EnCup(m.Gagnant), m.A is null || m.B is null))])],
-		EnCup(e.Finale?.Gagnant), e.Tours.Count > 0, e.Tours.Count == 0 && e.Equipes.Count > 0);
+	/// <summary>
+	/// Le tableau d'une Cup ; avant le départ, dès deux inscrites, l'ordre provisoire (non figé) : les équipes
+	/// qui ont pigé dans l'ordre de leur pige, puis les autres dans l'ordre d'inscription.
+	/// </summary>
+	public BracketCup Tableau(EditionCup e)
+	{
+		var tours = e.Tours.Count > 0 || e.Equipes.Count < 2 ? e.Tours : Arbre(e.Equipes.OrderBy(id => e.Piges.GetValueOrDefault(id, int.MaxValue)));
+		return new([.. e.Equipes.Select(id => EnCup(Equipe(id)))],
+			[.. tours.Select(t => (IReadOnlyList<MatchBracket>)[.. t.Select(m => new MatchBracket(m.Tour, m.Idx, EnCup(m.A), EnCup(m.B), EnCup(m.Gagnant), m.A is null || m.B is null))])],
+			EnCup(e.Finale?.Gagnant), e.Tours.Count > 0, false);
+	}
 
 	/// <summary>Les semaines passées dont un tableau est joué, la plus récente d'abord.</summary>
 	IEnumerable<string> SemainesArchivees() => EditionsCups.Where(e => e.Terminee && e.Semaine != SemaineCourante).Select(e => e.Semaine).Distinct().OrderDescending();
