@@ -38,4 +38,42 @@ public class FluxTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 		Assert.Equal(("Caméra enregistrée.", null), ((await ailleurs).Resume, (await ailleurs).Code));
 		(loup.Jeton, hibou.Jeton) = (null, null);
 	}
+
+	[Fact]
+	public async Task La_boutique_prend_la_carte_et_la_commande_attend_son_paiement()
+	{
+		var api = await ServeurLance.Connecter("chouette@briberix.test");
+		var boutique = await api.BoutiqueAsync();
+		var achat = await api.AcheterArticleAsync(boutique.Publique.First(a => a.Tailles.Count == 0).Id, new CommandeBoutique(1, null!, null!, null!, null!, "3 rue des Chouettes, Québec"));
+
+		Assert.True(boutique.PaiementEnLigne);
+		Assert.Equal("a_payer", achat.Statut);
+		Assert.StartsWith("http://127.0.0.1:", achat.Url);
+		Assert.Null((await api.MesCommandesAsync()).Single().PayeeLe);
+	}
+
+	[Fact]
+	public async Task Changer_le_mot_de_passe_deconnecte_les_autres_appareils()
+	{
+		var ici = await ServeurLance.Connecter("renard@briberix.test");
+		var ailleurs = await ServeurLance.Connecter("renard@briberix.test");
+
+		await ici.ChangerMotDePasseAsync(Monde.MotDePasseSeme, "renard-2026");
+
+		Assert.True((await Assert.ThrowsAsync<ApiErreur>(() => ailleurs.MoiAsync())).NonConnecte);
+		Assert.Equal("renard_roux", (await ici.MoiAsync()).NomUtilisateur);
+	}
+
+	[Fact]
+	public async Task Le_tableau_de_la_semaine_est_provisoire_avant_le_depart()
+	{
+		var api = await ServeurLance.Connecter("corbeau@briberix.test");
+		var fury = (await api.TableauAsync("division_toxique")).Tableau;
+		var dodo = (await api.TableauAsync("division_ultra_toxique")).Tableau;
+
+		// Les deux inscrites de la Fury Cup s'affrontent, dans l'ordre d'inscription faute de pige ; rien n'est figé.
+		Assert.Equal((false, false), (fury.Locked, fury.Masked));
+		Assert.Equal(fury.Entries.Select(e => e.Id), [fury.Rounds.Single().Single().A!.Id, fury.Rounds.Single().Single().B!.Id]);
+		Assert.True(dodo.Locked);
+	}
 }
