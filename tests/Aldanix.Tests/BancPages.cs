@@ -58,8 +58,11 @@ public abstract class BancPages : BunitContext, IAsyncLifetime
 		var coffre = Services.GetRequiredService<CoffreJetons>();
 		foreach (var c in coffre.Comptes.ToList()) coffre.Oublier(c.Id);
 		await Session.InitialiserAsync();
-		Session.Ouvrir(await Api.ConnexionAsync(new DemandeConnexion("demo@sydario.com", "secret", "7j", new Appareil("1", "test"))));
+		Session.Ouvrir(await Api.ConnexionAsync(Connexion));
 	}
+
+	/// <summary>Le compte qui entre au seuil : le compte démo, dans le monde simulé.</summary>
+	protected virtual DemandeConnexion Connexion => new("demo@sydario.com", "secret", "7j", new Appareil("1", "test"));
 
 	public virtual Task DisposeAsync() => Task.CompletedTask;
 }
