@@ -121,7 +121,9 @@ public sealed partial class Monde
 		RoutesDonnees(g);
 		RoutesBourse(g);
 		RoutesVideos(g);
+		RoutesFlux(g);
 	}
+	partial void RoutesFlux(RouteGroupBuilder g);
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);
 	partial void RoutesEchanges(RouteGroupBuilder g);
