@@ -57,6 +57,7 @@ public sealed partial class Monde
 			Administrateur(h);
 			var c = Designe((string?)o["joueur"]);
 			c.Jetons += (int?)o["jetons"] ?? 0;
+			c.MouvementsJetons.Insert(0, new((int?)o["jetons"] ?? 0, "don", (string?)o["note"] is { Length: > 0 } note ? note : "Don de l'administration", DateTimeOffset.UtcNow));
 			Console.WriteLine($"jetons : {(int?)o["jetons"]} à {c.NomUtilisateur} ({(string?)o["note"]})");
 			return new JsonObject { ["solde"] = c.Jetons };
 		});

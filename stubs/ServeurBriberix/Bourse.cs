@@ -35,6 +35,12 @@ sealed class PoliceFactures : IFontResolver
 	public byte[] GetFont(string nom) => nom == "gras" ? PdfSharp.WPFonts.FontDataHelper.SegoeWPBold : PdfSharp.WPFonts.FontDataHelper.SegoeWP;
 }
 
+/// <summary>Le journal des jetons du membre : ceux que l'administration donne, ceux que la boutique prend.</summary>
+public sealed partial class Compte
+{
+	public List<MouvementJetons> MouvementsJetons = [];
+}
+
 public sealed partial class Monde
 {
 	public readonly List<FactureGardee> Factures = [];
@@ -91,7 +97,7 @@ public sealed partial class Monde
 			{
 				var taxes = TaxesSur(moi, p.Cents).Sum(t => t.Cents);
 				return new PaquetJetons(p.Cle, i + 1, p.Jetons, p.Bonus, p.Jetons + p.Bonus, Cad(p.Cents), Cad(taxes), Cad(p.Cents + taxes));
-			})], []);
+			})], moi.MouvementsJetons);
 		});
 		g.MapPost("jetons/achat", (HttpContext h, JsonObject o) =>
 		{

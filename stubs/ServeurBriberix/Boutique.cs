@@ -168,6 +168,7 @@ public sealed partial class Monde
 			if (moi.Jetons < d.Jetons) throw new Refus("jetons_insuffisants", $"Il te faut {d.Jetons} jetons ; tu en as {moi.Jetons}.", 402);
 			NouvelleCommandeBoutique(moi, a, c, d, "payée en jetons", true);
 			moi.Jetons -= d.Jetons;
+			moi.MouvementsJetons.Insert(0, new(-d.Jetons, "boutique", $"Boutique : {a.Nom}", DateTimeOffset.UtcNow));
 			return new AchatJetonsBoutique("paye", $"Commande passée : {d.Jetons} jetons.", moi.Jetons);
 		});
 		g.MapGet("moi/commandes", (HttpContext h) =>

@@ -61,7 +61,8 @@ public class ComptesTests(ServeurLance serveur) : IClassFixture<ServeurLance>
 		await (await ServeurLance.Connecter(Monde.AdminCompilationCourriel)).DonnerJetonsAsync("chouette", 75, "bravo");
 		var chouette = await ServeurLance.Connecter("chouette@briberix.test");
 		var achat = await chouette.AcheterJetonsAsync("p2");
-		Assert.Equal((75, "a_payer"), ((await chouette.MesJetonsAsync()).Solde, achat.Statut));
+		var jetons = await chouette.MesJetonsAsync();
+		Assert.Equal((75, "a_payer", "bravo"), (jetons.Solde, achat.Statut, jetons.Journal.Single().Note));
 		Assert.StartsWith(serveur.Serveur.Adresse, achat.Url);
 
 		var hibou = await ServeurLance.Connecter("hibou@briberix.test");
