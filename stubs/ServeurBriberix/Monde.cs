@@ -103,6 +103,8 @@ public sealed partial class Monde
 		SemerAdministration();
 		SemerCompetition();
 		SemerEchanges();
+		SemerAmis();
+		SemerDiffusions();
 	}
 	partial void SemerAdministration();
 	partial void SemerCompetition();
@@ -115,6 +117,8 @@ public sealed partial class Monde
 		RoutesAdministration(g);
 		RoutesCompetition(g);
 		RoutesEchanges(g);
+		RoutesAmis(g);
+		RoutesDiffusions(g);
 	}
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);

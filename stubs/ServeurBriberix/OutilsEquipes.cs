@@ -1,7 +1,8 @@
 // Stand-in du serveur BRIBERIX : les outils des équipes. Try-outs et revues (/try-outs, TryoutFiche),
 // objectifs gardés et bloc-notes de l'équipe, recrutement (/recrutement, MainLayout), managers et suivi
 // des joueurs (/equipes/suivi, Confrerie), équipes créées sans capitaine, remplacement, gestion d'une
-// équipe, et le tableau des disponibilités (/disponibilites).
+// équipe, mes disponibilités et celles d'une équipe (/bestiaire, Confrerie), et le tableau qu'on en dresse
+// (/disponibilites).
 using System.Text.Json.Nodes;
 using garnevan.sydario.com.Services.Api;
 using Microsoft.AspNetCore.Builder;
@@ -12,11 +13,13 @@ namespace ServeurBriberix;
 
 public sealed partial class Compte
 {
-	/// <summary>Au tableau des disponibilités : cherche une équipe, ses jours (0 = lundi), ses heures, dispo ou non.</summary>
+	/// <summary>Au tableau des disponibilités : cherche une équipe, ses jours (0 = lundi) et ses heures (le coaching les lit).</summary>
 	public bool ChercheEquipe;
 	public List<int> JoursDispo = [];
 	public string HeuresDispo = "";
-	public string? DispoTableau;
+	/// <summary>Mes disponibilités (« Mes disponibilités » de /bestiaire), et celles propres à une équipe, par son id.</summary>
+	public Disponibilites Dispos = new([], []);
+	public Dictionary<long, Disponibilites> DisposEquipes = [];
 }
 
 public sealed partial class Equipe
@@ -69,7 +72,7 @@ public sealed partial class Monde
 		foreach (var (c, poste, rang, jours) in new[] { (corbeau, "mid", "gold", new[] { 0, 2, 4 }), (chouette, "support", "platinum", [1, 3, 5]), (mesange, "jungle", "silver", [5, 6]), (renard, "adc", "silver", [0, 1]) })
 		{
 			c.Carte = c.Carte with { PostePrincipal = poste, RangActuel = rang, Serveur = "na" };
-			(c.JoursDispo, c.HeuresDispo, c.DispoTableau, c.ChercheEquipe) = ([.. jours], "19:00–23:00", "oui", c == corbeau || c == chouette);
+			(c.Dispos, c.ChercheEquipe) = (VerifierDispos(new([.. jours.Select(j => new Creneau(j, "19:00", "23:00", ["scrim", "competition"]))], [])), c == corbeau || c == chouette);
 		}
 		var t = new Tryout { Id = NouvelId(), Equipe = hiboux.Id, Joueur = corbeau.Id, Par = hibou.Id, Format = "scrim", CreeLe = DateTimeOffset.UtcNow.AddDays(-2), Objectifs = ["Communiquer les timers des sorts", "Garder la vague sous sa tour"] };
 		t.Avis[renard.Id] = new AvisTryout("oui", "Très bonne communication pendant la scrim.", [true, false], Le: DateTimeOffset.UtcNow.AddDays(-1));
@@ -82,6 +85,34 @@ public sealed partial class Monde
 
 	bool Gere(Compte c, Equipe e) => e.Capitaine == c.Id || e.Managers.ContainsKey(c.Id);
 	bool DeLEquipe(Compte c, Equipe e) => e.Membres.ContainsKey(c.Id) || e.Managers.ContainsKey(c.Id);
+
+	/// <summary>Les sortes d'un créneau : celles de la grille de « Mes disponibilités » (GrilleDisponibilites).</summary>
+	static readonly string[] SortesDispo = ["competition", "scrim", "pratique", "recrutement", "duo", "3v3", "5v5", "coaching"];
+
+	/// <summary>Les contrôles de la simulation, sur les sortes de la grille ; la liste des créneaux fait le résumé.</summary>
+	static Disponibilites VerifierDispos(Disponibilites d)
+	{
+		foreach (var c in d.Creneaux)
+		{
+			if (c.Jour is < 0 or > 6 || !TimeOnly.TryParseExact(c.De, "HH:mm", out var de) || !TimeOnly.TryParseExact(c.A, "HH:mm", out var a) || (a <= de && c.A != "00:00"))
+				throw new Refus("creneau_invalide", "Un créneau va d'une heure à une heure plus tard, le même jour.", 400, "creneaux");
+			if (c.Sortes.Count == 0 || c.Sortes.Any(s => !SortesDispo.Contains(s)))
+				throw new Refus("sorte_invalide", "Sortes permises : compétition, scrim, pratique, recrutement, duo, 3v3, 5v5, coaching.", 400, "creneaux");
+		}
+		return d with { Herite = false, Resume = Disponibilites.Resumer(d.Creneaux) };
+	}
+
+	/// <summary>Mes disponibilités pour une équipe : les siennes, sinon les habituelles, marquées héritées.</summary>
+	static Disponibilites DisposPour(Compte c, long equipe) => c.DisposEquipes.TryGetValue(equipe, out var d) ? d : c.Dispos with { Herite = true };
+
+	/// <summary>L'équipe, si j'en suis ; une équipe de la simulation (inconnue ici) a été vérifiée par l'application : null.</summary>
+	Equipe? EquipeDesDispos(Compte moi, long id) => Equipes.FirstOrDefault(e => e.Id == id) is not { } e ? null
+		: DeLEquipe(moi, e) ? e : throw new Refus("interdit", "Tu n'es pas de cette équipe.", 403);
+
+	/// <summary>Au tableau : absent aujourd'hui (« non », jusqu'au dernier jour), des créneaux (« oui »), sinon « inconnu ».</summary>
+	static (string Dispo, string Jusquau) EtatDispo(Compte c) =>
+		c.Dispos.Absences?.FirstOrDefault(a => a.Du <= DateOnly.FromDateTime(DateTime.Today) && DateOnly.FromDateTime(DateTime.Today) <= a.Au) is { } absence
+			? ("non", absence.Au.ToString("yyyy-MM-dd")) : (c.Dispos.Creneaux.Count > 0 ? "oui" : "inconnu", "");
 
 	Equipe EquipeGeree(Compte moi, long id)
 	{
@@ -437,19 +468,47 @@ public sealed partial class Monde
 			return Results.NoContent();
 		});
 
-		// ---- Le tableau des disponibilités ----
+		// ---- Mes disponibilités, celles d'une équipe, et le tableau qu'on en dresse ----
+		g.MapGet("moi/disponibilites", (HttpContext h) => Qui(h).Dispos);
+		g.MapPut("moi/disponibilites", (HttpContext h, Disponibilites d) =>
+		{
+			var moi = Qui(h);
+			moi.Dispos = VerifierDispos(d);
+			(moi.JoursDispo, moi.HeuresDispo) = ([.. d.Creneaux.Select(c => c.Jour).Distinct().Order()], string.Join(", ", d.Creneaux.Select(c => $"{c.De}–{c.A}").Distinct()));
+			return moi.Dispos;
+		});
+		g.MapGet("equipes/{equipe:long}/disponibilites/moi", (HttpContext h, long equipe) =>
+		{
+			var moi = Qui(h);
+			EquipeDesDispos(moi, equipe);
+			return DisposPour(moi, equipe);
+		});
+		// Rien de coché efface le réglage de l'équipe : elle reprend mes disponibilités habituelles.
+		g.MapPut("equipes/{equipe:long}/disponibilites/moi", (HttpContext h, long equipe, Disponibilites d) =>
+		{
+			var moi = Qui(h);
+			EquipeDesDispos(moi, equipe);
+			if (d.Creneaux.Count == 0 && d.Dates.Count == 0) moi.DisposEquipes.Remove(equipe); else moi.DisposEquipes[equipe] = VerifierDispos(d);
+			return DisposPour(moi, equipe);
+		});
+		g.MapGet("equipes/{equipe:long}/disponibilites", (HttpContext h, long equipe) =>
+		{
+			var moi = Qui(h);
+			var e = EquipeDesDispos(moi, equipe);
+			return (e is null ? [moi] : e.Membres.Keys.Select(Membre)).Select(c => new DisponibilitesMembre(Resume(c), DisposPour(c, equipe))).ToList();
+		});
 		g.MapGet("disponibilites", (HttpContext h, string? rang, string? dispo, string? poste, int? jour, string? voir) =>
 		{
 			Qui(h);
 			var filtres = new FiltresDispos(rang, dispo, poste, jour, voir);
 			bool Voir(string quoi) => voir is null || voir == quoi;
 			int Ordre(string? r) => Array.IndexOf(Paliers, r);
-			var joueurs = !Voir("joueurs") ? [] : Membres.Where(m => m.ChercheEquipe && (rang is null || m.Carte.RangActuel == rang) && (dispo is null || (m.DispoTableau ?? "inconnu") == dispo)
-					&& (poste is null || m.Carte.PostePrincipal == poste || m.Carte.PosteSecondaire == poste) && (jour is null || m.JoursDispo.Contains(jour.Value)))
+			var joueurs = !Voir("joueurs") ? [] : Membres.Where(m => m.ChercheEquipe && (rang is null || m.Carte.RangActuel == rang) && (dispo is null || EtatDispo(m).Dispo == dispo)
+					&& (poste is null || m.Carte.PostePrincipal == poste || m.Carte.PosteSecondaire == poste) && (jour is null || m.Dispos.Creneaux.Any(c => c.Jour == jour)))
 				.OrderByDescending(m => Ordre(m.Carte.RangActuel))
 				.Select(m => new JoueurDispo(m.Id, m.NomUtilisateur, m.NomAffiche, m.Carte.RangActuel ?? "unranked", RangNom(m.Carte.RangActuel) ?? "Non classé", "",
-					new[] { m.Carte.PostePrincipal, m.Carte.PosteSecondaire }.OfType<string>().ToList(), "equipe", EquipeDe(m) is not null, m.DispoTableau ?? "inconnu", "",
-					m.JoursDispo.Count == 0 ? "" : string.Join(", ", m.JoursDispo.Select(j => new[] { "lun.", "mar.", "mer.", "jeu.", "ven.", "sam.", "dim." }[j])) + " · " + m.HeuresDispo, [])).ToList();
+					new[] { m.Carte.PostePrincipal, m.Carte.PosteSecondaire }.OfType<string>().ToList(), "equipe", EquipeDe(m) is not null, EtatDispo(m).Dispo, EtatDispo(m).Jusquau,
+					m.Dispos.Resume ?? "", [])).ToList();
 			var cherchent = Equipes.Where(e => e.Membres.Values.Count(Principal) < 5).ToList();
 			var equipes = !Voir("equipes") ? [] : cherchent.Select(e => new EquipeDispo(e.Id, e.Nom, e.Tag, e.Slug, null,
 				e.Organisation is { } o ? new OrganisationLien(Organisation(o).Nom, Organisation(o).Slug) : null, null, null, e.Membres.Values.Count(Principal), 5 - e.Membres.Values.Count(Principal),

@@ -37,7 +37,7 @@ static class Environnement
 	public static Services.Parametres Mixte()
 	{
 		var p = ToutSimule();
-		foreach (var d in (string[])["connexion", "compte", "cups", "classements", "evenement", "tournois-org", "genea", "amis"])
+		foreach (var d in (string[])["connexion", "compte", "cups", "classements", "evenement", "tournois-org", "genea", "amis", "disponibilites", "diffusions", "chaines"])
 			p.SourcesApi[d] = Services.Api.DomainesApi.Serveur;
 		return p;
 	}
