@@ -119,7 +119,9 @@ public sealed partial class Monde
 		RoutesEchanges(g);
 		RoutesAmis(g);
 		RoutesDiffusions(g);
+		RoutesFlux(g);
 	}
+	partial void RoutesFlux(RouteGroupBuilder g);
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);
 	partial void RoutesEchanges(RouteGroupBuilder g);
