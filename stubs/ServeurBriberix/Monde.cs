@@ -104,6 +104,8 @@ public sealed partial class Monde
 		SemerCompetition();
 		SemerEchanges();
 		SemerBourse();
+		SemerAmis();
+		SemerDiffusions();
 	}
 	partial void SemerAdministration();
 	partial void SemerCompetition();
@@ -121,6 +123,8 @@ public sealed partial class Monde
 		RoutesDonnees(g);
 		RoutesBourse(g);
 		RoutesVideos(g);
+		RoutesAmis(g);
+		RoutesDiffusions(g);
 		RoutesFlux(g);
 	}
 	partial void RoutesFlux(RouteGroupBuilder g);
