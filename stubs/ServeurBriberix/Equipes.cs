@@ -74,6 +74,9 @@ public sealed partial class Monde
 
 	void Noter(Equipe e, long joueur, string action, long? par = null) => e.Historique.Add((joueur, action, par, DateTimeOffset.UtcNow));
 
+	/// <summary>Dit à ceux de l'équipe (et aux autres donnés) qu'elle a changé : leur /confrerie se relit.</summary>
+	void Changee(Equipe e, params long[] autres) => Publier(new EvenementFlux("equipe", e.Id.ToString(), e.Nom), [.. e.Membres.Keys, .. e.Managers.Keys, .. autres]);
+
 	/// <summary>La page publique d'une équipe.</summary>
 	EquipeDetail Publique(Equipe e)
 	{
@@ -112,11 +115,13 @@ public sealed partial class Monde
 		e.Demandes.Remove(j.Id);
 		j.ChercheEquipe = false;
 		Noter(e, j.Id, "arrivee");
+		Changee(e);
 	}
 
 	/// <summary>Une équipe qui a joué (Cups, tournois) garde son historique : elle est marquée dissoute, sans membres ; une autre disparaît.</summary>
 	void Dissoudre(Equipe e)
 	{
+		Changee(e);
 		if (EditionsCups.Any(x => x.Equipes.Contains(e.Id)) || TournoisOrg.Any(t => t.Equipes.Contains(e.Id)))
 			(e.Dissoute, e.Capitaine) = (true, null);
 		else Equipes.Remove(e);
@@ -236,6 +241,7 @@ public sealed partial class Monde
 			if (e.Capitaine == moi.Id && e.Membres.Count > 1) throw new Refus("capitaine_doit_ceder", "Cède d'abord le capitanat à un autre membre, ou dissous l'équipe.", 422);
 			e.Membres.Remove(moi.Id);
 			Noter(e, moi.Id, "depart");
+			Changee(e);
 			if (e.Membres.Count == 0) Dissoudre(e);
 			return Results.NoContent();
 		});
@@ -280,6 +286,7 @@ public sealed partial class Monde
 				throw new Refus("equipe_pleine", "L'équipe a déjà 5 joueurs principaux. Passe d'abord un principal en remplaçant.", 422);
 			eq.Membres[j] = role switch { "main" => "joueur", "sub" => "remplacant", _ => role! };
 			Noter(eq, j, "role", moi.Id);
+			Changee(eq);
 			return GestionEquipe(eq, moi);
 		});
 		g.MapPost("equipes/{e:long}/membres/{j:long}/capitaine", (HttpContext h, long e, long j) =>
@@ -290,6 +297,7 @@ public sealed partial class Monde
 			// L'ancien capitaine prend la place du nouveau : le compte des principaux ne change pas.
 			(eq.Membres[moi.Id], eq.Membres[j], eq.Capitaine) = (Principal(role) ? "joueur" : role, "capitaine", j);
 			Noter(eq, j, "capitaine", moi.Id);
+			Changee(eq);
 			Notifier(Membre(j), "Te voilà capitaine", $"{moi.NomAffiche} te cède le capitanat de {eq.Nom}.", new LienApp("equipe"));
 			return GestionEquipe(eq, moi);
 		});
@@ -302,6 +310,7 @@ public sealed partial class Monde
 			if (Principal(role)) Figee(eq, "Ta Cup est en cours : un joueur principal ne peut pas être retiré.");
 			eq.Membres.Remove(j);
 			Noter(eq, j, "retrait", moi.Id);
+			Changee(eq, j);
 			Notifier(Membre(j), "Retiré de l'effectif", $"Tu ne fais plus partie de {eq.Nom}.", new LienApp("equipe"));
 			return GestionEquipe(eq, moi);
 		});
@@ -317,6 +326,7 @@ public sealed partial class Monde
 			eq.Demandes.Remove(j.Id);
 			if (eq.Bannis.All(b => b.Joueur != j.Id)) eq.Bannis.Add((j.Id, moi.Id, DateTimeOffset.UtcNow));
 			Noter(eq, j.Id, "banni", moi.Id);
+			Changee(eq, j.Id);
 			return GestionEquipe(eq, moi);
 		});
 		g.MapDelete("equipes/{e:long}/bannis/{j:long}", (HttpContext h, long e, long j) =>
@@ -337,7 +347,7 @@ public sealed partial class Monde
 			if (eq.Membres.ContainsKey(j.Id)) throw new Refus("deja_membre", j.NomAffiche + " fait déjà partie de l'équipe.", 409, "joueur");
 			if (eq.InvitationsEnvoyees.ContainsKey(j.Id)) throw new Refus("deja_invite", j.NomAffiche + " est déjà invité.", 409, "joueur");
 			eq.InvitationsEnvoyees[j.Id] = "main";
-			Notifier(j, "Convocation", $"{eq.Nom} t'invite à rejoindre son effectif.", new LienApp("missives"));
+			Notifier(j, "Convocation", $"{eq.Nom} t'invite à rejoindre son effectif.", new LienApp("missives"), "invitation");
 			return GestionEquipe(eq, moi);
 		});
 		g.MapDelete("equipes/{e:long}/invitations/{j:long}", (HttpContext h, long e, long j) =>

@@ -72,13 +72,20 @@ public sealed partial class Monde
 	{
 		var libres = Enumerable.Range(1, Math.Max(e.Equipes.Count, Cup(e.Cup).Places)).Except(e.Piges.Values).OrderBy(_ => _hasard.Next()).ToList();
 		foreach (var id in e.Equipes.Where(id => !e.Piges.ContainsKey(id))) { e.Piges[id] = libres[0]; libres.RemoveAt(0); }
-		var ordre = e.Equipes.OrderBy(id => e.Piges[id]).Select(id => (long?)id).ToList();
+		e.Tours.Clear();
+		e.Tours.AddRange(Arbre(e.Equipes.OrderBy(id => e.Piges[id])));
+	}
+
+	/// <summary>Le tableau des équipes dans l'ordre donné, complété d'exemptés jusqu'à une puissance de deux.</summary>
+	static List<List<MatchCupMonde>> Arbre(IEnumerable<long> equipes)
+	{
+		var ordre = equipes.Select(id => (long?)id).ToList();
 		var taille = 2;
 		while (taille < ordre.Count) taille *= 2;
 		while (ordre.Count < taille) ordre.Add(null);
-		e.Tours.Clear();
-		e.Tours.Add([.. Enumerable.Range(0, taille / 2).Select(i => new MatchCupMonde { Tour = 1, Idx = i, A = ordre[2 * i], B = ordre[2 * i + 1], Plage = 1 })]);
-		AvancerTours(e.Tours);
+		List<List<MatchCupMonde>> tours = [[.. Enumerable.Range(0, taille / 2).Select(i => new MatchCupMonde { Tour = 1, Idx = i, A = ordre[2 * i], B = ordre[2 * i + 1], Plage = 1 })]];
+		AvancerTours(tours);
+		return tours;
 	}
 
 	/// <summary>Les exemptés passent ; un tour joué ouvre le suivant.</summary>
@@ -248,6 +255,14 @@ public sealed partial class Monde
 			[.. SelectionMonde.Ordre.Select((o, i) => new OrdreSel(o.Type, o.Cote, i < s.Etape, i == s.Etape))]);
 	}
 
+	/// <summary>La sélection après un coup : les deux équipes la voient changer en direct (Conclave, /grand-tournoi).</summary>
+	Selection Jouee(SelectionMonde s, Compte moi)
+	{
+		var vue = SelectionVue(s, moi);
+		Publier(new EvenementFlux("selection", s.Code, $"{Cup(s.Cup).Nom} · tour {s.Tour} : la sélection avance.", s.Cup), MembresDe(s.Bleu, s.Rouge));
+		return vue;
+	}
+
 	SelectionMonde SelectionNommee(string code) => Selections.FirstOrDefault(s => s.Code == code) ?? throw new Refus("introuvable", "Cette sélection n'existe pas.", 404);
 
 	/// <summary>Le côté du joueur dans la sélection (capitaine seulement quand <paramref name="capitaine"/>).</summary>
@@ -272,6 +287,8 @@ public sealed partial class Monde
 			if (i.Appel != "attente") throw new Refus("deja_repondu", "Tu as déjà répondu à l'appel.", 409);
 			var aide = (string?)o["choix"] == "aide";
 			(i.Appel, i.AppelRepondu) = (aide ? "site" : "avise", Maintenant);
+			// « Avisez mes joueurs » : le site les appelle, chacun en direct.
+			if (aide) Publier(new EvenementFlux("appel", i.Division!, $"{Cup(i.Division!).Nom} : le Grand Tournoi commence, ton capitaine t'attend.", i.Division), MembresDe(e.Id).Where(id => id != moi.Id));
 			return new MessageServeur(aide ? "C'est noté : nous avisons tes joueurs." : "C'est noté : merci d'avoir avisé tes joueurs.");
 		});
 		g.MapPost("moi/evenement/partie", (HttpContext h, JsonObject o) =>
@@ -279,11 +296,13 @@ public sealed partial class Monde
 			var moi = Qui(h);
 			var (e, _) = EquipeCupDe(moi);
 			Capitaine(moi, e);
-			var m = Edition(Cup((string?)o["cup"] ?? "").Cle, SemaineCourante).Tours.SelectMany(t => t)
+			var cup = Cup((string?)o["cup"] ?? "").Cle;
+			var m = Edition(cup, SemaineCourante).Tours.SelectMany(t => t)
 				.FirstOrDefault(m => m.Tour == (int?)o["tour"] && m.Idx == (int?)o["idx"] && (m.A == e.Id || m.B == e.Id)) ?? throw new Refus("introuvable", "Ce match n'est pas le tien.", 404);
 			if (m.Gagnant is not null) throw new Refus("match_joue", "Ce match est déjà joué.", 409);
 			if (m.Code is null) throw new Refus("sans_code", "Le code de la partie n'est pas encore donné : finissez la sélection des champions.", 409);
 			(m.EnJeuDepuis, m.SignalePar) = (Maintenant, moi.Id);
+			Publier(new EvenementFlux("evenement", cup, $"{e.Nom} est en partie.", cup));
 			return new MessageServeur("C'est noté : bonne partie ! Le résultat s'inscrit dès que la partie est envoyée.");
 		});
 		g.MapPost("moi/evenement/demandes-remplacement/{id:long}", (HttpContext h, long id, JsonObject o) =>
@@ -313,7 +332,7 @@ public sealed partial class Monde
 			if (Pris(s).Contains(champion) || !SimChampions.Liste.Contains(champion)) throw new Refus("champion_pris", "Ce champion est déjà pris ou banni.", 409, "champion");
 			s.Tenu[cote] = champion;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/verrouiller", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -323,7 +342,7 @@ public sealed partial class Monde
 			var champion = (string?)o["champion"] is { Length: > 0 } c ? c : null;
 			if (champion is null && SelectionMonde.Ordre[s.Etape].Type != "ban") throw new Refus("champion_requis", "Choisis un champion.", 422, "champion");
 			Jouer(s, champion);
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/joueur", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -335,7 +354,7 @@ public sealed partial class Monde
 			foreach (var autre in s.Picks[cote].Where(x => x.Joueur == joueur)) autre.Joueur = null;
 			p.Joueur = joueur;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/skin", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -347,7 +366,7 @@ public sealed partial class Monde
 			if (p.Classique || s.ToutClassique[cote == "red" ? "blue" : "red"]) throw new Refus("classique_exige", "L'équipe adverse exige le skin classique.", 409, "skin");
 			p.Skin = skin.Num;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/classique", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -359,7 +378,7 @@ public sealed partial class Monde
 			if ((string?)o["champion"] == "tous") s.ToutClassique[cote] = exige;
 			else (s.Picks[autre].FirstOrDefault(p => p.Champion == (string?)o["champion"]) ?? throw new Refus("introuvable", "Ce champion n'est pas choisi en face.", 404)).Classique = exige;
 			s.Version++;
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 		g.MapPost("selections/{code}/pret", (HttpContext h, string code, JsonObject o) =>
 		{
@@ -369,7 +388,7 @@ public sealed partial class Monde
 			s.Pret[cote] = true;
 			s.Version++;
 			if (s.Statut == "done") DonnerCode(s);
-			return SelectionVue(s, moi);
+			return Jouee(s, moi);
 		});
 	}
 

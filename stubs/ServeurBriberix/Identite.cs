@@ -129,6 +129,9 @@ public sealed partial class Monde
 			var nouveau = (string?)o["nouveau"] ?? "";
 			if (nouveau.Length < 8) throw new Refus("mdp_court", "Le nouveau mot de passe doit contenir au moins 8 caractères.", 400, "nouveau");
 			moi.MotDePasse = nouveau;
+			// Comme la réinitialisation : les autres sessions du compte se ferment, celle-ci reste.
+			var jeton = h.Request.Headers.Authorization.ToString()[7..];
+			foreach (var s in Sessions.Values.Where(s => s.Compte == moi.Id && s.Jeton != jeton).ToList()) Sessions.Remove(s.Jeton);
 			return Results.NoContent();
 		});
 		g.MapPut("moi/roles", (HttpContext h, DemandeRoles r) =>
@@ -205,12 +208,7 @@ public sealed partial class Monde
 			Installations[id] = (avant.Version ?? "", avant.Os ?? "", DateTimeOffset.UtcNow, (bool?)o["actif"] ?? false);
 			return Results.NoContent();
 		});
-		g.MapGet("app/en-ligne", () =>
-		{
-			var recentes = Installations.Values.Where(i => i.Vu > DateTimeOffset.UtcNow.AddMinutes(-5)).ToList();
-			return new PresenceApp(Sessions.Values.Where(s => s.ExpireLe > DateTimeOffset.UtcNow).Select(s => s.Compte).Distinct().Count(),
-				recentes.Count(i => i.Actif), recentes.Count, DateTimeOffset.UtcNow);
-		});
+		g.MapGet("app/en-ligne", Presence);
 	}
 
 	static readonly ChoixCarteJoueur ChoixCarte = new(["na", "euw", "eune", "other"], ["top", "jungle", "mid", "adc", "support", "fill"],

@@ -17,8 +17,13 @@ public sealed partial class Compte
 
 public sealed partial class Monde
 {
-	void Notifier(Compte c, string titre, string corps, LienApp lien) =>
-		c.Notifications.Add(new Notification(NouvelId(), titre, corps, lien, DateTimeOffset.UtcNow, null));
+	/// <summary>Une notification au membre, et l'événement du flux (« notification », ou « invitation » pour ce qui attend sa réponse).</summary>
+	void Notifier(Compte c, string titre, string corps, LienApp lien, string type = "notification")
+	{
+		var n = new Notification(NouvelId(), titre, corps, lien, DateTimeOffset.UtcNow, null);
+		c.Notifications.Add(n);
+		Publier(new EvenementFlux(type, n.Id.ToString(), corps), [c.Id]);
+	}
 
 	static OrganisationResume De(Equipe e) => new(e.Id, e.Slug, e.Nom, e.Tag, null);
 
@@ -42,7 +47,7 @@ public sealed partial class Monde
 				if (sorte == "manager")
 				{
 					if (!e.ManagersInvites.Remove(moi.Id)) throw absente;
-					if (accepter) e.Managers[moi.Id] = DateTimeOffset.UtcNow;
+					if (accepter) { e.Managers[moi.Id] = DateTimeOffset.UtcNow; Changee(e); }
 					break;
 				}
 				if (!e.InvitationsEnvoyees.TryGetValue(moi.Id, out var poste)) throw absente;
@@ -63,7 +68,7 @@ public sealed partial class Monde
 				var ordre = Organisation(id);
 				var eq = Equipes.FirstOrDefault(x => x.Capitaine == moi.Id && ordre.InvitationsEquipes.Contains(x.Id)) ?? throw absente;
 				ordre.InvitationsEquipes.Remove(eq.Id);
-				if (accepter) eq.Organisation = ordre.Id;
+				if (accepter) { eq.Organisation = ordre.Id; Changee(eq); }
 				break;
 			default: throw absente;
 		}

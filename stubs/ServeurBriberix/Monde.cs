@@ -103,11 +103,15 @@ public sealed partial class Monde
 		SemerAdministration();
 		SemerCompetition();
 		SemerEchanges();
+		SemerBourse();
+		SemerAmis();
+		SemerDiffusions();
 		SemerEquipes();
 	}
 	partial void SemerAdministration();
 	partial void SemerCompetition();
 	partial void SemerEchanges();
+	partial void SemerBourse();
 	partial void SemerEquipes();
 
 	/// <summary>Les routes de chaque domaine, sous /api/app/v1/.</summary>
@@ -117,8 +121,16 @@ public sealed partial class Monde
 		RoutesAdministration(g);
 		RoutesCompetition(g);
 		RoutesEchanges(g);
+		RoutesComptesLies(g);
+		RoutesDonnees(g);
+		RoutesBourse(g);
+		RoutesVideos(g);
+		RoutesAmis(g);
+		RoutesDiffusions(g);
+		RoutesFlux(g);
 		RoutesEquipes(g);
 	}
+	partial void RoutesFlux(RouteGroupBuilder g);
 	partial void RoutesAdministration(RouteGroupBuilder g);
 	partial void RoutesCompetition(RouteGroupBuilder g);
 	partial void RoutesEchanges(RouteGroupBuilder g);

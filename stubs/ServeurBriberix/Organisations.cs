@@ -140,7 +140,7 @@ public sealed partial class Monde
 			var o = CommeChef(Qui(h), id);
 			if (reponse is not ("accepter" or "refuser") || !o.Demandes.Remove(equipe)) throw new Refus("introuvable", "Cette demande n'existe plus.", 404);
 			var e = Equipe(equipe);
-			if (reponse == "accepter") e.Organisation = o.Id;
+			if (reponse == "accepter") { e.Organisation = o.Id; Changee(e); }
 			if (e.Capitaine is { } c) Notifier(Membre(c), reponse == "accepter" ? "Adhésion acceptée" : "Adhésion déclinée",
 				reponse == "accepter" ? $"{e.Nom} entre dans {o.Nom}." : $"{o.Nom} ne donne pas suite à la demande de {e.Nom}.", new LienApp("organisation"));
 			return Results.NoContent();
@@ -153,7 +153,7 @@ public sealed partial class Monde
 				?? throw new Refus("introuvable", "Équipe introuvable : écris son nom ou son tag.", 404, "equipe");
 			if (e.Organisation == o.Id) throw new Refus("deja_dans_org", "Cette équipe fait déjà partie de l'organisation.", 409, "equipe");
 			o.InvitationsEquipes.Add(e.Id);
-			if (e.Capitaine is { } c) Notifier(Membre(c), "Invitation d'un ordre", $"{o.Nom} invite ton équipe {e.Nom}.", new LienApp("missives"));
+			if (e.Capitaine is { } c) Notifier(Membre(c), "Invitation d'un ordre", $"{o.Nom} invite ton équipe {e.Nom}.", new LienApp("missives"), "invitation");
 			return Results.NoContent();
 		});
 		g.MapDelete("organisations/{id:long}/equipes/{equipe:long}", (HttpContext h, long id, long equipe) =>
@@ -162,7 +162,10 @@ public sealed partial class Monde
 			var o = CommeChef(moi, id);
 			o.InvitationsEquipes.Remove(equipe);
 			if (Equipes.FirstOrDefault(e => e.Id == equipe && e.Organisation == o.Id) is { } e)
+			{
 				e.Organisation = e.Capitaine != moi.Id ? null : throw new Refus("equipe_du_chef", "L'équipe du chef reste dans l'organisation.", 422);
+				Changee(e);
+			}
 			return Results.NoContent();
 		});
 		g.MapPost("organisations/{id:long}/joueurs", (HttpContext h, long id, JsonObject b) =>
@@ -172,7 +175,7 @@ public sealed partial class Monde
 			if (o.Joueurs.Contains(j.Id)) throw new Refus("deja_membre", "Ce joueur fait déjà partie de l'organisation.", 409, "joueur");
 			// Une invitation personnelle ne change pas l'équipe d'origine.
 			o.InvitationsJoueurs.Add(j.Id);
-			Notifier(j, "Invitation d'un ordre", $"{o.Nom} t'invite à titre personnel.", new LienApp("missives"));
+			Notifier(j, "Invitation d'un ordre", $"{o.Nom} t'invite à titre personnel.", new LienApp("missives"), "invitation");
 			return Results.NoContent();
 		});
 		g.MapDelete("organisations/{id:long}/joueurs/{joueur:long}", (HttpContext h, long id, long joueur) =>

@@ -11,16 +11,29 @@ public class EquipesServeurTests(ServeurLance serveur) : IClassFixture<ServeurLa
 	long Id(string nom) => Monde.MembreNomme(nom)!.Id;
 	long Equipe(string slug) => Monde.Equipes.First(e => e.Slug == slug).Id;
 
+	/// <summary>Ouvre le flux de l'API et rend le premier événement de ce type (10 s au plus).</summary>
+	static Task<EvenementFlux> Attendre(ApiBriberixMixte api, string type)
+	{
+		var recu = new TaskCompletionSource<EvenementFlux>(TaskCreationOptions.RunContinuationsAsynchronously);
+		api.Evenement += e => { if (e.Type == type) recu.TrySetResult(e); };
+		api.OuvrirFlux();
+		return recu.Task.WaitAsync(TimeSpan.FromSeconds(10));
+	}
+
 	[Fact]
 	public async Task Le_capitaine_convoque_le_convoque_accepte_puis_role_bannissement_et_levee()
 	{
 		var (hibou, corbeau) = (await ServeurLance.Connecter("hibou@briberix.test"), await ServeurLance.Connecter("corbeau@briberix.test"));
 		var hiboux = (await hibou.MesEquipesAsync()).Single(m => m.Capitaine).Equipe;
 		Assert.Equal("Les Hiboux", hiboux.Nom);
+		var (convocation, arrivee) = (Attendre(corbeau, "invitation"), Attendre(hibou, "equipe"));
+		await Task.WhenAll(Attendre(corbeau, "presence"), Attendre(hibou, "presence"));
 		await hibou.InviterJoueurAsync(hiboux.Id, "corbeau");
+		Assert.Equal("Les Hiboux t'invite à rejoindre son effectif.", (await convocation).Resume);
 		var invitation = (await corbeau.InvitationsAsync()).Single();
 		Assert.Equal(1, (await corbeau.MoiAsync()).Compteurs.Invitations);
 		await corbeau.RepondreInvitationAsync(invitation.Id, true);
+		Assert.Equal(hiboux.Id.ToString(), (await arrivee).Id);
 		Assert.Equal(hiboux.Id, (await corbeau.MesEquipesAsync()).Single().Equipe.Id);
 
 		var apres = await hibou.ChangerRoleMembreAsync(hiboux.Id, Id("corbeau"), "coach");
