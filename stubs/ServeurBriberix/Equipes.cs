@@ -364,6 +364,7 @@ public sealed partial class Monde
 			if (eq.Membres.ContainsKey(moi.Id)) throw new Refus("deja_membre", "Tu fais déjà partie de cette équipe.", 409);
 			if (!eq.Recrute) throw new Refus("ne_recrute_pas", "Cette équipe ne recrute pas en ce moment.", 422);
 			eq.Demandes[moi.Id] = DateTimeOffset.UtcNow;
+			Changee(eq);
 			foreach (var x in eq.Managers.Keys.Append(eq.Capitaine ?? 0).Where(x => x != 0))
 				Notifier(Membre(x), "Demande pour rejoindre", $"{moi.NomAffiche} demande à rejoindre {eq.Nom}.", new LienApp("equipe"));
 			return Results.NoContent();
