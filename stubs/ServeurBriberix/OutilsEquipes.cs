@@ -86,9 +86,6 @@ public sealed partial class Monde
 	bool Gere(Compte c, Equipe e) => e.Capitaine == c.Id || e.Managers.ContainsKey(c.Id);
 	bool DeLEquipe(Compte c, Equipe e) => e.Membres.ContainsKey(c.Id) || e.Managers.ContainsKey(c.Id);
 
-	/// <summary>Les sortes d'un créneau : celles de la grille de « Mes disponibilités » (GrilleDisponibilites).</summary>
-	static readonly string[] SortesDispo = ["competition", "scrim", "pratique", "recrutement", "duo", "3v3", "5v5", "coaching"];
-
 	/// <summary>Les contrôles de la simulation, sur les sortes de la grille ; la liste des créneaux fait le résumé.</summary>
 	static Disponibilites VerifierDispos(Disponibilites d)
 	{
@@ -96,7 +93,7 @@ public sealed partial class Monde
 		{
 			if (c.Jour is < 0 or > 6 || !TimeOnly.TryParseExact(c.De, "HH:mm", out var de) || !TimeOnly.TryParseExact(c.A, "HH:mm", out var a) || (a <= de && c.A != "00:00"))
 				throw new Refus("creneau_invalide", "Un créneau va d'une heure à une heure plus tard, le même jour.", 400, "creneaux");
-			if (c.Sortes.Count == 0 || c.Sortes.Any(s => !SortesDispo.Contains(s)))
+			if (c.Sortes.Count == 0 || c.Sortes.Any(s => !garnevan.sydario.com.Services.Api.Simulation.ApiBriberixSimulee.SortesDispo.Contains(s)))
 				throw new Refus("sorte_invalide", "Sortes permises : compétition, scrim, pratique, recrutement, duo, 3v3, 5v5, coaching.", 400, "creneaux");
 		}
 		return d with { Herite = false, Resume = Disponibilites.Resumer(d.Creneaux) };

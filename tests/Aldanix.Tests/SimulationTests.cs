@@ -89,4 +89,13 @@ public class SimulationTests
 		Assert.Equal("annule", (await api.AnnulerScrimAsync(s.Id)).Etat);
 		Assert.DoesNotContain(await api.ScrimsAsync(), x => x.Id == s.Id);
 	}
+
+	[Fact]
+	public async Task Mes_disponibilites_prennent_chaque_sorte_de_la_grille()
+	{
+		var api = await Connecte();
+		var d = await api.ModifierMesDisponibilitesAsync(new Disponibilites([new Creneau(1, "18:00", "21:00", ["duo", "3v3", "5v5", "coaching"])], []));
+		Assert.Equal(["duo", "3v3", "5v5", "coaching"], d.Creneaux.Single().Sortes);
+		Assert.Equal("sorte_invalide", await Refus(api.ModifierMesDisponibilitesAsync(new Disponibilites([new Creneau(1, "18:00", "21:00", ["aram"])], []))));
+	}
 }

@@ -696,7 +696,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public System.Threading.Tasks.Task<NotesEquipe> AjouterNoteEquipeAsync(long equipe, long joueur, string texte) => AuServeur<NotesEquipe>("try-outs");
     public System.Threading.Tasks.Task SupprimerNoteEquipeAsync(long id) => AuServeur("try-outs");
 
-    public static readonly string[] SortesDispo = ["competition", "scrim", "pratique", "recrutement"];
+    public static readonly string[] SortesDispo = ["competition", "scrim", "pratique", "recrutement", "duo", "3v3", "5v5", "coaching"];
     private static readonly System.Collections.Generic.Dictionary<string, string> AideChaines =
         new()
         {

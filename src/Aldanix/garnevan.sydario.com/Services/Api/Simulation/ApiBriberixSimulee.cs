@@ -254,7 +254,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
 
             if (c.Sortes.Count == 0 || c.Sortes.Any(s => !SortesDispo.Contains(s)))
             {
-                throw Refus("sorte_invalide", "Sortes permises : compétition, scrim, pratique, recrutement.", 400, "creneaux");
+                throw Refus("sorte_invalide", "Sortes permises : compétition, scrim, pratique, recrutement, duo, 3v3, 5v5, coaching.", 400, "creneaux");
             }
         }
 
