@@ -180,7 +180,8 @@ public sealed partial class Monde
 		// ---- Fonder, la charte, les besoins, le webhook, les hérauts, le code ----
 		g.MapPatch("equipes/{id:long}", (HttpContext h, long id, JsonObject o) =>
 		{
-			var e = CommeCapitaine(Qui(h), id);
+			var moi = Qui(h);
+			var e = CommeCapitaine(moi, id);
 			var m = o.Deserialize<ModificationEquipe>(JsonSerializerOptions.Web)!;
 			if (m.Nom?.Trim() is { } nom && nom.Length is < 3 or > 32) throw new Refus("nom", "Le nom de l'équipe fait de 3 à 32 caractères.", 400, "nom");
 			if (m.Tag?.Trim().ToUpperInvariant() is { } tag && tag != e.Tag && (tag.Length is < 2 or > 3 || !tag.All(char.IsAsciiLetterOrDigit)))
@@ -191,7 +192,7 @@ public sealed partial class Monde
 			(e.Nom, e.Tag, e.Description) = (m.Nom?.Trim() ?? e.Nom, m.Tag?.Trim().ToUpperInvariant() ?? e.Tag, m.Description?.Trim() ?? e.Description);
 			(e.Recrute, e.Horaire, e.Objectifs) = (m.Recrute ?? e.Recrute, m.Horaire?.ToList() ?? e.Horaire, m.Objectifs?.ToList() ?? e.Objectifs);
 			(e.EloMin, e.EloMax, e.Tier, e.Attentes, e.Scrims) = (m.EloMin ?? e.EloMin, m.EloMax ?? e.EloMax, m.Tier ?? e.Tier, m.Attentes ?? e.Attentes, m.Scrims ?? e.Scrims);
-			return GestionEquipe(e, Qui(h));
+			return GestionEquipe(e, moi);
 		});
 		g.MapPut("equipes/{id:long}/besoins", (HttpContext h, long id, JsonObject o) =>
 		{
