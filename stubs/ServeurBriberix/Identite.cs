@@ -81,7 +81,7 @@ public sealed partial class Monde
 			_reinitialisations.Remove((string)o["jeton"]!);
 			Membre(id).MotDePasse = mdp;
 			// Un nouveau mot de passe ferme les sessions ouvertes.
-			foreach (var s in Sessions.Values.Where(s => s.Compte == id).ToList()) Sessions.Remove(s.Jeton);
+			FermerSessions(id);
 			return Results.NoContent();
 		});
 		g.MapPost("auth/deconnexion", (HttpContext h) =>
@@ -130,8 +130,7 @@ public sealed partial class Monde
 			if (nouveau.Length < 8) throw new Refus("mdp_court", "Le nouveau mot de passe doit contenir au moins 8 caractères.", 400, "nouveau");
 			moi.MotDePasse = nouveau;
 			// Comme la réinitialisation : les autres sessions du compte se ferment, celle-ci reste.
-			var jeton = h.Request.Headers.Authorization.ToString()[7..];
-			foreach (var s in Sessions.Values.Where(s => s.Compte == moi.Id && s.Jeton != jeton).ToList()) Sessions.Remove(s.Jeton);
+			FermerSessions(moi.Id, sauf: h.Request.Headers.Authorization.ToString()[7..]);
 			return Results.NoContent();
 		});
 		g.MapPut("moi/roles", (HttpContext h, DemandeRoles r) =>

@@ -39,7 +39,7 @@ public sealed partial class Monde
 		{
 			var moi = Qui(h);
 			if ((string?)o["motDePasse"] != moi.MotDePasse) throw new Refus("mot_de_passe", "Mot de passe incorrect.", 400, "motDePasse");
-			foreach (var s in Sessions.Values.Where(s => s.Compte == moi.Id).ToList()) Sessions.Remove(s.Jeton);
+			FermerSessions(moi.Id);
 			foreach (var lie in Membres.Where(m => m.Maitre == moi.Id)) lie.Maitre = null;
 			(moi.Supprime, moi.Courriel, moi.MotDePasse, moi.NomAffiche, moi.Prenom, moi.Nom, moi.RiotId, moi.Discord, moi.Carte, moi.Maitre) =
 				(true, "", Convert.ToHexString(RandomNumberGenerator.GetBytes(16)), "Compte supprimé", "", "", null, null, new(), null);

@@ -197,8 +197,7 @@ public sealed partial class Monde
 		{
 			var moi = Qui(h);
 			var lus = depuis is { } d ? Chat.Where(m => m.Id > d) : Chat.TakeLast(50);
-			var enLigne = Sessions.Values.Where(s => s.ExpireLe > DateTimeOffset.UtcNow).Select(s => s.Compte).Distinct().Count();
-			return new FilChat(new MoiChat(false), enLigne, [], [.. lus.Select(m => Membre(m.Auteur) is var c
+			return new FilChat(new MoiChat(false), Presence().Connectes, [], [.. lus.Select(m => Membre(m.Auteur) is var c
 				? new MessageChat(m.Id, c.NomAffiche, "/" + c.NomUtilisateur, m.Texte, m.Le, m.Auteur == moi.Id, false, m.Source) : null!)]);
 		});
 		g.MapPost("chat", (HttpContext h, JsonObject o) =>

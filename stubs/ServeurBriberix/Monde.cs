@@ -147,6 +147,12 @@ public sealed partial class Monde
 		throw new Refus("non_connecte", "Ta session a expiré. Reconnecte-toi.", 401);
 	}
 
+	/// <summary>Ferme les sessions du compte, sauf celle du jeton donné.</summary>
+	public void FermerSessions(long compte, string? sauf = null)
+	{
+		foreach (var s in Sessions.Values.Where(s => s.Compte == compte && s.Jeton != sauf).ToList()) Sessions.Remove(s.Jeton);
+	}
+
 	/// <summary>Le compte, s'il a le grade d'administration complet ; sinon, 403.</summary>
 	public Compte Administrateur(HttpContext c)
 	{

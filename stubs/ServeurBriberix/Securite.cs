@@ -119,7 +119,7 @@ public sealed partial class Monde
 		{
 			var moi = Administrateur(h);
 			var c = Membre(id);
-			foreach (var jeton in Sessions.Values.Where(s => s.Compte == c.Id).Select(s => s.Jeton).ToList()) Sessions.Remove(jeton);
+			FermerSessions(c.Id);
 			Noter("deconnexion", h.Connection.RemoteIpAddress?.ToString() ?? "?", moi.Id, detail: $"{c.NomUtilisateur} déconnecté partout");
 			return Results.NoContent();
 		});
