@@ -72,7 +72,7 @@ public sealed partial class Monde
 		(f.Postes, f.Langues, f.Moyens, f.InteracAdresse, f.InteracQuestion, f.InteracReponse) = (["jungle", "top"], ["fr", "en"], ["interac", "briberix_carte"], "loup@briberix.test", "Couleur du loup ?", "blanc");
 		f.Offres.Add(new OffreCoaching(NouvelId(), "Revue de parties", "Trois parties revues, notes écrites.", Prix(2500), "seance", 60, true, Parties: 3, Facon: "revue"));
 		f.Offres.Add(new OffreCoaching(NouvelId(), "Séance en direct", "On joue ensemble sur Discord.", Prix(4000), "heure", 60, true, Facon: "direct"));
-		(loup.JoursDispo, loup.HeuresDispo) = ([1, 3], "18:00–21:00");
+		loup.Dispos = VerifierDispos(new([new Creneau(1, "18:00", "21:00", ["coaching"]), new Creneau(3, "18:00", "21:00", ["coaching"])], []));
 		// Une commande en attente de son paiement par carte, et une d'il y a un mois, close : payée, donnée et notée.
 		NouvelleCommande(loup, corbeau, f.Offres[1], "briberix_carte").CreeeLe = DateTimeOffset.UtcNow.AddDays(-4);
 		var ancienne = NouvelleCommande(loup, renard, f.Offres[0], "briberix_carte");

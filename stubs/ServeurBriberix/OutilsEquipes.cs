@@ -13,10 +13,11 @@ namespace ServeurBriberix;
 
 public sealed partial class Compte
 {
-	/// <summary>Au tableau des disponibilités : cherche une équipe, ses jours (0 = lundi) et ses heures (le coaching les lit).</summary>
+	/// <summary>Au tableau des disponibilités : cherche une équipe.</summary>
 	public bool ChercheEquipe;
-	public List<int> JoursDispo = [];
-	public string HeuresDispo = "";
+	/// <summary>Les jours (0 = lundi) et les heures de mes disponibilités, que lit le coaching.</summary>
+	public List<int> JoursDispo => [.. Dispos.Creneaux.Select(c => c.Jour).Distinct().Order()];
+	public string HeuresDispo => string.Join(", ", Dispos.Creneaux.Select(c => $"{c.De}–{c.A}").Distinct());
 	/// <summary>Mes disponibilités (« Mes disponibilités » de /bestiaire), et celles propres à une équipe, par son id.</summary>
 	public Disponibilites Dispos = new([], []);
 	public Dictionary<long, Disponibilites> DisposEquipes = [];
@@ -472,9 +473,7 @@ public sealed partial class Monde
 		g.MapPut("moi/disponibilites", (HttpContext h, Disponibilites d) =>
 		{
 			var moi = Qui(h);
-			moi.Dispos = VerifierDispos(d);
-			(moi.JoursDispo, moi.HeuresDispo) = ([.. d.Creneaux.Select(c => c.Jour).Distinct().Order()], string.Join(", ", d.Creneaux.Select(c => $"{c.De}–{c.A}").Distinct()));
-			return moi.Dispos;
+			return moi.Dispos = VerifierDispos(d);
 		});
 		g.MapGet("equipes/{equipe:long}/disponibilites/moi", (HttpContext h, long equipe) =>
 		{
