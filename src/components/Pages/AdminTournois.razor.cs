@@ -330,8 +330,8 @@ public class AdminTournois : Grimoire.PageGrimoire
     protected override async Task ChargerAsync()
     {
         if (Moi?.Admin != "complet") return;
-        // La maison absente (les organisations simulées du mode mixte) laisse le reste de la page.
-        try { _briberix = (await Api.OrganisationAsync("sydario")).Organisation; _tournois = await Api.TournoisOrganisationAsync(_briberix.Id); } catch (ApiErreur) { }
+        _briberix = (await Api.OrganisationAsync("sydario")).Organisation;
+        _tournois = await Api.TournoisOrganisationAsync(_briberix.Id);
         Mettre(await Api.TournoisGratuitsAsync());
         try { _organisations = await Api.OrganisationsListeAdminAsync(); } catch (ApiErreur) { _organisations = []; }
     }
