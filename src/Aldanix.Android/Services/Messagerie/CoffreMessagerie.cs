@@ -476,7 +476,7 @@ public sealed class CoffreMessagerie : IDisposable
             File.WriteAllBytes(Fichier(compte), System.Security.Cryptography.ProtectedData.Protect(json, Entropie, System.Security.Cryptography.DataProtectionScope.CurrentUser));
             CryptographicOperations.ZeroMemory(json);
         }
-        catch (Exception ex) when (ex is CryptographicException or IOException or UnauthorizedAccessException)
+        catch (Exception ex) when (ex is CryptographicException or IOException or UnauthorizedAccessException or PlatformNotSupportedException)
         {
             // Le chiffrement a échoué ou le fichier n'est pas accessible : rien n'est gardé.
             Journal.Noter(new InvalidOperationException("Copie locale de la messagerie impossible : " + ex.GetType().Name), "Messagerie");
