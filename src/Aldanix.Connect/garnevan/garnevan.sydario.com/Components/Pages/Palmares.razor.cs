@@ -226,7 +226,7 @@ public class Palmares : PageGrimoire
         }
         __builder.OpenElement(12, "section");
         __builder.AddAttribute(13, "class", "cadre");
-        if (_tableau is { } tableauSemaine)
+        if ((_semaineChoisie.Length == 0 || EstCourante(_semaineChoisie)) && _tableau is { } tableauSemaine)
         {
             __builder.OpenElement(14, "p");
             __builder.AddAttribute(15, "class", "sous-texte");
