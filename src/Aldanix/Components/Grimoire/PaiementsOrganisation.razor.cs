@@ -400,6 +400,10 @@ public class PaiementsOrganisation : ComponentBase
     {
         if (_lue == OrganisationId) return;
         _lue = OrganisationId;
+        _nomLegal = "";
+        _courriel = "";
+        _percevoir = false;
+        _taxes = new();
         await Lire();
     }
 
