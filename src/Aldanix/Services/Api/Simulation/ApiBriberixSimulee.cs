@@ -159,7 +159,8 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             case "organisation_equipe":
             {
                 var org = OrgOu404(nId);
-                if (_m.EquipeDuMoi is not { } eq) throw Refus("introuvable", "Cette invitation n'existe plus.", 404);
+                if (_m.EquipeDuMoi is not { } eq || !org.InvitationsEquipes.Contains(eq.Id)) throw Refus("introuvable", "Cette invitation n'existe plus.", 404);
+                if (MoiDans(eq) is not { Capitaine: true }) throw Refus("pas_capitaine", "Seul le capitaine répond pour son équipe.", 403);
                 org.InvitationsEquipes.Remove(eq.Id);
                 if (accepter) eq.OrgId = org.Id;
                 break;
@@ -184,7 +185,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             Peut = new DroitsScrim(
                 Reserver: capitaine && s.Etat == "ouvert" && s.Hote.Id != eq!.Id,
                 Annuler: estHote && avecMdp,
-                Resultat: capitaine && s.Etat == "reserve" && s.Debut < DateTimeOffset.UtcNow.AddHours(1),
+                Resultat: estInvite && s.Etat == "reserve" && s.Debut < DateTimeOffset.UtcNow,
                 Partie: avecMdp),
             Partie = estInvite ? s.Partie : null // le mot de passe n'appartient qu'aux deux équipes
         };
