@@ -219,31 +219,42 @@ public sealed class ActionsLcu
     {
         var invitations = new JsonArray();
         var nonResolus = new List<string>();
-        foreach (string cible in cibles.Distinct())
+        try
         {
-            string puuid = cible;
-            if (!Guid.TryParse(cible, out _))
+            foreach (string cible in cibles.Distinct())
             {
-                int dernier = cible.LastIndexOf('#');
-                JsonNode? alias = dernier > 0
-                    ? await cza.LireAsync(
-                        $"lol-summoner/v1/alias/lookup?gameName={Uri.EscapeDataString(cible[..dernier])}&tagLine={Uri.EscapeDataString(cible[(dernier + 1)..])}")
-                    : null;
-                if ((string?)alias?["puuid"] is not { Length: > 0 } trouve)
+                string puuid = cible;
+                if (!Guid.TryParse(cible, out _))
                 {
-                    nonResolus.Add(cible);
-                    continue;
+                    int dernier = cible.LastIndexOf('#');
+                    JsonNode? alias = dernier > 0
+                        ? await cza.LireAsync(
+                            $"lol-summoner/v1/alias/lookup?gameName={Uri.EscapeDataString(cible[..dernier])}&tagLine={Uri.EscapeDataString(cible[(dernier + 1)..])}")
+                        : null;
+                    if ((string?)alias?["puuid"] is not { Length: > 0 } trouve)
+                    {
+                        nonResolus.Add(cible);
+                        continue;
+                    }
+                    puuid = trouve;
                 }
-                puuid = trouve;
-            }
 
-            // Le cache du client sert de repli quand la recherche directe ne renvoie rien.
-            JsonNode? invocateur = await cza.LireAsync($"lol-summoner/v2/summoners/puuid/{puuid}")
-                ?? await cza.LireAsync($"lol-summoner/v1/summoners-by-puuid-cached/{puuid}");
-            if ((long?)invocateur?["summonerId"] is { } idInvocateur and > 0)
-                invitations.Add(new JsonObject { ["toSummonerId"] = idInvocateur });
-            else
-                nonResolus.Add(puuid);
+                // Le cache du client sert de repli quand la recherche directe ne renvoie rien.
+                JsonNode? invocateur = await cza.LireAsync($"lol-summoner/v2/summoners/puuid/{puuid}")
+                    ?? await cza.LireAsync($"lol-summoner/v1/summoners-by-puuid-cached/{puuid}");
+                if ((long?)invocateur?["summonerId"] is { } idInvocateur and > 0)
+                    invitations.Add(new JsonObject { ["toSummonerId"] = idInvocateur });
+                else
+                    nonResolus.Add(puuid);
+            }
+        }
+        catch (InvalidOperationException ex)
+        {
+            return (0, nonResolus, ex.Message);
+        }
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        {
+            return (0, nonResolus, T.X("Le client League of Legends ne répond pas."));
         }
         if (invitations.Count == 0)
             return (0, nonResolus, null);
