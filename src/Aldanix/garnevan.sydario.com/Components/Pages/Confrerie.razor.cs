@@ -160,6 +160,8 @@ public partial class Confrerie : PageGrimoire
             return;
         }
 
+        if (e is not null && e.Equipe == null) return;
+
         // Un message peut venir avec le détail.
         if (e is null) { _ = InvokeAsync(RechargerAsync); return; }
         if (e.Message is { Length: > 0 } msg) Info = msg;
