@@ -88,6 +88,11 @@ public sealed class PartiesClient : IDisposable
             if (compteChange || Correspondance is null)
             {
                 // Un changement de compte Riot doit apparaître sans attendre l'expiration du cache.
+                if (compteChange)
+                {
+                    Correspondance = null;
+                    RiotIdLu = null;
+                }
                 using (garnevan.sydario.com.Services.Api.ApiBriberixHttp.ForcerReseau())
                     Correspondance = await _api.ClientRiotAsync(compte.RiotId);
                 RiotIdLu = compte.RiotId;
