@@ -66,7 +66,8 @@ public class Bibliotheque : PageGrimoire
     private async Task Choisir(InputFileChangeEventArgs e)
     {
         _images = [];
-        foreach (var f in e.GetMultipleFiles(6))
+        if (e.FileCount > 6) Erreur = T.X("6 captures d'écran au plus : les suivantes sont ignorées.");
+        foreach (var f in e.GetMultipleFiles(e.FileCount).Take(6))
         {
             if (f.Size > 8_388_608) { Erreur = T.F("{0} dépasse 8 Mo.", f.Name); continue; }
             using var m = new MemoryStream();
