@@ -89,7 +89,8 @@ public class MatchsEnDirect : ComponentBase
         try
         {
             using JsonDocument document = JsonDocument.Parse(reference);
-            return document.RootElement.TryGetProperty("id", out JsonElement element)
+            return document.RootElement.ValueKind == JsonValueKind.Object
+                       && document.RootElement.TryGetProperty("id", out JsonElement element)
                        && element.TryGetInt64(out long id)
                 ? id
                 : null;
