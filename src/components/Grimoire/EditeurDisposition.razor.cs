@@ -64,6 +64,7 @@ public class EditeurDisposition : ComponentBase, IDisposable
         catch (JSException)
         {
             // Pas encore prêt : la prochaine session relancera.
+            _compte = -1;
         }
     }
 
