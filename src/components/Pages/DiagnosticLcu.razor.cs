@@ -903,11 +903,11 @@ public class DiagnosticLcu : ComponentBase, IDisposable
     {
         int origine = _lol.Compte!.IconeId;
         await Faire(Lcu.ChangerIconeAsync(_iconeEssai));
-        _message = T.F("Icône n° {0} mise : regarde ton profil dans le client. Retour à ta propre icône dans 5 secondes…", _iconeEssai);
+        _message = T.F("Icône n° {0} : {1} Regarde ton profil dans le client. Retour à ta propre icône dans 5 secondes…", _iconeEssai, _message);
         StateHasChanged();
         await Task.Delay(5000);
         await Faire(Lcu.ChangerIconeAsync(origine));
-        _message = $"Icône d'origine (n° {origine}) remise.";
+        _message = $"Icône d'origine (n° {origine}) : {_message}";
     }
 
     private async Task Inviter()
