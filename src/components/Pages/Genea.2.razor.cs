@@ -31,7 +31,7 @@ public partial class Genea
             => j.TryGetProperty(nom, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() ?? "" : "";
         var action = Lis("action");
         var mine = Lis("mine");
-        var d = DateTime.Now - DateTime.UnixEpoch.ToLocalTime().AddSeconds(j.TryGetProperty("ts", out var t) ? t.GetInt64() : 0);
+        var d = DateTime.UtcNow - DateTime.UnixEpoch.AddSeconds(j.TryGetProperty("ts", out var t) ? t.GetInt64() : 0);
         var quand = d.TotalMinutes < 1 ? T.X("à l'instant")
             : d.TotalMinutes < 60 ? T.F("il y a {0} min", (int)d.TotalMinutes)
             : d.TotalHours < 24 ? T.F("il y a {0} h", (int)d.TotalHours)
