@@ -552,7 +552,7 @@ public class Seuil : PageGrimoire
         get
         {
             var cible = System.Web.HttpUtility.ParseQueryString(new Uri(Nav.Uri).Query)["retour"];
-            return cible is { Length: > 0 } && !cible.Contains("//") && !cible.Contains(':')
+            return cible is { Length: > 0 } && !cible.Contains("//") && !cible.Contains(':') && !cible.Contains('\\')
                 ? cible.TrimStart('/') : "";
         }
     }
