@@ -190,8 +190,8 @@ public class InfolettrePage : PageGrimoire
 
     protected override async Task OnParametersSetAsync()
     {
-        if (!Charge && _numero is not null && Slug is not null && Slug != _numero.Slug)
-            await Agir(async () => _numero = await Api.InfolettreAsync(Slug));
+        if (!Charge && (Slug ?? _liste.FirstOrDefault()?.Slug) is { } slug && slug != _numero?.Slug)
+            await Agir(async () => _numero = await Api.InfolettreAsync(slug));
     }
 
     /// <summary>
