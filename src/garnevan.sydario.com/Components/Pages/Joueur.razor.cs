@@ -1105,7 +1105,7 @@ public class Joueur : PageGrimoire
         if (_onglet == "statistiques")
             _stats = await Api.StatistiquesJoueurAsync(Nom);
         else if (_onglet == "parties")
-            _parties = await Api.PartiesJoueurAsync(Nom, _filtre.mode, page: _filtre.cadres);
+            _parties = await Api.PartiesJoueurAsync(Nom, _filtre.mode, champion: _filtre.saison, page: _filtre.cadres);
         else if (_onglet == "partenaires")
         {
             _partenaires = await Api.PartenairesAsync(Nom);
