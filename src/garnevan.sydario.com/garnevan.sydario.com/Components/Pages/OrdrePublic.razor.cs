@@ -594,7 +594,10 @@ namespace garnevan.sydario.com.Components.Pages
     protected override async Task OnParametersSetAsync()
     {
         if (!Charge && _ordre?.Organisation.Slug != Slug)
+        {
+            _demandee = false;
             await RechargerAsync();
+        }
     }
 
     string SousTitre(OrganisationDetail o) {
