@@ -14,7 +14,7 @@ namespace garnevan.sydario.com.Components.Pages
     [Route("/calendriers")]
     public class Calendriers : PageGrimoire
     {
-        private static readonly DateOnly Aujourdhui = DateOnly.FromDateTime(DateTime.Today);
+        private static DateOnly Aujourdhui => DateOnly.FromDateTime(DateTime.Today);
 
         private string _sorte = "competitions";
         private DateOnly _mois = new(Aujourdhui.Year, Aujourdhui.Month, 1);
