@@ -481,8 +481,8 @@ public class Reseaux : PageGrimoire
                     builder.AddAttribute(259, "class", "saisie");
                     builder.AddAttribute(260, "placeholder", "dh=…");
                     builder.AddAttribute(261, "aria-label", T.X("Code de Discord"));
-                    builder.AddAttribute(262, "value", BindConverter.FormatValue(_codes[x.Etiquette]));
-                    builder.AddAttribute(263, "onchange", EventCallback.Factory.CreateBinder(this, valeur => _codes[x.Etiquette] = valeur, _codes[x.Etiquette]));
+                    builder.AddAttribute(262, "value", BindConverter.FormatValue(_codes.GetValueOrDefault(x.Etiquette, "")));
+                    builder.AddAttribute(263, "onchange", EventCallback.Factory.CreateBinder(this, valeur => _codes[x.Etiquette] = valeur, _codes.GetValueOrDefault(x.Etiquette, "")));
                     builder.SetUpdatesAttributeName("value");
                     builder.CloseElement();
                     builder.AddMarkupContent(264, "\n                                ");
