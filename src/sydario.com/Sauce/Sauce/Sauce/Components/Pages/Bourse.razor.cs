@@ -1800,7 +1800,7 @@ public class Bourse : PageGrimoire
         __builder.AddAttribute(919, "placeholder", T.X("Nom d'utilisateur ou Riot ID"));
         __builder.AddAttribute(920, "aria-label", T.X("Joueur"));
         __builder.AddAttribute(921, "value", BindConverter.FormatValue(_cadeauJoueur));
-        __builder.AddAttribute(922, "onchange", EventCallback.Factory.CreateBinder(this, valeur => _cadeauJoueur = valeur, _cadeauJoueur));
+        __builder.AddAttribute(922, "onchange", EventCallback.Factory.CreateBinder(this, valeur => { _cadeauJoueur = valeur; _cadeau = null; }, _cadeauJoueur));
         __builder.SetUpdatesAttributeName("value");
         __builder.CloseElement();
         __builder.OpenElement(925, "button");
