@@ -74,7 +74,7 @@ public sealed class CoffreJetons
         }
         // Gardé au silence : une écriture ratée (disque, droits) ne doit pas
         // casser l'interface — le compte est gardé en mémoire pour la session.
-        catch (Exception ex) when (ex is CryptographicException or IOException or UnauthorizedAccessException) { }
+        catch (Exception ex) when (ex is CryptographicException or IOException or UnauthorizedAccessException or PlatformNotSupportedException) { }
     }
 
     private Contenu _contenu = Lire();
