@@ -152,7 +152,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             case "organisation_joueur":
             {
                 var org = OrgOu404(nId);
-                org.InvitationsJoueurs.Remove(_m.MoiId);
+                if (!org.InvitationsJoueurs.Remove(_m.MoiId)) throw Refus("introuvable", "Cette invitation n'existe plus.", 404);
                 if (accepter) org.Joueurs.Add(_m.MoiId); // son équipe ne change pas
                 break;
             }
