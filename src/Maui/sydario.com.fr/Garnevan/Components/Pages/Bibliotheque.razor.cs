@@ -57,7 +57,7 @@ public class Bibliotheque : PageGrimoire
     protected override async Task OnParametersSetAsync()
     {
         // Chargement initial déjà fait dans ChargerAsync
-        if (!Charge && Slug is not null && _article?.Slug != Slug)
+        if (!Charge && (Slug ?? _articles.FirstOrDefault()?.Slug) != _article?.Slug)
         {
             await RechargerAsync();
         }
