@@ -29,7 +29,7 @@ public partial class ConfreriePublique : PageGrimoire
     // il faut alors la nouvelle confrérie, pas l'ancienne.
     protected override async Task OnParametersSetAsync()
     {
-        if (!Charge && _equipe?.Equipe.Slug != Slug) await RechargerAsync();
+        if (!Charge && _equipe?.Equipe.Slug != Slug) { _demandee = false; await RechargerAsync(); }
     }
 
     /// <summary>
