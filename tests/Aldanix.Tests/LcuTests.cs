@@ -51,6 +51,8 @@ public class LcuTests : IAsyncLifetime
         Assert.Null(_lol.Connexion);
         var r = await new ActionsLcu(_lol).OuvrirSalonAsync(420);
         Assert.Equal((false, "Le client League of Legends n'est pas ouvert."), (r.Ok, r.Message));
+        var (total, _, erreur) = await new ActionsLcu(_lol).InviterAsync(["Brumelune#QC1"]);
+        Assert.Equal((0, "Le client League of Legends n'est pas ouvert."), (total, erreur));
     }
 
     [Fact]
