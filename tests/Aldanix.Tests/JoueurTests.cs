@@ -69,6 +69,8 @@ public class JoueurTests : BancPages
 		// La confrérie du compte passe dans un autre ordre ; l'ordre qu'il a fondé l'invite de nouveau.
 		var ordre = await Api.CreerOrganisationAsync("Les Veilleurs", "VEI", "");
 		await Api.RejoindreOrganisationAsync("ORDRE-CDH");
+		// Sans invitation de cet ordre, l'équipe n'y entre pas.
+		Assert.Equal("introuvable", (await Assert.ThrowsAsync<ApiErreur>(() => Api.RepondreInvitationAsync($"organisation_equipe:{ordre.Organisation.Id}", true))).Code);
 		await Api.InviterEquipeAsync(ordre.Organisation.Id, "HIB");
 		var cut = Render<Missives>();
 		cut.WaitForElement(".liste button.bouton-plume", Delai);
