@@ -270,7 +270,7 @@ public sealed class SessionBriberix : IDisposable
         SuivreLangueDuCompte();
     }
 
-    /// <summary>Un profil hérite de la langue de son compte, comme de son thème (#728).</summary>
+    /// <summary>Un profil hérite de la langue de son compte, comme de son thème.</summary>
     private void SuivreLangueDuCompte()
     {
         if (Moi is not null && LangueApp.SuivreCompte(_parametres, Moi.Langue))
@@ -294,7 +294,7 @@ public sealed class SessionBriberix : IDisposable
             && depart.Id != nouveau.Id
             && Comptes.All(c => c.Id != nouveau.Id))
         {
-            // Le serveur rejette ce que le poste refuse déjà (#174) : l'échange réussit
+            // Le serveur rejette ce que le poste refuse déjà : l'échange réussit
             // mais rien n'est gardé. On le dit, au lieu d'annoncer un lien soi-disant créé.
             try
             {
@@ -360,7 +360,7 @@ public sealed class SessionBriberix : IDisposable
 
     public async Task LireApercusAsync()
     {
-        // Six aperçus au plus (#250).
+        // Six aperçus.
         List<CompteGarde> comptes = Comptes.Where(c => !c.Simule).Take(6).ToList();
         if (comptes.Count == 0)
         {
@@ -705,7 +705,7 @@ public sealed class SurveillantDiffusions : IDisposable
             }
 
             // Dès qu'une diffusion bouge, on le dit aux pages : le panneau du direct s'allume
-            // au moment où le capitaine passe en ligne, pas à la prochaine relecture (#167).
+            // au moment où le capitaine passe en ligne, pas à la prochaine.
             if (_etats.Count != avant.Count || _etats.Any(e => avant.GetValueOrDefault(e.Key) != e.Value))
             {
                 ApiBriberixHttp.SignalerChangement("diffusions");

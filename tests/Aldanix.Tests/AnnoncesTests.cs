@@ -5,7 +5,7 @@ using Ordre = garnevan.sydario.com.Components.Pages.Ordre;
 
 namespace garnevan.sydario.com.Tests;
 
-/// <summary>Les annonces d'accueil d'un ordre, écrites depuis /ordre en mode mixte (issue 19) : la liste vient du serveur.</summary>
+/// <summary>Les annonces d'accueil d'un ordre, écrites depuis /ordre en mode mixte : la liste vient du serveur.</summary>
 [Collection(nameof(PagesTests))]
 public class AnnoncesTests : BancPages, IClassFixture<ServeurLance>
 {

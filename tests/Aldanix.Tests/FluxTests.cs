@@ -3,7 +3,7 @@ using ServeurBriberix;
 
 namespace garnevan.sydario.com.Tests;
 
-// Issue 20 contre le stand-in du serveur, en mode mixte : le flux en direct, l'achat en boutique, le mot de
+// Contre le stand-in du serveur, en mode mixte : le flux en direct, l'achat en boutique, le mot de
 // passe changé, le tableau provisoire de la semaine. Un monde neuf pour la classe.
 
 [Collection(nameof(ServeurLance))]

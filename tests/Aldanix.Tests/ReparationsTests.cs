@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace garnevan.sydario.com.Tests;
 
 /// <summary>
-/// Les écarts vus en essayant l'application (issue 12), par ses pages et ses services, en mode démo,
+/// Les écarts vus en essayant l'application, par ses pages et ses services, en mode démo,
 /// tout simulé : la session démarre avant toute connexion, comme l'application, puis le compte démo entre.
 /// </summary>
 [Collection(nameof(PagesTests))]

@@ -109,7 +109,7 @@ public partial class Genea : PageGrimoire, IAsyncDisposable
     };
 
     /// <summary>Les visuels du rapport arrivent du site de l'API, pas de
-    /// l'application : un chemin relatif reçoit son adresse de base (#16).</summary>
+    /// l'application : un chemin relatif reçoit son adresse de base.</summary>
     string Image(string img) => img.StartsWith("http", StringComparison.Ordinal) ? img : $"{Base}{img}";
 
     static readonly string[] Couleurs =
