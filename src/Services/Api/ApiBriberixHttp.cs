@@ -43,9 +43,7 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
 
     private async Task<byte[]?> Charger(HttpMethod methode, string route, object? corps = null, HttpContent? contenu = null, long? compte = null, CacheLocal.Copie? copie = null)
     {
-        var methodeCourante = methode;
-        var routeCourante = route;
-        using var contexteMesure = Suivre(methodeCourante, routeCourante);
+        using var contexteMesure = Suivre(methode, route);
 
         var chrono = System.Diagnostics.Stopwatch.StartNew();
         using var delai = ReseauBriberix.Delai(contenu is MultipartFormDataContent ? TimeSpan.FromMinutes(5) : null);
@@ -55,13 +53,13 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
             try
             {
                 // Un nouveau HttpRequestMessage à chaque tentative : un message déjà envoyé ne se renvoie pas.
-                using var requete = Construire(methodeCourante, routeCourante, corps, contenu, copie);
+                using var requete = Construire(methode, route, corps, contenu, copie);
                 reponse = await Client.SendAsync(requete, delai.Token);
             }
-            catch (HttpRequestException e) when (RefaisableUneFois(methodeCourante, routeCourante, contenu, e))
+            catch (HttpRequestException e) when (RefaisableUneFois(methode, route, contenu, e))
             {
                 // Une seule nouvelle tentative, pour les requêtes que l'on peut refaire.
-                using var requete = Construire(methodeCourante, routeCourante, corps, contenu, copie);
+                using var requete = Construire(methode, route, corps, contenu, copie);
                 reponse = await Client.SendAsync(requete, delai.Token);
             }
         }
@@ -82,22 +80,22 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
 
             if (reponse.StatusCode == HttpStatusCode.NotModified && copie is not null)
             {
-                MesuresRoutes.Reseau(methodeCourante.Method, routeCourante, chrono.Elapsed.TotalMilliseconds, serveur, true);
+                MesuresRoutes.Reseau(methode.Method, route, chrono.Elapsed.TotalMilliseconds, serveur, true);
                 return copie.Corps;
             }
             if (!reponse.IsSuccessStatusCode)
                 throw await LireErreur(reponse);
 
-            if (methodeCourante != HttpMethod.Get && !routeCourante.StartsWith("app/", StringComparison.Ordinal))
+            if (methode != HttpMethod.Get && !route.StartsWith("app/", StringComparison.Ordinal))
                 _derniereEcriture = DateTimeOffset.UtcNow;
             if (reponse.StatusCode == HttpStatusCode.NoContent)
             {
-                MesuresRoutes.Reseau(methodeCourante.Method, routeCourante, chrono.Elapsed.TotalMilliseconds, serveur, false);
+                MesuresRoutes.Reseau(methode.Method, route, chrono.Elapsed.TotalMilliseconds, serveur, false);
                 return null;
             }
             var octets = await reponse.Content.ReadAsByteArrayAsync(delai.Token);
-            MesuresRoutes.Reseau(methodeCourante.Method, routeCourante, chrono.Elapsed.TotalMilliseconds, serveur, false);
-            if (compte is { } c && CompteCache == c) CacheLocal.Ecrire(c, routeCourante, octets, reponse.Headers.ETag?.ToString());
+            MesuresRoutes.Reseau(methode.Method, route, chrono.Elapsed.TotalMilliseconds, serveur, false);
+            if (compte is { } c && CompteCache == c) CacheLocal.Ecrire(c, route, octets, reponse.Headers.ETag?.ToString());
             return octets;
         }
     }
