@@ -56,8 +56,8 @@ public sealed partial class ApiBriberixHttp
             {
                 if (ann["creeLe"] is null && ann["le"] is { } le) ann["creeLe"] = le.DeepClone();
                 // `titre` : joint en tête du texte.
-                if (ann["titre"] is { } th && !string.IsNullOrWhiteSpace((string?)th))
-                    ann["texte"] = $"{(string?)th} — {(string?)ann["texte"]}";
+                if (ann["titre"] is { } titre && !string.IsNullOrWhiteSpace((string?)titre))
+                    ann["texte"] = $"{(string?)titre} — {(string?)ann["texte"]}";
             }
         return o.Deserialize<OrganisationDetail>(Json)!;
     }

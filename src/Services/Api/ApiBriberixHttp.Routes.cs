@@ -246,10 +246,10 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
         var avecCache = methode == HttpMethod.Get && contenu is null && CompteCache is { } compte && CacheLocal.Cachable(route) ? compte : (long?)null;
         var copie = avecCache is { } c ? CacheLocal.Lire(c, route) : null;
         // Tant que la personne écrit, chaque lecture part du serveur.
-        if (avecCache is { } vie && copie is not null && !ReseauForce && !CacheLocal.ToujoursRelire(route))
+        if (avecCache is { } idCompte && copie is not null && !ReseauForce && !CacheLocal.ToujoursRelire(route))
         {
             MesuresRoutes.DepuisCache(route);
-            Revalider(vie, route, copie);
+            Revalider(idCompte, route, copie);
             return Lire<T>(copie.Corps, methode, route);
         }
 
