@@ -13,7 +13,7 @@ public class ApiBientot : DispatchProxy {
 
     public static IApiBriberix Pour(string domaine) {
         var api = Create<IApiBriberix, ApiBientot>();
-        ((ApiBientot)(object)api)._domaine = domaine;
+        ((ApiBientot)api)._domaine = domaine;
         return api;
     }
 

@@ -12,7 +12,7 @@ public sealed partial class ApiBriberixHttp : IApiBriberix, IDisposable
     {
         try
         {
-            return JsonSerializer.Deserialize<T>((ReadOnlySpan<byte>)octets, Json)!;
+            return JsonSerializer.Deserialize<T>(octets, Json)!;
         }
         catch (Exception e) when (e is JsonException or NotSupportedException or InvalidOperationException)
         {

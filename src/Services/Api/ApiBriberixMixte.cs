@@ -30,7 +30,7 @@ public sealed class ApiBriberixMixte : IApiBriberix
         _simule = DomainesApi.Tous.ToDictionary(d => d.Cle, d => DomainesApi.Source(parametres, d.Cle) == "simulation");
         // Ce qui n'est encore sur aucun site : un service qui l'annonce,
         // construit une fois pour chaque domaine concerné.
-        _bientot = DomainesApi.Tous.Where(d => DomainesApi.Source(parametres, d.Cle) == "bientot").ToDictionary(d => d.Cle, d => (IApiBriberix)ApiBientot.Pour(d.Cle));
+        _bientot = DomainesApi.Tous.Where(d => DomainesApi.Source(parametres, d.Cle) == "bientot").ToDictionary(d => d.Cle, d => ApiBientot.Pour(d.Cle));
         // La simulation lit les équipes et les organisations au serveur
         // quand ces domaines n'y sont pas imités.
         _sim.EquipesLuesAuServeur = !DomaineSimule("equipes");
