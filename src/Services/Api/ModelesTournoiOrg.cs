@@ -8,7 +8,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Maui.Networking;
 using Microsoft.Win32;
-using WinNet = System.Net;
 using Microsoft.Maui.Storage;
 using garnevan.sydario.com;
 
