@@ -40,8 +40,8 @@ public sealed record StatistiquesApp(
                         v.TryGetProperty(cle, out var k) ? k.ToString()
                         : v.TryGetProperty("nom", out var nom) ? nom.ToString()
                         : "?",
-                        v.TryGetProperty("n", out var nn) ? Num(nn)
-                           : v.TryGetProperty("nombre", out var no) ? Num(no) : 0)
+                        v.TryGetProperty("n", out var n) ? Num(n)
+                           : v.TryGetProperty("nombre", out var nombre) ? Num(nombre) : 0)
                     : (v.ToString(), 0)).ToList(),
             _ => new List<(string, int)>(),
         };
