@@ -47,100 +47,100 @@ public class Decors : ComponentBase
         ]
     ];
 
-    protected override void BuildRenderTree(RenderTreeBuilder __b)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __b.OpenElement(0, "aside");
-        __b.AddAttribute(1, "class", "decor decor-" + Cote);
-        __b.AddAttribute(2, "aria-hidden", "true");
-        __b.AddAttribute(3, Portee);
-        __b.OpenElement(4, "div");
-        __b.AddAttribute(5, "class", "decor-scene");
-        __b.AddAttribute(6, Portee);
+        builder.OpenElement(0, "aside");
+        builder.AddAttribute(1, "class", "decor decor-" + Cote);
+        builder.AddAttribute(2, "aria-hidden", "true");
+        builder.AddAttribute(3, Portee);
+        builder.OpenElement(4, "div");
+        builder.AddAttribute(5, "class", "decor-scene");
+        builder.AddAttribute(6, Portee);
 
-        __b.OpenElement(7, "div");
-        __b.AddAttribute(8, "class", "pilier");
-        __b.AddAttribute(9, Portee);
-        __b.AddMarkupContent(10, "<div class=\"pilier-chapiteau\" b-rw42a5difm></div>\n            ");
-        __b.OpenElement(11, "div");
-        __b.AddAttribute(12, "class", "pilier-fut");
-        __b.AddAttribute(13, Portee);
-        __b.OpenElement(14, "div");
-        __b.AddAttribute(15, "class", "bougeoir");
-        __b.AddAttribute(16, Portee);
-        __b.OpenComponent<Chandelle>(17);
-        __b.AddComponentParameter(18, "Lueur", "bougeoir");
-        __b.CloseComponent();
-        __b.CloseElement();
-        __b.CloseElement();
-        __b.AddMarkupContent(19, "\n            <div class=\"pilier-base\" b-rw42a5difm></div>");
-        __b.CloseElement();
-        __b.AddMarkupContent(20, "\n\n        ");
+        builder.OpenElement(7, "div");
+        builder.AddAttribute(8, "class", "pilier");
+        builder.AddAttribute(9, Portee);
+        builder.AddMarkupContent(10, "<div class=\"pilier-chapiteau\" b-rw42a5difm></div>\n            ");
+        builder.OpenElement(11, "div");
+        builder.AddAttribute(12, "class", "pilier-fut");
+        builder.AddAttribute(13, Portee);
+        builder.OpenElement(14, "div");
+        builder.AddAttribute(15, "class", "bougeoir");
+        builder.AddAttribute(16, Portee);
+        builder.OpenComponent<Chandelle>(17);
+        builder.AddComponentParameter(18, "Lueur", "bougeoir");
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.AddMarkupContent(19, "\n            <div class=\"pilier-base\" b-rw42a5difm></div>");
+        builder.CloseElement();
+        builder.AddMarkupContent(20, "\n\n        ");
 
-        __b.OpenElement(21, "div");
-        __b.AddAttribute(22, "class", "etageres");
-        __b.AddAttribute(23, Portee);
+        builder.OpenElement(21, "div");
+        builder.AddAttribute(22, "class", "etageres");
+        builder.AddAttribute(23, Portee);
         for (var rang = 0; rang < Etageres.Length; rang++)
         {
-            __b.OpenElement(24, "div");
-            __b.AddAttribute(25, "class", "etagere");
-            __b.AddAttribute(26, "style", "--rang: " + rang);
-            __b.AddAttribute(27, Portee);
-            __b.OpenElement(28, "div");
-            __b.AddAttribute(29, "class", "etagere-objets");
-            __b.AddAttribute(30, Portee);
+            builder.OpenElement(24, "div");
+            builder.AddAttribute(25, "class", "etagere");
+            builder.AddAttribute(26, "style", "--rang: " + rang);
+            builder.AddAttribute(27, Portee);
+            builder.OpenElement(28, "div");
+            builder.AddAttribute(29, "class", "etagere-objets");
+            builder.AddAttribute(30, Portee);
             foreach (var objet in Etageres[rang])
             {
                 if (objet.Forme == "chandelle")
                 {
-                    __b.OpenElement(31, "span");
-                    __b.AddAttribute(32, "class", "etagere-chandelle");
-                    __b.AddAttribute(33, Portee);
-                    __b.OpenComponent<Chandelle>(34);
-                    __b.CloseComponent();
-                    __b.CloseElement();
+                    builder.OpenElement(31, "span");
+                    builder.AddAttribute(32, "class", "etagere-chandelle");
+                    builder.AddAttribute(33, Portee);
+                    builder.OpenComponent<Chandelle>(34);
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
                 else if (objet.Forme == "livres")
                 {
-                    __b.OpenElement(35, "span");
-                    __b.AddAttribute(36, "class", "livres-poses");
-                    __b.AddAttribute(37, "style", "--n: " + objet.Hauteur);
-                    __b.AddAttribute(38, Portee);
-                    __b.CloseElement();
+                    builder.OpenElement(35, "span");
+                    builder.AddAttribute(36, "class", "livres-poses");
+                    builder.AddAttribute(37, "style", "--n: " + objet.Hauteur);
+                    builder.AddAttribute(38, Portee);
+                    builder.CloseElement();
                 }
                 else
                 {
-                    __b.OpenComponent<Flacon>(39);
-                    __b.AddComponentParameter(40, "Forme", objet.Forme);
-                    __b.AddComponentParameter(41, "Couleur", objet.Couleur);
-                    __b.AddComponentParameter(42, "Hauteur", objet.Hauteur);
-                    __b.AddComponentParameter(43, "Etiquette", objet.Etiquette);
-                    __b.AddComponentParameter(44, "Fume", objet.Fume);
-                    __b.CloseComponent();
+                    builder.OpenComponent<Flacon>(39);
+                    builder.AddComponentParameter(40, "Forme", objet.Forme);
+                    builder.AddComponentParameter(41, "Couleur", objet.Couleur);
+                    builder.AddComponentParameter(42, "Hauteur", objet.Hauteur);
+                    builder.AddComponentParameter(43, "Etiquette", objet.Etiquette);
+                    builder.AddComponentParameter(44, "Fume", objet.Fume);
+                    builder.CloseComponent();
                 }
             }
-            __b.CloseElement();
-            __b.AddMarkupContent(45, "\n                    <div class=\"planche\" b-rw42a5difm></div>");
-            __b.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(45, "\n                    <div class=\"planche\" b-rw42a5difm></div>");
+            builder.CloseElement();
         }
-        __b.CloseElement();
-        __b.AddMarkupContent(46, "\n\n        ");
+        builder.CloseElement();
+        builder.AddMarkupContent(46, "\n\n        ");
 
-        __b.AddMarkupContent(47, "<div class=\"pilier second\" b-rw42a5difm><div class=\"pilier-chapiteau\" b-rw42a5difm></div>\n            <div class=\"pilier-fut\" b-rw42a5difm></div>\n            <div class=\"pilier-base\" b-rw42a5difm></div></div>\n\n        ");
+        builder.AddMarkupContent(47, "<div class=\"pilier second\" b-rw42a5difm><div class=\"pilier-chapiteau\" b-rw42a5difm></div>\n            <div class=\"pilier-fut\" b-rw42a5difm></div>\n            <div class=\"pilier-base\" b-rw42a5difm></div></div>\n\n        ");
 
-        __b.OpenElement(48, "div");
-        __b.AddAttribute(49, "class", "bibliotheque");
-        __b.AddAttribute(50, Portee);
+        builder.OpenElement(48, "div");
+        builder.AddAttribute(49, "class", "bibliotheque");
+        builder.AddAttribute(50, Portee);
         for (var rayon = 0; rayon < 5; rayon++)
         {
-            __b.OpenElement(51, "div");
-            __b.AddAttribute(52, "class", "rayon");
-            __b.AddAttribute(53, "style", "--decalage: " + (rayon * 137 % 300) + "px");
-            __b.AddAttribute(54, Portee);
-            __b.CloseElement();
+            builder.OpenElement(51, "div");
+            builder.AddAttribute(52, "class", "rayon");
+            builder.AddAttribute(53, "style", "--decalage: " + (rayon * 137 % 300) + "px");
+            builder.AddAttribute(54, Portee);
+            builder.CloseElement();
         }
-        __b.CloseElement();
+        builder.CloseElement();
 
-        __b.CloseElement();
-        __b.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }
