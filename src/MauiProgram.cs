@@ -17,9 +17,9 @@ public static class MauiProgram
 		var builder = Microsoft.Maui.Hosting.MauiApp.CreateBuilder();
 		builder
 			.UseMauiApp<App>()
-			.ConfigureFonts(evenements =>
+			.ConfigureFonts(polices =>
 			{
-				evenements.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
+				polices.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
 			})
 			.ConfigureLifecycleEvents(evenements =>
 			{

@@ -125,7 +125,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
             // Les sondages et les copies inconnues s'additionnent.
             var g = await Api.AlertesSecuriteAsync(24);
             _alertesGuet = g["sondages"] is System.Text.Json.Nodes.JsonArray arr ? arr.Count : 0;
-            _alertesGuet += g["hashInconnus"] is System.Text.Json.Nodes.JsonArray hex ? hex.Count : 0;
+            _alertesGuet += g["hashInconnus"] is System.Text.Json.Nodes.JsonArray inconnus ? inconnus.Count : 0;
             StateHasChanged();
         }
         catch (ApiErreur) { }
