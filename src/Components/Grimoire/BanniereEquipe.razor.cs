@@ -17,7 +17,7 @@ public class BanniereEquipe : ComponentBase
             __builder.AddAttribute(1, "class", "fond-equipe");
             __builder.AddAttribute(2, "aria-hidden", "true");
             __builder.OpenComponent<Media>(3);
-            __builder.AddComponentParameter(4, "Url", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(Equipe.Fond));
+            __builder.AddComponentParameter(4, "Url", Equipe.Fond);
             __builder.CloseComponent();
             __builder.CloseElement();
         }
@@ -27,7 +27,7 @@ public class BanniereEquipe : ComponentBase
             __builder.AddAttribute(6, "class", "banniere-equipe");
             __builder.AddAttribute(7, "aria-hidden", "true");
             __builder.OpenComponent<Media>(8);
-            __builder.AddComponentParameter(9, "Url", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(Equipe.Banniere));
+            __builder.AddComponentParameter(9, "Url", Equipe.Banniere);
             __builder.AddComponentParameter(10, "Position", "center 30%");
             __builder.CloseComponent();
             __builder.CloseElement();

@@ -43,7 +43,7 @@ public class BarriereEmpreinte : ComponentBase
         __builder.AddAttribute(22, "class", "cire cire-vert");
         __builder.OpenComponent<garnevan.sydario.com.Components.Ornements.Icone>(23);
         __builder.AddComponentParameter(24, "Nom", "cle");
-        __builder.AddComponentParameter(25, "Taille", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Int32>(24));
+        __builder.AddComponentParameter(25, "Taille", 24);
         __builder.CloseComponent();
         __builder.CloseElement();
         __builder.AddContent(26, garnevan.sydario.com.Services.T.X("J'accepte maintenant"));

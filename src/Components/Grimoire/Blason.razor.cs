@@ -37,7 +37,7 @@ public class Blason : ComponentBase
             __builder.AddAttribute(1, "class", "blason blason-media");
             __builder.AddAttribute(2, "style", "width: " + Taille + "px; height: " + Taille + "px");
             __builder.OpenComponent<Media>(3);
-            __builder.AddComponentParameter(4, "Url", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(Logo));
+            __builder.AddComponentParameter(4, "Url", Logo);
             __builder.CloseComponent();
             __builder.CloseElement();
             return;
@@ -85,7 +85,7 @@ public class Blason : ComponentBase
         __builder.AddAttribute(29, "text-anchor", "middle");
         __builder.AddAttribute(30, "font-family", "Cinzel Decorative, serif");
         __builder.AddAttribute(31, "font-weight", "700");
-        __builder.AddAttribute(32, "font-size", (object?)(Tag.Length > 3 ? 8.5 : 11));
+        __builder.AddAttribute(32, "font-size", Tag.Length > 3 ? 8.5 : 11);
         __builder.AddAttribute(33, "fill", "#f6e7c4");
         __builder.AddAttribute(34, "stroke", "#2e1c10");
         __builder.AddAttribute(35, "stroke-width", ".4");

@@ -12,7 +12,7 @@ public class ConsentementEmpreinte : ComponentBase
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<Fenetre>(0);
-        __builder.AddComponentParameter(1, "Ouverte", (bool)true);
+        __builder.AddComponentParameter(1, "Ouverte", true);
         __builder.AddComponentParameter(2, "Titre", X("L'empreinte de ton ordinateur"));
         __builder.AddAttribute(3, "ChildContent", (RenderFragment)((__builder2) => {
             __builder2.OpenElement(4, "div");
@@ -52,7 +52,7 @@ public class ConsentementEmpreinte : ComponentBase
             __builder2.AddAttribute(32, "class", "cire cire-vert");
             __builder2.OpenComponent<Ornements.Icone>(33);
             __builder2.AddComponentParameter(34, "Nom", "cle");
-            __builder2.AddComponentParameter(35, "Taille", (int)24);
+            __builder2.AddComponentParameter(35, "Taille", 24);
             __builder2.CloseComponent();
             __builder2.CloseElement();
             __builder2.AddContent(36, X("J'accepte"));

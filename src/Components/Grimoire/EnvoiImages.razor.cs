@@ -384,7 +384,7 @@ namespace garnevan.sydario.com.Components.Grimoire
                 contenu.AddAttribute(157, "min", "1");
                 contenu.AddAttribute(158, "max", "8");
                 contenu.AddAttribute(159, "step", "0.05");
-                contenu.AddAttribute(160, "value", (object)_zoom);
+                contenu.AddAttribute(160, "value", _zoom);
                 contenu.AddAttribute(161, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, Zoomer));
                 contenu.AddAttribute(162, Portee);
                 contenu.CloseElement();

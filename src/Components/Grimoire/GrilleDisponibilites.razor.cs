@@ -171,9 +171,9 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
                 __builder.OpenElement(50, "span");
                 __builder.AddAttribute(51, "class", "grille-dispo-case " + (sortes.Count > 0 ? "pleine" : "") + " " + (sortes.Contains(_sorte) ? "active" : ""));
                 __builder.AddAttribute(52, "role", "gridcell");
-                __builder.AddAttribute(53, "tabindex", (object)(jour == _focusJour && heure == _focusHeure ? 0 : -1));
-                __builder.AddAttribute(54, "data-j", (object)jour);
-                __builder.AddAttribute(55, "data-h", (object)heure);
+                __builder.AddAttribute(53, "tabindex", jour == _focusJour && heure == _focusHeure ? 0 : -1);
+                __builder.AddAttribute(54, "data-j", jour);
+                __builder.AddAttribute(55, "data-h", heure);
                 __builder.AddAttribute(56, "aria-selected", sortes.Count > 0);
                 __builder.AddAttribute(57, "style", Fond(couleurs));
                 __builder.AddAttribute(58, "aria-label", (object)(Jours[jour] + " " + heure + " h : " + (sortes.Count == 0 ? T.X("pas disponible") : string.Join(", ", sortes.Select(NomSorte)))));

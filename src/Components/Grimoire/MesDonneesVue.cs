@@ -44,8 +44,8 @@ public class MesDonneesVue : ComponentBase
         __builder.CloseElement();
         __builder.AddMarkupContent(10, "\n        ");
         __builder.OpenComponent<Bandeau>(11);
-        __builder.AddComponentParameter(12, "Erreur", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_erreurDonnees));
-        __builder.AddComponentParameter(13, "Info", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_infoDonnees));
+        __builder.AddComponentParameter(12, "Erreur", _erreurDonnees);
+        __builder.AddComponentParameter(13, "Info", _infoDonnees);
         __builder.CloseComponent();
         __builder.AddMarkupContent(14, "\n        ");
         __builder.OpenElement(15, "button");
@@ -57,7 +57,7 @@ public class MesDonneesVue : ComponentBase
         __builder.AddAttribute(21, "class", "cire");
         __builder.OpenComponent<garnevan.sydario.com.Components.Ornements.Icone>(22);
         __builder.AddComponentParameter(23, "Nom", "parchemin");
-        __builder.AddComponentParameter(24, "Taille", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(24));
+        __builder.AddComponentParameter(24, "Taille", 24);
         __builder.CloseComponent();
         __builder.CloseElement();
         __builder.AddContent(25, garnevan.sydario.com.Services.T.X("Télécharger mes données"));
@@ -76,7 +76,7 @@ public class MesDonneesVue : ComponentBase
         __builder.CloseElement();
         __builder.AddMarkupContent(35, "\n        ");
         __builder.OpenComponent<Bandeau>(36);
-        __builder.AddComponentParameter(37, "Erreur", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_erreur));
+        __builder.AddComponentParameter(37, "Erreur", _erreur);
         __builder.CloseComponent();
         __builder.AddMarkupContent(38, "\n        ");
         __builder.OpenElement(39, "form");
@@ -108,10 +108,10 @@ public class MesDonneesVue : ComponentBase
         __builder.CloseElement();
         __builder.AddMarkupContent(58, "\n\n");
         __builder.OpenComponent<Fenetre>(59);
-        __builder.AddComponentParameter(60, "Ouverte", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(_confirmer));
+        __builder.AddComponentParameter(60, "Ouverte", _confirmer);
         __builder.AddComponentParameter(61, "Rubrique", "Exitus");
-        __builder.AddComponentParameter(62, "Titre", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(garnevan.sydario.com.Services.T.X("Supprimer ton compte pour de bon ?")));
-        __builder.AddComponentParameter(63, "SurFermeture", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => _confirmer = false)));
+        __builder.AddComponentParameter(62, "Titre", garnevan.sydario.com.Services.T.X("Supprimer ton compte pour de bon ?"));
+        __builder.AddComponentParameter(63, "SurFermeture", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => _confirmer = false));
         __builder.AddAttribute(64, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenElement(65, "p");
             __builder2.AddContent(66, garnevan.sydario.com.Services.T.F("Le compte {0} sera supprimé. Écris SUPPRIMER pour confirmer.", [Session.Moi?.Nom ?? ""]));
