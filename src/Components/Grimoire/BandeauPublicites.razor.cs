@@ -36,14 +36,14 @@ public class BandeauPublicites : ComponentBase, IDisposable
     {
         try { _pub = await Api.PublicitesAsync(); }
         catch (ApiErreur) { return; } // pas de publicité : pas de bandeau
-        var parFois = Math.Max(1, _pub.ALaFois);
-        if (_pub.Cartes.Count > parFois)
+        var aLaFois = Math.Max(1, _pub.ALaFois);
+        if (_pub.Cartes.Count > aLaFois)
         {
             var pas = TimeSpan.FromSeconds(Math.Max(3, _pub.RotationSecondes));
             _minuterie = new Timer(_ => _ = InvokeAsync(() =>
             {
                 if (_pause) return;
-                _debut = (_debut + parFois) % _pub.Cartes.Count;
+                _debut = (_debut + aLaFois) % _pub.Cartes.Count;
                 StateHasChanged();
             }), null, pas, pas);
         }

@@ -47,14 +47,13 @@ public partial class BanniereCompetitions : ComponentBase, IDisposable
             var fermees = false;
             try
             {
-                var coups = await Api.ListeCupsAsync();
-                fermees = coups.Fermees;
+                fermees = (await Api.ListeCupsAsync()).Fermees;
             }
             catch (ApiErreur) { }
             var horsAffiche = Session.Referentiel?.Cups.Where(r => r.ALAffiche == false || r.Actif == false)
                                   .Select(r => r.Cle).ToHashSet() ?? [];
-            IReadOnlyList<CupDeLaSemaine> à = fermees ? Array.Empty<CupDeLaSemaine>() : await Api.CupsAsync(null);
-            foreach (var c in à.Where(c => !horsAffiche.Contains(c.Cup)))
+            IReadOnlyList<CupDeLaSemaine> cups = fermees ? Array.Empty<CupDeLaSemaine>() : await Api.CupsAsync(null);
+            foreach (var c in cups.Where(c => !horsAffiche.Contains(c.Cup)))
             {
                 if (c.Inscriptions == "a_venir")
                 {

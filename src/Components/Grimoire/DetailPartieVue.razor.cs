@@ -25,21 +25,21 @@ public class DetailPartieVue : ComponentBase
         var d = Detail;
         if (d != null)
         {
-            var b = d.Partie;
+            var partie = d.Partie;
             __builder.OpenElement(0, "div");
             __builder.AddAttribute(1, "class", "detail-partie");
             __builder.OpenElement(2, "div");
             __builder.AddAttribute(3, "class", "detail-tete");
             __builder.OpenElement(4, "strong");
-            __builder.AddContent(5, TexteParties.File(b.Queue));
+            __builder.AddContent(5, TexteParties.File(partie.Queue));
             __builder.AddMarkupContent(6, " · ");
-            __builder.AddContent(7, TexteParties.Duree(b.Dur));
+            __builder.AddContent(7, TexteParties.Duree(partie.Dur));
             __builder.CloseElement();
             __builder.AddMarkupContent(8, "\n            ");
             __builder.OpenElement(9, "span");
             __builder.AddAttribute(10, "class", "sous-texte");
-            __builder.AddContent(11, DateTimeOffset.FromUnixTimeMilliseconds(b.Ts).ToLocalTime().ToString("dddd d MMMM yyyy, HH:mm"));
-            __builder.AddContent(12, b.Remake ? X(" · reprise") : "");
+            __builder.AddContent(11, DateTimeOffset.FromUnixTimeMilliseconds(partie.Ts).ToLocalTime().ToString("dddd d MMMM yyyy, HH:mm"));
+            __builder.AddContent(12, partie.Remake ? X(" · reprise") : "");
             __builder.CloseElement();
             __builder.AddMarkupContent(13, "\n            <span class=\"liste-corps\"></span>");
             if (d.Scene != null)
@@ -52,7 +52,7 @@ public class DetailPartieVue : ComponentBase
                 __builder.AddAttribute(19, "class", "cire");
                 __builder.OpenComponent<Ornements.Icone>(20);
                 __builder.AddComponentParameter(21, "Nom", "sablier");
-                __builder.AddComponentParameter(22, "Taille", (int)24);
+                __builder.AddComponentParameter(22, "Taille", 24);
                 __builder.CloseComponent();
                 __builder.CloseElement();
                 __builder.AddContent(23, X("Match en accéléré"));
@@ -120,9 +120,9 @@ public class DetailPartieVue : ComponentBase
                 }
                 __builder.CloseElement();
             }
-            foreach (var equipe in from j in b.Players group j by j.Team into g orderby g.Key select g)
+            foreach (var equipe in from j in partie.Players group j by j.Team into g orderby g.Key select g)
             {
-                var p = b.Teams?.FirstOrDefault(t => t.Id == equipe.Key);
+                var p = partie.Teams?.FirstOrDefault(t => t.Id == equipe.Key);
                 __builder.OpenElement(52, "h3");
                 __builder.AddAttribute(53, "class", "sous-titre equipe-partie " + (equipe.First().Win ? "v" : "d"));
                 __builder.AddContent(54, equipe.Key == 100 ? X("Équipe bleue") : X("Équipe rouge"));
@@ -226,7 +226,7 @@ public class DetailPartieVue : ComponentBase
                 __builder.CloseElement();
                 __builder.CloseElement();
             }
-            var frames = b.Frames;
+            var frames = partie.Frames;
             if (frames != null && frames.Count > 1)
             {
                 var ecarts = frames.Select(f => f.A - f.B).ToList();
