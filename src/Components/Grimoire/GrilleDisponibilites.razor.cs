@@ -72,12 +72,12 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
         _ => "•",
     };
 
-    private readonly HashSet<string>[,] _cases = new HashSet<string>[7, 24];
+    private readonly HashSet<string>[,] _cases = new HashSet<string>[7, HeureFin];
     private IReadOnlyList<Creneau> _lus = null!;
     private string _sorte = "competition";
     private bool? _peinture;
     private int _focusJour;
-    private int _focusHeure = 8;
+    private int _focusHeure = HeureDebut;
     private ElementReference _grille;
     private bool _clavierBranche;
 
@@ -176,7 +176,7 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
                 __builder.AddAttribute(55, "data-h", heure);
                 __builder.AddAttribute(56, "aria-selected", sortes.Count > 0);
                 __builder.AddAttribute(57, "style", Fond(couleurs));
-                __builder.AddAttribute(58, "aria-label", (object)(Jours[jour] + " " + heure + " h : " + (sortes.Count == 0 ? T.X("pas disponible") : string.Join(", ", sortes.Select(NomSorte)))));
+                __builder.AddAttribute(58, "aria-label", Jours[jour] + " " + heure + " h : " + (sortes.Count == 0 ? T.X("pas disponible") : string.Join(", ", sortes.Select(NomSorte))));
                 __builder.AddAttribute(59, "title", Titre(jour, heure));
                 __builder.AddAttribute(60, "onmousedown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, () => Commencer(jour, heure)));
                 __builder.AddAttribute(61, "onmouseenter", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, () => Continuer(jour, heure)));
@@ -210,7 +210,7 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
         _lus = Creneaux;
         for (int j = 0; j < 7; j++)
         {
-            for (int h = 0; h < 24; h++)
+            for (int h = 0; h < HeureFin; h++)
             {
                 _cases[j, h] = [];
             }
@@ -219,7 +219,7 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
         foreach (Creneau c in Creneaux)
         {
             (int debut, int fin) = Heures(c);
-            for (int h = debut; h < fin && h < 24; h++)
+            for (int h = debut; h < fin && h < HeureFin; h++)
             {
                 _cases[c.Jour, h].UnionWith(c.Sortes);
             }
@@ -343,7 +343,7 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
         var creneaux = new List<Creneau>();
         for (int j = 0; j < 7; j++)
         {
-            for (int i = 0; i < 24;)
+            for (int i = 0; i < HeureFin;)
             {
                 HashSet<string> sortes = _cases[j, i];
                 if (sortes.Count == 0)
@@ -353,7 +353,7 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
                 }
 
                 int fin = i + 1;
-                while (fin < 24 && _cases[j, fin].SetEquals(sortes))
+                while (fin < HeureFin && _cases[j, fin].SetEquals(sortes))
                 {
                     fin++;
                 }
@@ -361,7 +361,7 @@ public class GrilleDisponibilites : ComponentBase, System.IAsyncDisposable
                 creneaux.Add(new Creneau(
                     j,
                     i.ToString("00") + ":00",
-                    fin == 24 ? "00:00" : fin.ToString("00") + ":00",
+                    fin == HeureFin ? "00:00" : fin.ToString("00") + ":00",
                     sortes.OrderBy(s => Array.IndexOf(Cles, s)).ToList()));
                 i = fin;
             }
