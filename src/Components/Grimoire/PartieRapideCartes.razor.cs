@@ -334,7 +334,7 @@ public class PartieRapideCartes : ComponentBase, IAsyncDisposable
         var parId = cartes.OfType<JsonObject>().Where(c => c["id"] is not null)
             .GroupBy(c => (long)c["id"]!).ToDictionary(g => g.Key, g => g.First());
         return new JsonArray(deck.Deck.Where(parId.ContainsKey)
-            .Select(id => (JsonNode)parId[id].DeepClone()).ToArray());
+            .Select(id => parId[id].DeepClone()).ToArray());
     }
 
     /// <summary>Lance une nouvelle partie sur le moteur avec les deux decks.</summary>

@@ -25,7 +25,7 @@ public class StatistiquesJoueurVue : ComponentBase
             __builder.OpenElement(11, "span"); __builder.AddAttribute(12, "class", "rubrique"); __builder.AddContent(13, nom); __builder.CloseElement();
             __builder.AddMarkupContent(14, "\n                ");
             __builder.OpenElement(15, "strong"); __builder.AddContent(16, TexteParties.Rang(r)); __builder.CloseElement();
-            if (r is not null && r.Parties > 0) { var r2 = r; __builder.OpenElement(17, "span"); __builder.AddAttribute(18, "class", "sous-texte"); __builder.AddContent(19, r2.Wins); __builder.AddMarkupContent(20, " V · "); __builder.AddContent(21, r2.Losses); __builder.AddMarkupContent(22, " D · "); __builder.AddContent(23, TexteParties.Pourcent(r2.Taux)); __builder.CloseElement(); }
+            if (r is not null && r.Parties > 0) { __builder.OpenElement(17, "span"); __builder.AddAttribute(18, "class", "sous-texte"); __builder.AddContent(19, r.Wins); __builder.AddMarkupContent(20, " V · "); __builder.AddContent(21, r.Losses); __builder.AddMarkupContent(22, " D · "); __builder.AddContent(23, TexteParties.Pourcent(r.Taux)); __builder.CloseElement(); }
             __builder.CloseElement();
         }
         __builder.OpenElement(24, "div"); __builder.AddAttribute(25, "class", "carte-rang"); __builder.AddMarkupContent(26, "<span class=\"rubrique\">Compte</span>\n            ");

@@ -46,7 +46,7 @@ public class MatchsEnDirect : ComponentBase
                 __builder.OpenComponent<SignalerMatch>(19);
                 __builder.AddComponentParameter(20, "Sorte", match.Sorte);
                 __builder.AddComponentParameter(21, "Ref", match.Ref);
-                __builder.AddComponentParameter(22, "Joueurs", (IReadOnlyList<JoueurResume>)(match.Joueurs ?? Array.Empty<JoueurResume>()));
+                __builder.AddComponentParameter(22, "Joueurs", match.Joueurs ?? Array.Empty<JoueurResume>());
                 __builder.AddComponentParameter(23, "MoiId", MoiId);
                 __builder.AddComponentParameter(24, "Libelle", T.X("Signaler ce match"));
                 __builder.CloseComponent();
