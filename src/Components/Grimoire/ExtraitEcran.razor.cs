@@ -34,11 +34,11 @@ public class ExtraitEcran : ComponentBase
         b.AddAttribute(1, "class", "extrait-corps");
         b.AddAttribute(2, "data-extrait-source", Source);
         b.AddAttribute(3, "data-extrait-bloc", Bloc);
-        if (EcransApp.EcransServeur.TryGetValue(Source, out var serveur) && Api.DomaineBientot(serveur.Item1))
+        if (EcransApp.EcransServeur.TryGetValue(Source, out var serveur) && Api.DomaineBientot(serveur.Famille))
         {
             b.OpenComponent<Bientot>(4);
-            b.AddComponentParameter(5, "Titre", serveur.Item2);
-            b.AddComponentParameter(6, "Site", serveur.Item3);
+            b.AddComponentParameter(5, "Titre", serveur.Titre);
+            b.AddComponentParameter(6, "Site", serveur.Lien);
             b.CloseComponent();
         }
         else

@@ -179,9 +179,9 @@ public class FenetrePartage : ComponentBase
         _erreur = null;
         try
         {
-            var refus = await Api.RepondrePartageOrdinateurAsync(new ReponsePartage(_relation,
+            var reponse = await Api.RepondrePartageOrdinateurAsync(new ReponsePartage(_relation,
                 string.IsNullOrWhiteSpace(_note) ? null : _note.Trim()));
-            await SurReponse.InvokeAsync(refus);
+            await SurReponse.InvokeAsync(reponse);
             await SurFermeture.InvokeAsync();
         }
         catch (ApiErreur erreur)

@@ -62,8 +62,8 @@ public partial class VideosDuMatch : ComponentBase, IDisposable
             _place = _etat.PlacesLibres.FirstOrDefault() ?? "";
             _info = succes;
         }
-        catch (ApiErreur car) when (car.Code == "bientot") { _bientot = true; }
-        catch (ApiErreur car) { _erreur = car.Message; }
+        catch (ApiErreur erreur) when (erreur.Code == "bientot") { _bientot = true; }
+        catch (ApiErreur erreur) { _erreur = erreur.Message; }
         finally { _occupe = false; }
     }
 
@@ -123,7 +123,7 @@ public partial class VideosDuMatch : ComponentBase, IDisposable
             _etat = await Api.VideosMatchAsync(Cup, Tour, Idx);
         }
         catch (OperationCanceledException) { _info = T.X("Envoi arrêté."); }
-        catch (ApiErreur car) when (car.Code == "bientot") { _bientot = true; }
+        catch (ApiErreur erreur) when (erreur.Code == "bientot") { _bientot = true; }
         catch (Exception e) when (e is ApiErreur or InvalidOperationException or IOException) { _erreur = e.Message; }
         finally { _occupe = false; _envoi = null; }
     }
