@@ -27,7 +27,7 @@ public class Joueur : PageGrimoire
     private ProfilJoueur? _profil;
     private StatistiquesJoueur? _stats;
     private PartiesJoueur? _parties;
-    private (string mode, string? saison, int cadres) _filtre = ("toutes", null, 1);
+    private (string mode, string? champion, int page) _filtre = ("toutes", null, 1);
     /// <summary>Relit en silence l'onglet ouvert, toutes les minutes, pour que les
     /// nouvelles parties apparaissent d'elles-mêmes.</summary>
     private System.Threading.Timer? _relecture;
@@ -1105,7 +1105,7 @@ public class Joueur : PageGrimoire
         if (_onglet == "statistiques")
             _stats = await Api.StatistiquesJoueurAsync(Nom);
         else if (_onglet == "parties")
-            _parties = await Api.PartiesJoueurAsync(Nom, _filtre.mode, champion: _filtre.saison, page: _filtre.cadres);
+            _parties = await Api.PartiesJoueurAsync(Nom, _filtre.mode, champion: _filtre.champion, page: _filtre.page);
         else if (_onglet == "partenaires")
         {
             _partenaires = await Api.PartenairesAsync(Nom);
@@ -1122,14 +1122,14 @@ public class Joueur : PageGrimoire
     /// apparaissent d'elles-mêmes.</summary>
     private async Task Relire()
     {
-        if (_onglet == "profil" || (_onglet == "parties" && _filtre.cadres != 1)) return;
+        if (_onglet == "profil" || (_onglet == "parties" && _filtre.page != 1)) return;
         using (ApiBriberixHttp.ForcerReseau())
             await Lire(LireOnglet);
         StateHasChanged();
     }
 
     /// <summary>Change le filtre des parties.</summary>
-    private async Task Filtrer((string mode, string? saison, int cadres) filtre)
+    private async Task Filtrer((string mode, string? champion, int page) filtre)
     {
         _filtre = filtre;
         await Lire(LireOnglet);
