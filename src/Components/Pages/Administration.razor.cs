@@ -34,7 +34,7 @@ public partial class Administration : PageGrimoire
         new(T.X("Sécurité et alertes"), "bouclier",
             T.X("Comptes multiples, ordinateurs et adresses partagés, sondages : bloquer, ou marquer « c'est correct »."),
             "alertes", null,
-            a => a.AReveoir is { } n ? new Compteur(T.F("{0} à revoir", n), n > 0) : null),
+            a => a.ARevoir is { } n ? new Compteur(T.F("{0} à revoir", n), n > 0) : null),
         new(T.X("Signalements de match"), "bouclier",
             T.X("Joueurs et spectateurs signalent pendant un match (Cups, tournois, Ironman) : regarder la partie, puis fondé ou rejeté."),
             "/admin/signalements", null,
@@ -115,7 +115,7 @@ public partial class Administration : PageGrimoire
     private int? Nombre(string cle) =>
         _alertes?["compteurs"]?[cle] is JsonValue valeur && valeur.TryGetValue(out int n) ? n : null;
 
-    private int? AReveoir => _alertes is null ? null
+    private int? ARevoir => _alertes is null ? null
         : new[] { "comptesMultiples", "ordinateursPartages", "ipPartagees", "sondages", "hashInconnus" }
             .Sum(c => Compte(c) ?? 0);
 
