@@ -426,8 +426,7 @@ public partial class Bestiaire : PageGrimoire
     {
         if (_posteMain.Length == 0)
         {
-            var manque = T.X("Choisis ton poste principal : c'est lui qui valide ta fiche.");
-            Erreur = manque;
+            Erreur = T.X("Choisis ton poste principal : c'est lui qui valide ta fiche.");
             Info = null;
             ChampFautif = "posteMain";
             return;
@@ -451,8 +450,7 @@ public partial class Bestiaire : PageGrimoire
     {
         await Agir(async () =>
         {
-            var recu = await Api.RendrePrincipalAsync(c.Id);
-            _riot = recu;
+            _riot = await Api.RendrePrincipalAsync(c.Id);
         }, T.F("{0} est maintenant ton compte principal.", c.RiotId));
         await Session.RafraichirAsync();
     }
@@ -472,8 +470,7 @@ public partial class Bestiaire : PageGrimoire
         var riotId = string.IsNullOrEmpty(compte.Tag) ? compte.NomDeJeu : $"{compte.NomDeJeu}#{compte.Tag}";
         if (!await Agir(async () =>
         {
-            var recu = await Api.DemarrerLiaisonRiotAsync(new DemandeLiaisonRiot(riotId, _lol.Serveur ?? "na1"));
-            _liaison = recu;
+            _liaison = await Api.DemarrerLiaisonRiotAsync(new DemandeLiaisonRiot(riotId, _lol.Serveur ?? "na1"));
         }))
             return;
         _iconeOrigine = compte.IconeId;

@@ -344,9 +344,7 @@ public partial class Ironman
             // La copie locale a échoué, mais les réglages du modèle peuvent quand même
             // remplir le formulaire : c'est à l'écran seulement.
         }
-        var modeles = ModelesIronman.Lire();
-        var choisi = importes[0].Nom;
-        (_modeles, _modeleChoisi) = (modeles, choisi);
+        (_modeles, _modeleChoisi) = (ModelesIronman.Lire(), importes[0].Nom);
         AppliquerModele(importes[0]);
         await LireCatalogue();
         Info = T.F("Modèle « {0} » importé. Choisis le nom et la date, puis crée.", importes[0].Nom);
@@ -358,10 +356,8 @@ public partial class Ironman
         var r = m.Regles;
         // Un modèle vient d'un fichier : le format et les places sont vérifiés avant l'affichage.
         var format = Formats.Contains(m.Format) ? m.Format : "1v1";
-        var carte = m.Carte;
         var places = Math.Clamp(m.Places, 2, 256); // la limite que fait le serveur
-        var stats = m.StatsPerso;
-        (_format, _carte, _places, _statsPerso) = (format, carte, places, stats);
+        (_format, _carte, _places, _statsPerso) = (format, m.Carte, places, m.StatsPerso);
         _vrai = r.Preset == "vrai";
         _voieMilieu = r.VoieMilieu ?? _carte == "faille";
         _championsBannis = [.. r.ChampionsBannis ?? []];

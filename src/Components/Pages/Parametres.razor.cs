@@ -594,8 +594,7 @@ public class Parametres : ComponentBase
         _erreurAidant = null;
         try
         {
-            var moi = await ApiAidant.ModifierMoiAsync(new ModificationMoi(Aidant: oui));
-            Session.Mettre(moi);
+            Session.Mettre(await ApiAidant.ModifierMoiAsync(new ModificationMoi(Aidant: oui)));
         }
         catch (ApiErreur erreur)
         {
@@ -675,8 +674,7 @@ public class Parametres : ComponentBase
     {
         try
         {
-            var modeles = await JS.InvokeAsync<List<ModeleDisposition>>("briberixDisposition.modeles");
-            _modeles = modeles;
+            _modeles = await JS.InvokeAsync<List<ModeleDisposition>>("briberixDisposition.modeles");
             StateHasChanged();
         }
         catch (JSException)

@@ -152,8 +152,7 @@ public class Reinitialiser : PageGrimoire
         // Les mots de passe se confirment ici.
         if (_motDePasse != _confirmation)
         {
-            var message = T.X("Les deux mots de passe ne sont pas pareils.");
-            Erreur = message; ChampFautif = "motDePasse"; return;
+            Erreur = T.X("Les deux mots de passe ne sont pas pareils."); ChampFautif = "motDePasse"; return;
         }
         _fait = await Agir(() => Api.ReinitialiserAsync(_jeton, _motDePasse));
     }

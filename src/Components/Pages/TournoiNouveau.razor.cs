@@ -206,8 +206,7 @@ public class TournoiNouveau : PageGrimoire
         // quand le jeu n'en a pas le choix ; la carte non plus quand il n'y en a
         // aucune.
         var mesure = _regles == "mesure";
-        var surMesure = _inscription == "mesure";
-        var paliers = surMesure;
+        var paliers = _inscription == "mesure";
         var carteChoisie = _g?.Cartes is { Count: > 0 };
         // Les champs conditionnels sont ramenés à null hors du mode « mesure ».
         var t = new NouveauTournoiOrg(
