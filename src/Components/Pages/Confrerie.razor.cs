@@ -307,8 +307,7 @@ public partial class Confrerie : PageGrimoire
     /// <summary>Change le rôle d'un membre dans l'effectif.</summary>
     Task ChangerRole(Membre m, string role) => Agir(async () =>
     {
-        var res = await Api.ChangerRoleMembreAsync(_equipe!.Equipe.Id, m.Joueur.Id, role);
-        Mettre(res);
+        Mettre(await Api.ChangerRoleMembreAsync(_equipe!.Equipe.Id, m.Joueur.Id, role));
     }, T.F("{0} est maintenant {1}.", m.Joueur.Nom, NomRole(role).ToLowerInvariant()));
 
     /// <summary>Arme la confirmation ; l'action est exécutée par le dialogue
@@ -343,15 +342,15 @@ public partial class Confrerie : PageGrimoire
         switch (action)
         {
             case ActionMembre.Capitaine:
-                await Agir(async () => { var res = await Api.CederCapitanatAsync(id, m.Joueur.Id); Mettre(res); },
+                await Agir(async () => { Mettre(await Api.CederCapitanatAsync(id, m.Joueur.Id)); },
                     T.F("{0} est le nouveau capitaine.", m.Joueur.Nom));
                 break;
             case ActionMembre.Retirer:
-                await Agir(async () => { var res = await Api.RetirerMembreAsync(id, m.Joueur.Id); Mettre(res); },
+                await Agir(async () => { Mettre(await Api.RetirerMembreAsync(id, m.Joueur.Id)); },
                     T.F("{0} a quitté l'effectif.", m.Joueur.Nom));
                 break;
             case ActionMembre.Bannir:
-                await Agir(async () => { var res = await Api.BannirAsync(id, m.Joueur.Id); Mettre(res); },
+                await Agir(async () => { Mettre(await Api.BannirAsync(id, m.Joueur.Id)); },
                     T.F("{0} est banni de la confrérie.", m.Joueur.Nom));
                 break;
             case ActionMembre.Quitter:
@@ -395,8 +394,7 @@ public partial class Confrerie : PageGrimoire
 
     private async Task Lever(Banni b) => await Agir(async () =>
     {
-        EquipeDetail d = await Api.LeverBannissementAsync(_equipe!.Equipe.Id, b.Joueur.Id);
-        Mettre(d);
+        Mettre(await Api.LeverBannissementAsync(_equipe!.Equipe.Id, b.Joueur.Id));
     }, T.F("{0} n'est plus banni.", b.Joueur.Nom));
 
     /// <summary>Pont vers le JavaScript de la page, pour copier l'image du QR dans le presse-papiers.</summary>
@@ -465,14 +463,12 @@ public partial class Confrerie : PageGrimoire
 
     private Task AnnulerInvitation(JoueurEnAttente i) => Agir(async () =>
     {
-        EquipeDetail d = await Api.AnnulerInvitationAsync(_equipe!.Equipe.Id, i.Joueur.Id);
-        Mettre(d);
+        Mettre(await Api.AnnulerInvitationAsync(_equipe!.Equipe.Id, i.Joueur.Id));
     }, T.X("Convocation annulée."));
 
     private Task RepondreDemande(JoueurEnAttente d, bool accepter) => Agir(async () =>
     {
-        EquipeDetail det = await Api.RepondreDemandeAsync(_equipe!.Equipe.Id, d.Joueur.Id, accepter);
-        Mettre(det);
+        Mettre(await Api.RepondreDemandeAsync(_equipe!.Equipe.Id, d.Joueur.Id, accepter));
     }, accepter ? T.F("{0} rejoint l'effectif !", d.Joueur.Nom) : T.X("Demande déclinée."));
 
     private async Task EnregistrerCharte()
@@ -482,8 +478,7 @@ public partial class Confrerie : PageGrimoire
         bool tagChange = !string.Equals(c.Tag.Trim(), _equipe.Equipe.Tag, StringComparison.OrdinalIgnoreCase);
         if (tagChange && !TagValide(c.Tag))
         {
-            string message = T.X("Un nouveau tag fait 2 ou 3 lettres ou chiffres, comme dans League of Legends.");
-            Erreur = message;
+            Erreur = T.X("Un nouveau tag fait 2 ou 3 lettres ou chiffres, comme dans League of Legends.");
             ChampFautif = "tag";
             return;
         }

@@ -1375,16 +1375,14 @@ public class MonCoachingPage : PageGrimoire
             Math.Clamp(_oParties, 0, 20), _oFacon);
         var ok = await Agir(async () =>
         {
-            var m = _offreId is { } id ? await Api.ModifierOffreCoachingAsync(id, o) : await Api.AjouterOffreCoachingAsync(o);
-            Mettre(m);
+            Mettre(_offreId is { } id ? await Api.ModifierOffreCoachingAsync(id, o) : await Api.AjouterOffreCoachingAsync(o));
         }, T.X("Offre enregistrée."));
         if (ok) NouvelleOffre();
     }
 
     private Task Basculer(OffreCoaching o) => Agir(async () =>
     {
-        var m = await Api.EtatOffreCoachingAsync(o.Id, !o.Active);
-        Mettre(m);
+        Mettre(await Api.EtatOffreCoachingAsync(o.Id, !o.Active));
     });
 
     private async Task ConnecterStripe()
@@ -1441,8 +1439,7 @@ public class MonCoachingPage : PageGrimoire
         await Agir(async () =>
         {
             await Api.ImageCoachAsync(fichier);
-            var m = await Api.MonCoachingAsync();
-            Mettre(m);
+            Mettre(await Api.MonCoachingAsync());
         }, T.X("Image enregistrée."));
     }
 
@@ -1460,16 +1457,14 @@ public class MonCoachingPage : PageGrimoire
             .ToList();
         return Agir(async () =>
         {
-            var m = await Api.TaxesCoachAsync(_percevoir, taxes);
-            Mettre(m);
+            Mettre(await Api.TaxesCoachAsync(_percevoir, taxes));
             await Calculer();
         }, T.X("Taxes enregistrées."));
     }
 
     private Task EnregistrerDon() => Agir(async () =>
     {
-        var m = await Api.DonCoachAsync(_don);
-        Mettre(m);
+        Mettre(await Api.DonCoachAsync(_don));
         await Calculer();
     }, _don == 0 ? T.X("Aucun don : c'est correct.") : T.X("Merci ! Le don est enregistré."));
 
