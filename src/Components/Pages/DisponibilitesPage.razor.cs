@@ -204,7 +204,7 @@ public class DisponibilitesPage : Grimoire.PageGrimoire
         foreach (var jour in _tableau?.Choix?.Jours ?? [0, 1, 2, 3, 4, 5, 6])
         {
             builder.OpenElement(82, "option");
-            builder.AddAttribute(83, "value", (object)jour);
+            builder.AddAttribute(83, "value", jour);
             builder.AddContent(84, TexteAffiche.Jour(jour));
             builder.CloseElement();
         }
