@@ -6,9 +6,9 @@ namespace garnevan.sydario.com.Services.Lcu;
 /// <summary>Actions sur le client League of Legends ouvert.</summary>
 public sealed class ActionsLcu
 {
-    private readonly SurveillantLol cza;
+    private readonly SurveillantLol _lol;
 
-    public ActionsLcu(SurveillantLol surveillant) => cza = surveillant;
+    public ActionsLcu(SurveillantLol surveillant) => _lol = surveillant;
 
     /// <summary>Résultat d'une action : réussite et message à afficher.</summary>
     public sealed record Resultat(bool Ok, string Message);
@@ -33,7 +33,7 @@ public sealed class ActionsLcu
     {
         try
         {
-            (int statut, JsonNode? reponse) = await cza.AppelerAsync(methode, chemin, corps);
+            (int statut, JsonNode? reponse) = await _lol.AppelerAsync(methode, chemin, corps);
             return statut is >= 200 and < 300 ? new Resultat(true, succes) : Echec(statut, reponse, echec);
         }
         catch (InvalidOperationException ex)
@@ -114,7 +114,7 @@ public sealed class ActionsLcu
     {
         try
         {
-            if (await cza.LireAsync("lol-game-queues/v1/queues") is JsonArray files)
+            if (await _lol.LireAsync("lol-game-queues/v1/queues") is JsonArray files)
                 foreach (JsonNode? q in files)
                     if ((string?)q?["category"] == "Custom" && (int?)q?["mapId"] == 11
                      && (string?)q?["gameMode"] == "CLASSIC"
@@ -131,7 +131,7 @@ public sealed class ActionsLcu
     /// <summary>Amis du compte avec leur statut, triés par statut puis par Riot ID.</summary>
     public async Task<IReadOnlyList<AmiLol>> AmisAsync()
     {
-        if (await cza.LireAsync("lol-chat/v1/friends") is not JsonArray liste)
+        if (await _lol.LireAsync("lol-chat/v1/friends") is not JsonArray liste)
             return [];
         return liste
             .Select(a =>
@@ -228,7 +228,7 @@ public sealed class ActionsLcu
                 {
                     int dernier = cible.LastIndexOf('#');
                     JsonNode? alias = dernier > 0
-                        ? await cza.LireAsync(
+                        ? await _lol.LireAsync(
                             $"lol-summoner/v1/alias/lookup?gameName={Uri.EscapeDataString(cible[..dernier])}&tagLine={Uri.EscapeDataString(cible[(dernier + 1)..])}")
                         : null;
                     if ((string?)alias?["puuid"] is not { Length: > 0 } trouve)
@@ -240,8 +240,8 @@ public sealed class ActionsLcu
                 }
 
                 // Le cache du client sert de repli quand la recherche directe ne renvoie rien.
-                JsonNode? invocateur = await cza.LireAsync($"lol-summoner/v2/summoners/puuid/{puuid}")
-                    ?? await cza.LireAsync($"lol-summoner/v1/summoners-by-puuid-cached/{puuid}");
+                JsonNode? invocateur = await _lol.LireAsync($"lol-summoner/v2/summoners/puuid/{puuid}")
+                    ?? await _lol.LireAsync($"lol-summoner/v1/summoners-by-puuid-cached/{puuid}");
                 if ((long?)invocateur?["summonerId"] is { } idInvocateur and > 0)
                     invitations.Add(new JsonObject { ["toSummonerId"] = idInvocateur });
                 else
