@@ -220,7 +220,7 @@ public sealed class PartiesClient : IDisposable
             ["id"] = id,
             ["date"] = date.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ"),
             ["dureeSec"] = (int?)d["gameDuration"] ?? 0,
-            ["file"] = 0,
+            ["file"] = CustomQueueId,
             ["mode"] = (string?)d["gameMode"] ?? "",
             ["carte"] = (int?)d["mapId"] ?? 0,
             ["joueurs"] = participants,

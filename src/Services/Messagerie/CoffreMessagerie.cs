@@ -181,7 +181,7 @@ public sealed class CoffreMessagerie : IDisposable
     /// </summary>
     public async Task<string> ActiverAsync(string phrase, bool garder, int tours)
     {
-        var nouvelle = await Task.Run(() => CreerCle(phrase, Math.Max(tours, 600_000)));
+        var nouvelle = await Task.Run(() => CreerCle(phrase, Math.Max(tours, ToursParDefaut)));
         var copie = nouvelle.Copie;
         var idServeur = await _api.NouvelleCleMessagerieAsync(
             nouvelle.ClePublique, copie.ClePriveeChiffree, copie.Sel, copie.Iv, copie.Tours);
@@ -216,7 +216,7 @@ public sealed class CoffreMessagerie : IDisposable
         }
 
         // 600 000 tours minimum : on ne va pas régresser. Plus si le serveur en annonce.
-        var copie = await Task.Run(() => Emballer(pkcs8, nouvellePhrase, Math.Max(tours, 600_000)));
+        var copie = await Task.Run(() => Emballer(pkcs8, nouvellePhrase, Math.Max(tours, ToursParDefaut)));
         await _api.ChangerPhraseMessagerieAsync(cleActive, copie.ClePriveeChiffree, copie.Sel, copie.Iv, copie.Tours);
     }
 
