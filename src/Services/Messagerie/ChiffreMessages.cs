@@ -5,7 +5,7 @@ using System.Text.Json;
 namespace garnevan.sydario.com.Services.Messagerie;
 
 /// <summary>
-/// Chiffrement de bout en bout des messages de la messagerie familiale. Cahier 148.3 B.1.
+/// Chiffrement de bout en bout des messages de la messagerie familiale.
 ///
 /// <para>La clé privée P-256 d'une personne est chiffrée sous sa phrase d'appairage
 /// (PBKDF2-SHA256, <see cref="ToursParDefaut"/> tours) avant de remonter au relais : seul
@@ -126,8 +126,7 @@ public static class ChiffreMessages
         {
             using var doc = JsonDocument.Parse(DechiffrerGcm(clePaire, Convert.FromBase64String(ivB64),
                 Convert.FromBase64String(texteChiffreB64), Encoding.UTF8.GetBytes($"{de}>{a}")));
-            var racine = doc.RootElement;
-            return racine.TryGetProperty("t", out var t) && t.ValueKind == JsonValueKind.String ? t.GetString()! : "";
+            return doc.RootElement.TryGetProperty("t", out var t) && t.ValueKind == JsonValueKind.String ? t.GetString()! : "";
         }
         catch (Exception e) when (e is CryptographicException or FormatException or JsonException or ArgumentException)
         {
@@ -136,7 +135,7 @@ public static class ChiffreMessages
     }
 
     /// <summary>Numéro de sécurité formaté en 12 groupes de 5 chiffres à partir de la
-    /// concaténation <b>triée</b> des deux clés publiques, SPKI X.509 DER (cahier 148.3 B.1).
+    /// concaténation <b>triée</b> des deux clés publiques, SPKI X.509 DER.
     /// Le tri rend l'ordre identique aux deux bouts, sans quoi chacun afficherait un numéro
     /// différent.</summary>
     public static string CodeSecurite(string spkiA, string spkiB)

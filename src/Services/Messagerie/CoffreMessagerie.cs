@@ -285,12 +285,10 @@ public sealed class CoffreMessagerie : IDisposable
                 return dejaL;
             }
 
-            if (!_privees.TryGetValue(maCle, out var priveeQueJAi))
+            if (!_privees.TryGetValue(maCle, out pkcs8))
             {
                 return null; // verrouillée
             }
-
-            pkcs8 = priveeQueJAi;
         }
 
         var saPublique = await PubliqueAsync(saCle);
