@@ -265,7 +265,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public Task<IReadOnlyList<string>> EnregistrerHashesAsync(
         IReadOnlyList<string> hashes) => throw AdminRequis();
 
-    // --------------------------------------------AMIS DU RIOT ADMIS BRIBERIX (12-18-17)
+    // --------------------------------------------AMIS DU RIOT ADMIS BRIBERIX
 
     //  Les amis que tu tiens étiquetés BRIBERIX, par ordre alphabétique de Riot ID.
     public Task<IReadOnlyList<AmiBriberix>> AmisBriberixAsync() => Faire(() =>
@@ -368,7 +368,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         return LienSimule();
     }, connecte: true);
 
-    // --------------------------------------------ORDINATEURS (12-18-41)
+    // --------------------------------------------ORDINATEURS
 
     //  Cette machine, une seule fois.
     public Task<IReadOnlyList<OrdinateurVu>> OrdinateursAsync() => Faire(() =>
@@ -378,7 +378,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 DateTimeOffset.UtcNow.AddMonths(-3), DateTimeOffset.UtcNow),
         }, connecte: true);
 
-    // --------------------------------------------PARTAGE D'ORDINATEUR (12-18-35)
+    // --------------------------------------------PARTAGE D'ORDINATEUR
 
     public Task<PartageOrdinateur> PartageOrdinateurAsync() => Faire(() => _partage, connecte: true);
 
@@ -390,13 +390,13 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             AConfirmer = false,
         }, connecte: true);
 
-    // --------------------------------------------DIFFUSIONS (12-18-42)
+    // --------------------------------------------DIFFUSIONS
 
     //  La Simulée n'en a aucune.
     public Task<IReadOnlyList<Diffusion>> DiffusionsAsync() =>
         Faire(() => (IReadOnlyList<Diffusion>)Array.Empty<Diffusion>(), connecte: true);
 
-    // ------------------------------------------------FAMILLE (12-17-30 D13)
+    // ------------------------------------------------FAMILLE
 
     // Mes proches : deux têtes du MondeSimule.
     private EtatFamille Famille() => new(
@@ -440,7 +440,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         _evenementEtat = 0;
     }
 
-    // -------------------------------------------------CUPS (12-17-02 D2)
+    // -------------------------------------------------CUPS
 
     public Task<SaisonCups> SaisonAsync() => AuServeur<SaisonCups>("cups");
     public Task<IReadOnlyList<CupDeLaSemaine>> CupsAsync(string semaine = null) => AuServeur<IReadOnlyList<CupDeLaSemaine>>("cups");
@@ -464,7 +464,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public Task<IReadOnlyList<SemaineArchive>> ArchivesAsync() => AuServeur<IReadOnlyList<SemaineArchive>>("classements");
     public Task<DetailArchive> ArchiveAsync(string semaine) => AuServeur<DetailArchive>("classements");
 
-    // --------------------------------EVENEMENT JOUTES (12-17-45)
+    // --------------------------------EVENEMENT JOUTES
 
     public Task<IReadOnlyList<CupEnDirect>> EvenementAsync() => AuServeur<IReadOnlyList<CupEnDirect>>("evenement");
     public Task<MonEvenement> MonEvenementAsync() => AuServeur<MonEvenement>("evenement");
@@ -496,12 +496,12 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public Task<Selection> PretAsync(string code, string cote) =>
         AuServeur<Selection>("evenement");
 
-    // --------------------------------------Généa ∞ (12-17-00 D14)
+    // --------------------------------------Généa ∞
 
     public Task<System.Text.Json.JsonElement> GeneaAsync(
         HttpMethod methode, string route, object corps = null) => AuServeur<JsonElement>("genea");
 
-    // ----------------Images (12-17-31, 42-49-18 A1, B2, B4 : Play bureau)
+    // ----------------Images
 
     public Task<LimitesImages> LimitesImagesAsync() => Faire(() => new LimitesImages(
         LimitesProfil, LimitesEquipe, LimitesOrganisation,
@@ -549,7 +549,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             return (IReadOnlyDictionary<string, string>)new Dictionary<string, string>(courant);
         }, connecte: true);
 
-    // --------------------------------------------RIDIFFUSATIONS (12-17-30 D11)
+    // --------------------------------------------REDIFFUSIONS
 
     //  Le match vu par l'enregistreur : la vue que je promets d'enregistrer,
     //  les vues encore libres, les vidéos déjà livrées.
