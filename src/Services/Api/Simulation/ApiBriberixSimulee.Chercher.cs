@@ -32,7 +32,7 @@ public sealed partial class ApiBriberixSimulee
                 .Select(e => new EquipeQuiCherche(_m.ResumeEquipe(e.Id), e.Besoins.ToList()))
                 .ToList();
 
-            List<Recherche> mqr = _m.Recherches.Where(r => r.FermeLe > DateTimeOffset.UtcNow
+            List<Recherche> recherches = _m.Recherches.Where(r => r.FermeLe > DateTimeOffset.UtcNow
                 && (poste is null || r.Postes.Contains(poste)))
                 .ToList();
             List<Scrim> scrims = _m.Scrims.Where(s => s.Etat == "ouvert"
@@ -44,7 +44,7 @@ public sealed partial class ApiBriberixSimulee
                 new GroupeRecherche<JoueurQuiCherche>(solo.Count, solo),
                 new GroupeRecherche<JoueurQuiCherche>(dispo.Count, dispo),
                 new GroupeRecherche<EquipeQuiCherche>(equipes.Count, equipes),
-                new GroupeRecherche<Recherche>(mqr.Count, mqr),
+                new GroupeRecherche<Recherche>(recherches.Count, recherches),
                 new GroupeRecherche<Scrim>(scrims.Count, scrims));
         });
 

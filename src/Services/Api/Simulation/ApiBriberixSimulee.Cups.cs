@@ -34,8 +34,8 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     object? _reservation;
     int _evenementEtat;
     readonly List<Invitation> _invitationsJoutes = new();
-    // Images par version et canal
-    readonly Dictionary<(string Version, string Canal), Dictionary<string, string>> _images = new();
+    // Images par cible et slug
+    readonly Dictionary<(string Cible, string Slug), Dictionary<string, string>> _images = new();
     readonly Dictionary<(string Cup, int Tour, int Idx), string> _mesPlaces = new();
     // Rediffusions des cups
     readonly List<Rediffusion> _videos = [];
@@ -314,8 +314,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             DisponibilitesMembre? vueMoi = new(moi, dispoMoi);
             if (!_m.Equipes.TryGetValue(equipeId, out EquipeS? equipe))
             {
-                DisponibilitesMembre? seul = new(moi, dispoMoi);
-                return new[] { seul };
+                return new[] { new DisponibilitesMembre(moi, dispoMoi) };
             }
 
             return equipe.Membres.Where(m => !m.Invite).Select(m =>

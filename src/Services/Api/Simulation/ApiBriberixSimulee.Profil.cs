@@ -10,7 +10,7 @@ public sealed partial class ApiBriberixSimulee
             if (j.Protection && j.Id != _m.MoiId) throw Refus("introuvable", "Ce joueur est introuvable.", 404);
 
             List<EquipeS> eq = _m.EquipesDe(j.Id).ToList();
-            var profil = new ProfilJoueur(
+            return new ProfilJoueur(
                 _m.ResumeJoueur(j.Id), null,
                 Presentation: j.Presentation,
                 Fiche: FicheDe(j) with { ChampionsDetestes = [] },
@@ -28,6 +28,5 @@ public sealed partial class ApiBriberixSimulee
                 Liens: j.Id % 4 == 0 ? [new("twitch", "Ma chaîne", $"https://twitch.tv/{j.Nom}")] : [],
                 Discord: j.DiscordVisible || j.Id == _m.MoiId ? j.Discord : null,
                 EnDirect: null);
-            return profil;
         });
 }

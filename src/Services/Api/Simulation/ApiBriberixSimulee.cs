@@ -321,7 +321,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public Task<ListeQc> JoueursQcAsync(
         string recherche = null, string lieu = null, int limite = 50, int decalage = 0) => Faire(() =>
     {
-        var france = _amisBriberix
+        var qc = _amisBriberix
             .Where(a => a.Qc)
             .Where(a => string.IsNullOrWhiteSpace(recherche)
                 || a.RiotId.Contains(recherche.Trim(), StringComparison.OrdinalIgnoreCase))
@@ -329,7 +329,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
                 || string.Equals(a.Lieu, lieu, StringComparison.OrdinalIgnoreCase))
             .OrderBy(a => a.RiotId, StringComparer.OrdinalIgnoreCase)
             .ToList();
-        return new ListeQc(france.Count, france.Skip(decalage).Take(limite)
+        return new ListeQc(qc.Count, qc.Skip(decalage).Take(limite)
             .Select(a => new JoueurQc(a.RiotId, a.Lieu, 1, a.Membre, true))
             .ToList());
     }, connecte: true);
