@@ -25,28 +25,28 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         await Pause(400, 900);
         lock (_verrou)
         {
-            var atte = _m.LiaisonEnAttente
+            var attente = _m.LiaisonEnAttente
                  ?? throw Refus("introuvable", "Cette demande de liaison n'existe plus.", 404);
-            if (atte.Id != id)
+            if (attente.Id != id)
                 throw Refus("introuvable", "Cette demande de liaison n'existe plus.", 404);
             var compte = _lol.Etat.Compte;
             var compteNom = compte is null ? null
                 : string.IsNullOrEmpty(compte.Tag) ? compte.NomDeJeu : compte.NomDeJeu + "#" + compte.Tag;
             if (compte is null
-                || !string.Equals(compteNom, atte.RiotId, StringComparison.OrdinalIgnoreCase)
-                || compte.IconeId != atte.IconeDemandee)
+                || !string.Equals(compteNom, attente.RiotId, StringComparison.OrdinalIgnoreCase)
+                || compte.IconeId != attente.IconeDemandee)
                 throw Refus("icone_pas_encore_changee", "L'icône demandée n'est pas encore visible sur ton compte.", 409);
 
             var rangs = _lol.Etat.Rangs.Select(r => new Rang(r.File, r.Palier, r.Division,
                 r.Points, r.Victoires, r.Defaites)).ToList();
-            var entree = new CompteRiotLie(_m.Nouvel(), null, atte.RiotId, atte.Serveur ?? "na1",
+            var entree = new CompteRiotLie(_m.Nouvel(), null, attente.RiotId, attente.Serveur ?? "na1",
                 compte.Niveau, compte.IconeId, rangs, true, DateTimeOffset.UtcNow);
             var moi = _m.Moi;
             if (!moi.Verifie)
             {
                 moi.Verifie = true;
                 moi.Puuid = compte.Puuid;
-                moi.RiotId = atte.RiotId;
+                moi.RiotId = attente.RiotId;
                 moi.Niveau = compte.Niveau;
                 if (rangs.FirstOrDefault(r => r.File == "RANKED_SOLO_5x5") is { } solo)
                     (moi.Palier, moi.Division, moi.Points, moi.Victoires, moi.Defaites) =
@@ -54,7 +54,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             }
             else _m.Secondaires.Add(entree);
             _m.LiaisonEnAttente = null;
-            Missive("Compte Riot lié", $"{atte.RiotId} est maintenant lié à ton profil.", new LienApp("bestiaire"));
+            Missive("Compte Riot lié", $"{attente.RiotId} est maintenant lié à ton profil.", new LienApp("bestiaire"));
             return new ResultatVerification(true, entree);
         }
     }
@@ -158,7 +158,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
             .OrderBy(j => j.Affiche)
             .Select(j => _m.ResumeJoueur(j.Id)).ToList(), null));
     }
-    #region Équipes : stade GET.2
+    #region Équipes
 
     private EquipeS EquipeOu404(long id)
     {

@@ -68,8 +68,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
     public Task AnnoncerOrganisationAsync(long organisationId, string sorte, string texte) => Faire(() =>
     {
         if (texte.Trim().Length < 5) throw Refus("texte", "Écris une annonce d'au moins 5 caractères.", 400, "texte");
-        var org = CommeChef(organisationId);
-        org.Annonces.Add(new Annonce(sorte, texte.Trim(), DateTimeOffset.UtcNow, _m.Nouvel()));
+        CommeChef(organisationId).Annonces.Add(new Annonce(sorte, texte.Trim(), DateTimeOffset.UtcNow, _m.Nouvel()));
     });
 
     public Task RetirerAnnonceOrganisationAsync(long organisationId, long annonceId) => Faire(() =>
