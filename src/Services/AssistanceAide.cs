@@ -124,13 +124,12 @@ public sealed class AssistanceAide
         // recouvrent, la seconde trouve les champs vides et rend la main.
         var (boucle, canal, session) = (_boucle, _canal, Session);
         if (session is null) return;
-        var (raisonAff, fini) = (raison, DateTimeOffset.UtcNow);
         Session = null;
         _canal = null;
         _boucle = null;
         Administrateur = null;
-        DerniereFin = raisonAff;
-        FinieLe = fini;
+        DerniereFin = raison;
+        FinieLe = DateTimeOffset.UtcNow;
         boucle?.Cancel();
         Change?.Invoke();
 

@@ -11,8 +11,7 @@ public static class LangueApp
         {
             // Installation d'avant ce réglage => une langue anglaise déjà
             // réglée compte comme un choix.
-            bool anglais = reglages.Langue == "en";
-            reglages.LangueChoisie = anglais;
+            reglages.LangueChoisie = reglages.Langue == "en";
         }
         if (reglages.LangueChoisie != true)
         {

@@ -94,7 +94,7 @@ public sealed class SurveillantMissives : IDisposable
                     _notificateur.AfficherEcran(n.Titre, n.Corps, "genea", T.X("Ouvrir Généa-LoL"));
                     continue;
                 }
-                if (n.Lien?.Web is { } w && Uri.TryCreate(NavigationSite.Racine, w, out var prof) && prof.AbsolutePath == "/billets-ironman")
+                if (n.Lien?.Web is { } w && Uri.TryCreate(NavigationSite.Racine, w, out var adresse) && adresse.AbsolutePath == "/billets-ironman")
                 {
                     _notificateur.AfficherEcran(n.Titre, n.Corps, "ironman/billets", T.X("Mes billets Ironman"));
                     continue;
