@@ -131,8 +131,7 @@ public sealed class ApiGenea(IApiBriberix api)
     /// <summary>Année approximative de la rencontre avec un membre — vide pour effacer.</summary>
     public async Task<int?> ConnuEnAsync(long id, int? annee)
     {
-        var r = await Post("arbre/connu-en", new { id, year = annee?.ToString() ?? "" });
-        return NombreOuNul(r, "met");
+        return NombreOuNul(await Post("arbre/connu-en", new { id, year = annee?.ToString() ?? "" }), "met");
     }
 
     /// <summary>Je fais entrer dans l'arbre une connaissance, par son Riot ID.</summary>
@@ -145,8 +144,7 @@ public sealed class ApiGenea(IApiBriberix api)
     /// <summary>Lie le compte trouvé par un Riot ID — renvoie le genre retenu.</summary>
     public async Task<string> RiotAsync(string riotId, string genre)
     {
-        var r = await Post("arbre/riot", new { riotId, genre });
-        return Texte(r, "kind");
+        return Texte(await Post("arbre/riot", new { riotId, genre }), "kind");
     }
 
     /// <summary>Le coffre — sel et marqueur d'authentification ; clé jamais reçue.</summary>
@@ -213,7 +211,7 @@ public sealed class ApiGenea(IApiBriberix api)
     // --- lecture des réponses sans gérer les clés absentes à la main ---
     private static string Texte(JsonElement r, string cle) => r.TryGetProperty(cle, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() ?? "" : "";
     private static int Nombre(JsonElement r, string cle) => r.TryGetProperty(cle, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : 0;
-    private static int? NombreOuNul(JsonElement r, string cle) => r.TryGetProperty(cle, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : (int?)null;
+    private static int? NombreOuNul(JsonElement r, string cle) => r.TryGetProperty(cle, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : null;
     private static JourArbre? Jour(JsonElement r) => r.TryGetProperty("day", out var v) && v.ValueKind == JsonValueKind.Object ? JsonSerializer.Deserialize<JourArbre>(v, Json) : null;
 
     /// <summary>La clé du coffre ouvert et le compte auquel il appartient.</summary>

@@ -117,11 +117,11 @@ public sealed class SessionBriberix : IDisposable
 
         // La version publiée, lue auprès du serveur, pour savoir si cet appareil a raté la
         // dernière remise à neuf : si elle a changé, on vide les caches.
-        string? ensemble = await LibelleVersion.LireServeurAsync(garde?.Jeton, TimeSpan.FromSeconds(3));
-        if (ensemble is not null && ensemble != _parametres.RemiseANeufVue)
+        string? remiseANeuf = await LibelleVersion.LireServeurAsync(garde?.Jeton, TimeSpan.FromSeconds(3));
+        if (remiseANeuf is not null && remiseANeuf != _parametres.RemiseANeufVue)
         {
             CacheLocal.ToutOublier();
-            _parametres.RemiseANeufVue = ensemble;
+            _parametres.RemiseANeufVue = remiseANeuf;
             _parametres.Enregistrer();
         }
 
