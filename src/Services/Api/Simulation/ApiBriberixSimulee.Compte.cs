@@ -244,7 +244,7 @@ public sealed partial class ApiBriberixSimulee : IApiBriberix
         var corps = doc == "reglements"
             ? "<h2>1. L'esprit des Cups</h2><p>Les Cups du samedi sont des compétitions amicales. Le respect des autres joueurs passe avant la victoire.</p><h2>2. Les équipes</h2><p>Une équipe compte cinq joueurs principaux au plus, capitaine compris, et des remplaçants. Pendant une Cup, l'alignement est figé.</p><h2>3. Le jeu franc</h2><p>La pige est faite à l'aveugle. Toute entente entre équipes pour choisir son adversaire est interdite.</p><h2>4. Les sanctions</h2><p>Un comportement toxique peut mener au retrait de l'équipe de la Cup en cours.</p>"
             : "<h2>1. Ton compte</h2><p>Un compte par personne. Les comptes secondaires et les membres d'une même famille se déclarent dans tes paramètres.</p><h2>2. Tes données</h2><p>Ton prénom et ton nom restent confidentiels et ne sont jamais affichés.</p>";
-        var changements = doc == "reglements" ? (IReadOnlyList<Changement>)new[] { new Changement("Une équipe compte six joueurs principaux au plus.", "Une équipe compte cinq joueurs principaux au plus, capitaine compris, et des remplaçants.") } : Array.Empty<Changement>();
+        var changements = doc == "reglements" ? new[] { new Changement("Une équipe compte six joueurs principaux au plus.", "Une équipe compte cinq joueurs principaux au plus, capitaine compris, et des remplaçants.") } : Array.Empty<Changement>();
         return new DocumentLegal(d.Id, d.Version, d.Nom, corps, changements);
     });
     public Task SignerDocumentAsync(string doc, string version, string prenom, string nom) => Faire(() =>
