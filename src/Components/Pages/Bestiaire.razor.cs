@@ -513,31 +513,24 @@ public partial class Bestiaire : PageGrimoire
                         await Session.RafraichirAsync();
                         return;
                     }
-                    if (essai >= reprises)
-                    {
-                        _liaisonTexte = T.X("Riot ne voit pas encore la nouvelle icône. Attends un peu, puis clique « Vérifier ».");
-                        return;
-                    }
-                    _liaisonTexte = T.F("Riot ne voit pas encore la nouvelle icône… nouvel essai ({0} sur {1}).", essai + 1, reprises);
-                    StateHasChanged();
-                    await Task.Delay(TimeSpan.FromSeconds(20));
                 }
                 catch (ApiErreur e) when (e.Code == "icone_pas_encore_changee")
                 {
-                    if (essai >= reprises)
-                    {
-                        _liaisonTexte = T.X("Riot ne voit pas encore la nouvelle icône. Attends un peu, puis clique « Vérifier ».");
-                        return;
-                    }
-                    _liaisonTexte = T.F("Riot ne voit pas encore la nouvelle icône… nouvel essai ({0} sur {1}).", essai + 1, reprises);
-                    StateHasChanged();
-                    await Task.Delay(TimeSpan.FromSeconds(20));
+                    // Pas encore vue : on réessaie, comme pour une réponse qui n'est pas vérifiée.
                 }
                 catch (ApiErreur e)
                 {
                     Erreur = e.Message;
                     return;
                 }
+                if (essai >= reprises)
+                {
+                    _liaisonTexte = T.X("Riot ne voit pas encore la nouvelle icône. Attends un peu, puis clique « Vérifier ».");
+                    return;
+                }
+                _liaisonTexte = T.F("Riot ne voit pas encore la nouvelle icône… nouvel essai ({0} sur {1}).", essai + 1, reprises);
+                StateHasChanged();
+                await Task.Delay(TimeSpan.FromSeconds(20));
             }
         }
         finally
