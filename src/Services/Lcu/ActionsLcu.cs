@@ -36,15 +36,15 @@ public sealed class ActionsLcu
             (int statut, JsonNode? reponse) = await _lol.AppelerAsync(methode, chemin, corps);
             return statut is >= 200 and < 300 ? new Resultat(true, succes) : Echec(statut, reponse, echec);
         }
-        catch (InvalidOperationException ex)
+        catch (Exception ex) when (ex is InvalidOperationException or HttpRequestException or TaskCanceledException)
         {
-            return new Resultat(false, ex.Message);
-        }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
-        {
-            return new Resultat(false, T.X("Le client League of Legends ne répond pas."));
+            return new Resultat(false, Panne(ex));
         }
     }
+
+    /// <summary>Le texte d'un client absent (InvalidOperationException) ou qui ne répond pas.</summary>
+    private static string Panne(Exception ex) =>
+        ex is InvalidOperationException ? ex.Message : T.X("Le client League of Legends ne répond pas.");
 
     /// <summary>Change l'icône de profil du joueur connecté.</summary>
     public Task<Resultat> ChangerIconeAsync(int icone) => Faire(
@@ -248,13 +248,9 @@ public sealed class ActionsLcu
                     nonResolus.Add(puuid);
             }
         }
-        catch (InvalidOperationException ex)
+        catch (Exception ex) when (ex is InvalidOperationException or HttpRequestException or TaskCanceledException)
         {
-            return (0, nonResolus, ex.Message);
-        }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
-        {
-            return (0, nonResolus, T.X("Le client League of Legends ne répond pas."));
+            return (0, nonResolus, Panne(ex));
         }
         if (invitations.Count == 0)
             return (0, nonResolus, null);
