@@ -205,6 +205,7 @@ public class Palmares : PageGrimoire
     /// dans la liste des semaines de la saison.</summary>
     private RenderFragment VueSemaine() => __builder =>
     {
+        var passee = _semaineChoisie.Length > 0 && !EstCourante(_semaineChoisie);
         if (_semaines is { Count: > 1 })
         {
             __builder.OpenElement(0, "label");
@@ -226,7 +227,7 @@ public class Palmares : PageGrimoire
         }
         __builder.OpenElement(12, "section");
         __builder.AddAttribute(13, "class", "cadre");
-        if ((_semaineChoisie.Length == 0 || EstCourante(_semaineChoisie)) && _tableau is { } tableauSemaine)
+        if (!passee && _tableau is { } tableauSemaine)
         {
             __builder.OpenElement(14, "p");
             __builder.AddAttribute(15, "class", "sous-texte");
@@ -236,7 +237,7 @@ public class Palmares : PageGrimoire
             __builder.CloseElement();
         }
         Texte(__builder, 19, "h2", "titre", T.X("Le tableau de la semaine"));
-        if (_semaineChoisie.Length > 0 && !EstCourante(_semaineChoisie))
+        if (passee)
         {
             var archive = _semaine?.Cups.FirstOrDefault(x => x.Cup == _cup);
             if (archive is not null)
