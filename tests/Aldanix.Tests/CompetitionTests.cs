@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using Bunit;
 using garnevan.sydario.com.Services.Api;
 using ServeurBriberix;
 
@@ -201,6 +202,41 @@ public class TournoisOrgTests(ServeurLance serveur) : IClassFixture<ServeurLance
 		Assert.Equal(402, (await Assert.ThrowsAsync<ApiErreur>(() => hibou.ActionTournoiOrgAsync(veilleurs, "lancer"))).Statut);
 		Assert.Equal("a_payer", (await hibou.InscriptionTournoiOrgAsync(payant, true)).Statut);
 		Assert.False((await hibou.TournoiOrgAsync(payant)).MonEquipeInscrite);
+	}
+}
+
+/// <summary>La page d'un tournoi d'organisation lancé, ouverte par hibou, capitaine d'une équipe et pas gérant.</summary>
+[Collection(nameof(PagesTests))]
+public class TournoiOrgPageTests : BancPages, IClassFixture<ServeurLance>
+{
+	readonly ServeurLance _serveur;
+	Monde Monde => _serveur.Serveur.Monde;
+
+	public TournoiOrgPageTests(ServeurLance serveur)
+	{
+		_serveur = serveur;
+		foreach (var (cle, source) in Environnement.Mixte().SourcesApi) Reglages.SourcesApi[cle] = source;
+	}
+
+	protected override DemandeConnexion Connexion => new("hibou@briberix.test", Monde.MotDePasseSeme, "7j", new Appareil("1", "test"));
+
+	[Fact]
+	public async Task Un_joueur_choisit_son_match_au_tableau_et_en_prend_le_code()
+	{
+		var admin = await ServeurLance.Connecter(Monde.AdminCompilationCourriel);
+		var g = await admin.GabaritsTournoiAsync(Monde.Organisations[0].Id);
+		await admin.CreerTournoiOrgAsync(Monde.Organisations[0].Id, new("Coupe des joueurs", "Un soir.", "2030-01-10T19:00", 4, g.Regles.Keys.First(), "ouvert"));
+		var id = Monde.TournoisOrg[^1].Id;
+		await Api.InscriptionTournoiOrgAsync(id, true);
+		await (await ServeurLance.Connecter("loup@briberix.test")).InscriptionTournoiOrgAsync(id, true);
+		await admin.ActionTournoiOrgAsync(id, "lancer");
+
+		var cut = Render<Components.Pages.TournoiOrgPage>(p => p.Add(x => x.Id, id));
+		cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(".arbre-match"), m => m.TextContent.Contains("Les Hiboux")), Delai);
+		await cut.InvokeAsync(() => cut.FindAll(".arbre-match").First(m => m.TextContent.Contains("Les Hiboux")).ClickAsync(new()));
+		await cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Prendre le code Riot")).ClickAsync(new()));
+		cut.WaitForAssertion(() => Assert.Contains("Code de tournoi", cut.Markup), Delai);
+		Assert.StartsWith("ORG", Monde.TournoisOrg[^1].Tours[0].Single(m => m.Code is not null).Code);
 	}
 }
 

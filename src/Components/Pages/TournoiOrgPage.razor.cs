@@ -1040,10 +1040,11 @@ public class TournoiOrgPage : PageGrimoire
         _ => null,
     };
 
-    // Les champs du match s'ouvrent sur ce qui est déjà saisi
+    // Les champs du match s'ouvrent sur ce qui est déjà saisi ; un joueur des deux équipes le choisit pour son code
     private void Choisir(MatchTournoiOrg m)
     {
-        if (_t?.Peut?.Gerer != true)
+        if (_t?.Peut?.Gerer != true
+            && !(Moi?.EquipeActive is { } mienne && (EquipeVue.Lire(m.A)?.Id == mienne.Id || EquipeVue.Lire(m.B)?.Id == mienne.Id)))
         {
             return;
         }
