@@ -548,8 +548,7 @@ public class TournoiOrgPage : PageGrimoire
         {
             return;
         }
-        if (!(t.Peut?.Gerer ?? false)
-            && !(Moi?.EquipeActive is { } mienne && (equipeA.Id == mienne.Id || equipeB.Id == mienne.Id)))
+        if (!(t.Peut?.Gerer ?? false) && !MonEquipeJoue(choisi))
         {
             return;
         }
@@ -1040,11 +1039,14 @@ public class TournoiOrgPage : PageGrimoire
         _ => null,
     };
 
+    // L'équipe active de l'utilisateur est l'une des deux du match
+    private bool MonEquipeJoue(MatchTournoiOrg m) =>
+        Moi?.EquipeActive is { } mienne && (EquipeVue.Lire(m.A)?.Id == mienne.Id || EquipeVue.Lire(m.B)?.Id == mienne.Id);
+
     // Les champs du match s'ouvrent sur ce qui est déjà saisi ; un joueur des deux équipes le choisit pour son code
     private void Choisir(MatchTournoiOrg m)
     {
-        if (_t?.Peut?.Gerer != true
-            && !(Moi?.EquipeActive is { } mienne && (EquipeVue.Lire(m.A)?.Id == mienne.Id || EquipeVue.Lire(m.B)?.Id == mienne.Id)))
+        if (_t?.Peut?.Gerer != true && !MonEquipeJoue(m))
         {
             return;
         }
